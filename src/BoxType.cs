@@ -1,0 +1,4 @@
+/// <summary>
+/// Kinds of box.
+/// </summary>
+public enum BoxType {Common, Energy, Dog}

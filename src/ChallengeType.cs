@@ -1,0 +1,4 @@
+/// <summary>
+/// Kinds of challenge.
+/// </summary>
+public enum ChallengeType { Deconstruct, Damage, Shop, StatUpdate, MoreShafts, PlayerSpeed, ObjectMorph, FillDirtyBucket }

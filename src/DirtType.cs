@@ -1,0 +1,4 @@
+/// <summary>
+/// Sources of dirt.
+/// </summary>
+public enum DirtType {Broom, Alien, Grenade, Roomba, Water}

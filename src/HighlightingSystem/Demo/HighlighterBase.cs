@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace HighlightingSystem.Demo
+{
+	/// <summary>
+	/// Obsolete settings component holding only a see-through flag, no behavior.
+	/// </summary>
+	[System.Obsolete]
+	public class HighlighterBase : MonoBehaviour
+	{
+		public bool seeThrough = true;
+	}
+}

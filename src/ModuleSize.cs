@@ -1,0 +1,4 @@
+/// <summary>
+/// Module size classes.
+/// </summary>
+public enum ModuleSize {Small, Medium, Large}

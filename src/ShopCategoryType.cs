@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Implicit values from zero; adding members at the end keeps existing serialized values valid.
+/// </summary>
+public enum ShopCategoryType{
+    Workstation,
+    Furniture,
+    Decoration,
+    Objects,
+}
