@@ -30,6 +30,11 @@ public struct Cell
 		y = (short)v.y;
 	}
 
+	public override string ToString()
+	{
+		return $"({x}, {y})";
+	}
+
 	/// <summary>
 	/// Example: (1, 2) hashes to 1*7 + 2*13 = 33. Must stay identical to CellComparer.GetHashCode
 	/// so both agree.

@@ -130,7 +130,7 @@ public class Constructable : MonoBehaviourPun, IPunInstantiateMagicCallback, IPu
     private string buildSFX;
 
 	private List<Material> PBRrenderers = null;
-	public virtual void OnClean(bool clean){}
+	public virtual void OnClean(bool clean = false){}
 	public virtual void OnHightlight(bool status){}
 	/// <summary>
 	///  gridPosition input refers to where the center of this bounding box is.
@@ -268,7 +268,7 @@ public class Constructable : MonoBehaviourPun, IPunInstantiateMagicCallback, IPu
         }
         currHighlightColor = color;
     }
-	public virtual void Highlight(bool active, Character character)
+	public virtual void Highlight(bool active, Character character = null)
 	{
 		// Quarantined constructables never show highlight, whatever the caller asks.
 		if (InQuarantine)

@@ -2,56 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Value that represents the state of one cell in the grid.
-/// </summary>
-public enum GridState {
-    /// <summary>
-    /// These are explicit values. Occupied is the highest and is what an unknown cell reports.
-    /// </summary>
-    Occupied = 2,
-    Empty = 0,
-    Outlet = 1
-}
-
-public struct Cell {
-    public short x;
-    public short y;
-
-    public Cell(short x, short y) {
-        this.x = x;
-        this.y = y;
-    }
-
-    public override string ToString() {
-        return $"({x}, {y})";
-    }
-
-    /// <summary>
-    /// Equal cells always give equal hashes. Mirrored cells such as (1,2) and (2,1) collide.
-    /// </summary>
-    public override int GetHashCode() {
-        return x.GetHashCode() + y.GetHashCode();
-    }
-
-    public override bool Equals(object obj) {
-        return obj is Cell other && this == other;
-    }
-
-    public static bool operator ==(Cell a, Cell b) {
-        return a.x == b.x && a.y == b.y;
-    }
-
-    public static bool operator !=(Cell a, Cell b) {
-        return !(a == b);
-    }
-
-    public static Cell operator +(Cell cell, Vector2 offset) {
-        // Offsets are rounded to whole cells, for example (0.6, -0.4) becomes (+1, 0).
-        return new Cell((short)(cell.x + Mathf.RoundToInt(offset.x)), (short)(cell.y + Mathf.RoundToInt(offset.y)));
-    }
-}
-
-/// <summary>
 /// Singleton that keeps track of which cells are occupied or not, with a bi-dimensional matrix .
 /// </summary>
 [DefaultExecutionOrder(-10)]

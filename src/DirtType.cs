@@ -1,4 +1,4 @@
 /// <summary>
 /// Sources of dirt.
 /// </summary>
-public enum DirtType {Broom, Alien, Grenade, Roomba, Water}
+public enum DirtType {Broom, Alien, Grenade, Roomba, Water, GooBlue}

@@ -1,6 +1,6 @@
 using System.Collections;
 using Photon.Pun;
-using SimpleStateMachine;
+using static SimpleStateMachine;
 using UnityEngine;
 
 /// <summary>

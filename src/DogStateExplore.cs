@@ -1,5 +1,5 @@
 using System.Collections;
-using SimpleStateMachine;
+using static SimpleStateMachine;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using SimpleStateMachine;
+using static SimpleStateMachine;
 using UnityEngine;
 
 /// <summary>

@@ -53,7 +53,7 @@ public class EnemyAI : MonoBehaviourPun
 
     ShipRoom LastKnownRoom()
     {
-        ShipRoom currentRoom = RoomManager.Instance.GetRoomThatContains(transform.position);
+        currentRoom = RoomManager.Instance.GetRoomThatContains(transform.position);
         if (currentRoom != null) lastRoom = currentRoom;
         return lastRoom;
     }

@@ -156,7 +156,7 @@ public class FloombaStateWaterHorta : StateMachineBehaviour
 					if (Vector3.Distance(floomba.transform.position, floomba.targetHorta.transform.position) < 2)
 					{
 						floomba.transform.forward = floomba.targetHorta.transform.position - floomba.transform.position;
-						bucket.photonView.RPC("ThrowWaterRPC", RpcTarget.All);
+						bucket.photonView.RPC("ThrowWaterRPC", RpcTarget.All, floomba.transform.position, floomba.transform.rotation);
 
 						yield return new WaitForSeconds(0.5f);
 						// Walks back toward the faucet for two seconds before letting go of the

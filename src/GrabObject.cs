@@ -102,7 +102,8 @@ public class GrabObject : MonoBehaviourPun, IPunObservable
     {
         None,
         Closest,
-        Priority
+        Priority,
+        Remote
     }
 
     protected virtual void OnGrab() { }

@@ -390,7 +390,7 @@ public class Module : Constructable, IPunObservable
     /// StoreItem. If the ID resolves to an object with no Character, the call is ignored.
     /// </summary>
     [PunRPC]
-    public void ActivateModule(int playerViewId, PhotonMessageInfo info)
+    public void ActivateModule(int playerViewId, PhotonMessageInfo info = default)
     {
         HideRecipeHUD(true);
 

@@ -1,4 +1,4 @@
-using SimpleStateMachine;
+using static SimpleStateMachine;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;

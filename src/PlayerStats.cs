@@ -401,7 +401,7 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
     /// setPercentage treats fatigue as a percentage of the max; with a max of 200 and fatigue 10 it
     /// adds 20. The integer division makes a max below 100 add nothing.
     /// </summary>
-    public void UpdateFatigue(int fatigue, bool setAbsolute = false, bool setPercentage = false)
+    public void UpdateFatigue(int fatigue, bool setAbsolute = false, bool setPercentage = false, bool ignoreAura = false)
     {
         if (!player) return;
         if (photonView.IsMine && ChallengeManager.Instance.StatUpdate != null &&

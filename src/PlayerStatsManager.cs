@@ -32,7 +32,7 @@ public class PlayerStatsManager : Singleton<PlayerStatsManager>
         }
     }
 
-    public void UpdateTracking(int playerId, StatType trackerType, int value)
+    public void UpdateTracking(int playerId, StatType trackerType, int value = 1)
     {
         if(trackers.ContainsKey(trackerType))
         {

@@ -11,5 +11,7 @@ public enum RoomStyleType {
     Kitchen			= 1 << 1,
     Bedroom			= 1 << 2,
     CargoBay		= 1 << 3,
-    Corridor		= 1 << 4
+    Corridor		= 1 << 4,
+    WorkShop		= 1 << 5,
+    Laboratory		= 1 << 6
 }

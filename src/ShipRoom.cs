@@ -659,16 +659,3 @@ public class ShipRoom : MonoBehaviour
         }
     }
 }
-
-public enum RoomStyleType
-{
-    Feminino,
-    Masculino,
-    Corridor
-}
-public enum RoomStatus
-{
-    Disabled,
-    Safe,
-    Danger
-}

@@ -8,4 +8,7 @@ public enum ShopCategoryType{
     Furniture,
     Decoration,
     Objects,
+    All,
+    FarmItem,
+    Lights,
 }

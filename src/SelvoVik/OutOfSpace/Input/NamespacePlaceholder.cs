@@ -1,0 +1,7 @@
+namespace SelvoVik.OutOfSpace.Input
+{
+    // Imported by the game's files; a namespace exists only with a type in it.
+    internal static class NamespacePlaceholder
+    {
+    }
+}

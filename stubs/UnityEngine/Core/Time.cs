@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.Time (engine core): advanced by EngineLoop.Step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static float timeScaleValue = 1f;
+
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup { get { return unscaledTime; } }
+        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+
+        static float levelLoadTime;
+
+        public static float timeScale
+        {
+            get { return timeScaleValue; }
+            set { timeScaleValue = value < 0f ? 0f : value; }
+        }
+
+        internal static void Advance(float dt)
+        {
+            frameCount++;
+            unscaledDeltaTime = dt;
+            unscaledTime += dt;
+            deltaTime = dt * timeScaleValue;
+            time += deltaTime;
+        }
+
+        internal static void LevelLoaded()
+        {
+            levelLoadTime = time;
+        }
+
+        internal static void ResetTime()
+        {
+            time = 0f;
+            deltaTime = 0f;
+            unscaledTime = 0f;
+            unscaledDeltaTime = 0f;
+            frameCount = 0;
+            levelLoadTime = 0f;
+            timeScaleValue = 1f;
+            fixedDeltaTime = 0.02f;
+        }
+    }
+}

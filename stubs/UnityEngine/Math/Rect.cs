@@ -1,0 +1,86 @@
+// Stand-in for UnityEngine.Rect: 2D rectangle from its corner and size; not the real engine.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public Rect(Vector2 position, Vector2 size)
+        {
+            x = position.x;
+            y = position.y;
+            width = size.x;
+            height = size.y;
+        }
+
+        public Vector2 position
+        {
+            get { return new Vector2(x, y); }
+            set { x = value.x; y = value.y; }
+        }
+
+        public Vector2 size
+        {
+            get { return new Vector2(width, height); }
+            set { width = value.x; height = value.y; }
+        }
+
+        public Vector2 center
+        {
+            get { return new Vector2(x + width / 2f, y + height / 2f); }
+            set { x = value.x - width / 2f; y = value.y - height / 2f; }
+        }
+
+        public float xMin { get { return Math.Min(x, x + width); } }
+        public float xMax { get { return Math.Max(x, x + width); } }
+        public float yMin { get { return Math.Min(y, y + height); } }
+        public float yMax { get { return Math.Max(y, y + height); } }
+
+        public Vector2 min { get { return new Vector2(xMin, yMin); } }
+        public Vector2 max { get { return new Vector2(xMax, yMax); } }
+
+        // Min edges inclusive, max edges exclusive, as in Unity.
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            return Contains(new Vector2(point.x, point.y));
+        }
+
+        public bool Overlaps(Rect other)
+        {
+            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+        }
+
+        public static bool operator ==(Rect lhs, Rect rhs) { return lhs.Equals(rhs); }
+        public static bool operator !=(Rect lhs, Rect rhs) { return !lhs.Equals(rhs); }
+
+        public override bool Equals(object other) { return other is Rect r && Equals(r); }
+        public bool Equals(Rect other) { return x == other.x && y == other.y && width == other.width && height == other.height; }
+        public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
+
+        public override string ToString()
+        {
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "(x:" + x.ToString("F2", c) + ", y:" + y.ToString("F2", c) + ", width:" + width.ToString("F2", c) + ", height:" + height.ToString("F2", c) + ")";
+        }
+    }
+}
