@@ -759,7 +759,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             }
         }
 
-        var b_TMP = button.GetComponentInChildren<TextMeshProUGUI>();
+        var b_TMP = button.GetComponentInChildren<TextMeshProUGUI>(true);
         var b_Button = button.GetComponent<Button>();
         switch (state)
         {
@@ -780,7 +780,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
                 break;
         }
 
-        challengeBalloon.GetComponentInChildren<TextMeshProUGUI>().color = activeTextColor;
+        challengeBalloon.GetComponentInChildren<TextMeshProUGUI>(true).color = activeTextColor;
 
         if (selectButton)
         {

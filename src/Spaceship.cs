@@ -1025,6 +1025,8 @@ public class Spaceship : MonoBehaviourPun
     [PunRPC]
     void InstantiateVentilationShafts()
     {
+        loadingStage++;
+
         // Only the master spawns shafts. The placement is networked, so other clients get them
         // through Photon.
         if (!PhotonNetwork.IsMasterClient)

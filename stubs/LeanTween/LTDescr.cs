@@ -398,18 +398,87 @@ public class LTDescr
         return this;
     }
 
-    public LTDescr setEaseInSine() { ease = Ease.InSine; return this; }
-    public LTDescr setEaseOutSine() { ease = Ease.OutSine; return this; }
-    public LTDescr setEaseInOutSine() { ease = Ease.InOutSine; return this; }
-    public LTDescr setEaseInOutQuad() { ease = Ease.InOutQuad; return this; }
-    public LTDescr setEaseInCubic() { ease = Ease.InCubic; return this; }
-    public LTDescr setEaseInOutCubic() { ease = Ease.InOutCubic; return this; }
-    public LTDescr setEaseInOutQuint() { ease = Ease.InOutQuint; return this; }
-    public LTDescr setEaseInExpo() { ease = Ease.InExpo; return this; }
-    public LTDescr setEaseOutExpo() { ease = Ease.OutExpo; return this; }
-    public LTDescr setEaseOutBack() { ease = Ease.OutBack; return this; }
-    public LTDescr setEaseOutBounce() { ease = Ease.OutBounce; return this; }
-    public LTDescr setEaseOutElastic() { ease = Ease.OutElastic; return this; }
-    public LTDescr setEasePunch() { ease = Ease.Punch; return this; }
-    public LTDescr setEaseShake() { ease = Ease.Shake; return this; }
+    public LTDescr setEaseInSine()
+    {
+        ease = Ease.InSine;
+        return this;
+    }
+
+    public LTDescr setEaseOutSine()
+    {
+        ease = Ease.OutSine;
+        return this;
+    }
+
+    public LTDescr setEaseInOutSine()
+    {
+        ease = Ease.InOutSine;
+        return this;
+    }
+
+    public LTDescr setEaseInOutQuad()
+    {
+        ease = Ease.InOutQuad;
+        return this;
+    }
+
+    public LTDescr setEaseInCubic()
+    {
+        ease = Ease.InCubic;
+        return this;
+    }
+
+    public LTDescr setEaseInOutCubic()
+    {
+        ease = Ease.InOutCubic;
+        return this;
+    }
+
+    public LTDescr setEaseInOutQuint()
+    {
+        ease = Ease.InOutQuint;
+        return this;
+    }
+
+    public LTDescr setEaseInExpo()
+    {
+        ease = Ease.InExpo;
+        return this;
+    }
+
+    public LTDescr setEaseOutExpo()
+    {
+        ease = Ease.OutExpo;
+        return this;
+    }
+
+    public LTDescr setEaseOutBack()
+    {
+        ease = Ease.OutBack;
+        return this;
+    }
+
+    public LTDescr setEaseOutBounce()
+    {
+        ease = Ease.OutBounce;
+        return this;
+    }
+
+    public LTDescr setEaseOutElastic()
+    {
+        ease = Ease.OutElastic;
+        return this;
+    }
+
+    public LTDescr setEasePunch()
+    {
+        ease = Ease.Punch;
+        return this;
+    }
+
+    public LTDescr setEaseShake()
+    {
+        ease = Ease.Shake;
+        return this;
+    }
 }

@@ -43,11 +43,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string folder = Normalize(path);

@@ -33,29 +33,4 @@ namespace UnityEngine
             }
         }
     }
-
-    public abstract class StateMachineBehaviour : ScriptableObject
-    {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-    }
-
-    public class TextAsset : Object
-    {
-        readonly string content;
-
-        public TextAsset() : this(string.Empty)
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            content = text ?? string.Empty;
-        }
-
-        public string text { get { return content; } }
-
-        public override string ToString() { return content; }
-    }
 }

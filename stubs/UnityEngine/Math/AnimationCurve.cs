@@ -28,27 +28,6 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return m_Keys.Count; } }
-
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        // Returns the new key's index, or -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++)
-            {
-                if (m_Keys[i].time == key.time) return -1;
-            }
-            m_Keys.Add(key);
-            SortKeys();
-            return m_Keys.IndexOf(key);
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;

@@ -26,11 +26,6 @@ namespace UnityEngine
             set { m_Direction = value.normalized; }
         }
 
-        public Vector3 GetPoint(float distance)
-        {
-            return m_Origin + m_Direction * distance;
-        }
-
         public override string ToString()
         {
             return "Origin: " + m_Origin + ", Dir: " + m_Direction;

@@ -20,56 +20,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            x = position.x;
-            y = position.y;
-            width = size.x;
-            height = size.y;
-        }
-
-        public Vector2 position
-        {
-            get { return new Vector2(x, y); }
-            set { x = value.x; y = value.y; }
-        }
-
-        public Vector2 size
-        {
-            get { return new Vector2(width, height); }
-            set { width = value.x; height = value.y; }
-        }
-
-        public Vector2 center
-        {
-            get { return new Vector2(x + width / 2f, y + height / 2f); }
-            set { x = value.x - width / 2f; y = value.y - height / 2f; }
-        }
-
-        public float xMin { get { return Math.Min(x, x + width); } }
-        public float xMax { get { return Math.Max(x, x + width); } }
-        public float yMin { get { return Math.Min(y, y + height); } }
-        public float yMax { get { return Math.Max(y, y + height); } }
-
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
-
-        // Min edges inclusive, max edges exclusive, as in Unity.
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         public static bool operator ==(Rect lhs, Rect rhs) { return lhs.Equals(rhs); }
         public static bool operator !=(Rect lhs, Rect rhs) { return !lhs.Equals(rhs); }
 
