@@ -43,8 +43,9 @@ namespace Host
 
             var spawn = Make<SpawnManager>("SpawnManager", null);
             Set(spawn, "alienPrefab", Resources.Load<GameObject>("Enemy_AlienCockroach"));
-            // One alien of the room transforms every interval (seconds).
-            spawn.transformOneAlienInterval = 30;
+            // Seconds between two roaches evolving into flyers after the first ten minutes (the
+            // example value of SpawnManager's comment); each ten-minute slot takes 30 s off.
+            spawn.transformOneAlienInterval = 120;
 
             var paint = Make<PhotonView>("PaintDirtManager", null).gameObject.AddComponent<PaintDirtManager>();
             paint.photonView = paint.GetComponent<PhotonView>();
@@ -80,13 +81,22 @@ namespace Host
         static void BuildCamera()
         {
             var cameras = Make<CameraManager>("CameraManager", null);
+            // The backdrop behind the ship: sky, planet, atmosphere and debris, coloured at random.
             var background = Child("Background", cameras.transform);
             background.SetActive(false);
+            background.AddComponent<MeshRenderer>();
+            var backdrop = background.AddComponent<BackgroundColorManager>();
+            backdrop.planetGO = Make<MeshRenderer>("Planet", background.transform).gameObject;
+            backdrop.planetAtmosphereGO = Make<MeshRenderer>("Atmosphere", background.transform).gameObject;
+            backdrop.particles = new[] { Make<ParticleSystem>("Debris1", background.transform), Make<ParticleSystem>("Debris2", background.transform) };
+            backdrop.cloudParticle = Make<ParticleSystem>("Clouds", background.transform);
             cameras.background = background;
 
             var camera = Make<Camera>("Main Camera", cameras.transform);
             camera.gameObject.tag = "MainCamera";
             camera.gameObject.AddComponent<CameraShaker>();
+            var scanner = camera.gameObject.AddComponent<ScannerEffectSystem>();
+            scanner.EffectMaterial = Resources.Load<Material>("Materials/ScannerEffect");
             camera.transform.position = new Vector3(0f, 30f, -20f);
             camera.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
             cameras.camera = camera;
@@ -166,7 +176,7 @@ namespace Host
                 ship.styles.Add(Style(type));
         }
 
-        // One style per room type: the shared tile and wall pieces, a material each, and the drops.
+        // One style per room type: the shared tile and wall pieces, two material variants each, and the drops.
         static RoomStyle Style(RoomStyleType type)
         {
             var style = new RoomStyle
@@ -177,8 +187,8 @@ namespace Host
                 prefabWallOuterCorner = Resources.Load<GameObject>("Ship/WallOuterCorner"),
                 prefabWallMiddle = Resources.Load<GameObject>("Ship/WallMiddle"),
                 prefabWallMiddle2 = Resources.Load<GameObject>("Ship/WallMiddle2"),
-                floorMaterials = new List<Material> { Resources.Load<Material>("Materials/Floor_" + type) },
-                wallMaterials = new List<Material> { Resources.Load<Material>("Materials/Wall_" + type) },
+                floorMaterials = new List<Material> { Resources.Load<Material>("Materials/Floor_" + type + "_A"), Resources.Load<Material>("Materials/Floor_" + type + "_B") },
+                wallMaterials = new List<Material> { Resources.Load<Material>("Materials/Wall_" + type + "_A"), Resources.Load<Material>("Materials/Wall_" + type + "_B") },
                 preexistingObjects = new List<GameObject>(),
             };
             if (type == RoomStyleType.Kitchen)
@@ -208,8 +218,8 @@ namespace Host
             infoUI.prefabUIItem = Resources.Load<InfoUIItem>("UI/InfoUIItem");
             infoUI.timeToClose = 6f;
 
-            EndScreen(Make<GameOverUI>("GameOverUI", root), "UI-GameOver-Title");
-            EndScreen(Make<VictoryUI>("VictoryUI", root), "UI-Victory-Title");
+            EndScreen(Make<GameOverUI>("GameOverUI", root), "Game Over");
+            EndScreen(Make<VictoryUI>("VictoryUI", root), "Victory!");
 
             var achievementsUI = Make<AchievementsUpdateUI>("AchievementsUpdateUI", root);
             achievementsUI.uiItemPrefab = Resources.Load<GameObject>("UI/AchievementUIItem");
@@ -246,11 +256,17 @@ namespace Host
             return ui;
         }
 
-        static void EndScreen(GameOverUI screen, string titleKey)
+        /// <summary>The click wiring of the UI/BugReportCanvas prefab: Send, Cancel and Close.</summary>
+        public static void WireBugReport(BugReportUI report)
         {
-            var title = Label("Title", screen.transform);
-            title.gameObject.AddComponent<LocalizedText>().key = titleKey;
-            Set(screen, "titleText", title);
+            report.sendButton.onClick.AddListener(report.OnSend);
+            report.cancelButton.onClick.AddListener(report.OnCancel);
+            report.closeButton.onClick.AddListener(report.Close);
+        }
+
+        static void EndScreen(GameOverUI screen, string title)
+        {
+            Set(screen, "titleText", Label("Title", screen.transform, title));
             Set(screen, "continueText", Label("Continue", screen.transform, "Press any button to continue"));
             Set(screen, "background", Make<Image>("Background", screen.transform));
         }
@@ -298,8 +314,10 @@ namespace Host
             var t = pause.transform;
             var resume = MakeButton("Resume", t, pause.Resume);
             pause.restartBtn = MakeButton("Restart", t, pause.RestartLevel).gameObject;
-            MakeButton("Settings", t, pause.OpenSettings);
+            // The canvases PauseUI opens get their click wiring right after (prefab JSON holds no listeners).
+            MakeButton("Settings", t, pause.OpenSettings).onClick.AddListener(() => WireSettings(UnityEngine.Object.FindObjectOfType<SettingsUI>().gameObject));
             pause.bugReportButton = MakeButton("BugReport", t, pause.OpenBugReport);
+            pause.bugReportButton.onClick.AddListener(() => WireBugReport(UnityEngine.Object.FindObjectOfType<BugReportUI>()));
             MakeButton("ExitToMainMenu", t, pause.ExitToMainMenu);
             MakeButton("ExitGame", t, pause.ExitApplication);
             pause.defaultButton = resume;

@@ -275,6 +275,9 @@ namespace Host
             community.updateNext = Label("UpdateNext", community.patchNotesUI.transform);
             community.versionText = Label("Version", t);
             community.liveStatusText = Label("LiveStatus", t);
+            // No address outside this machine: news and stream status point at a local port (nothing answers by default).
+            community.updatesUrl = "http://127.0.0.1:9/";
+            community.streamStatusUrl = "http://127.0.0.1:9/stream";
             TextButton("PatchNotes", t, community.OpenPatchNotes);
             TextButton("LiveStreaming", t, community.OpenLiveStreaming);
             TextButton("Discord", t, community.OpenDiscordServer);

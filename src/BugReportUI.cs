@@ -31,6 +31,7 @@ public class BugReportUI : MonoBehaviour
 	public TextMeshProUGUI errorLabel;
 
 	public Image screenshotImage;
+	public string reportUrl = "http://bugreports.example/bugreport-oos.php";
 
 	private BuildVersion buildVersion;
 	private string initialTextBug;
@@ -166,7 +167,7 @@ public class BugReportUI : MonoBehaviour
 		// A copy of the uploaded screenshot is also kept on disk, overwritten by each report.
 		System.IO.File.WriteAllBytes(Application.persistentDataPath + "/Last-BugReport-Sent.png", Singleton<LoopManager>.Instance.screenshot.EncodeToPNG());
 
-		WWW w = new WWW("http://bugreports.example/bugreport-oos.php", form);
+		WWW w = new WWW(reportUrl, form);
 		// Polls once per frame to update the percentage shown until the request finishes.
 		while (!w.isDone)
 		{

@@ -16,6 +16,8 @@ public class CommunityUI : MonoBehaviour {
     public TextMeshProUGUI versionText;
     public TextMeshProUGUI liveStatusText;
     private bool isStreamLive = false;
+    public string streamStatusUrl = "https://api.twitch.tv/kraken/streams/examplestudio?client_id=YOUR_TWITCH_CLIENT_ID";
+    public string updatesUrl = "http://updates.example/oos/";
 
     private void OnEnable()
     {
@@ -26,14 +28,14 @@ public class CommunityUI : MonoBehaviour {
         StartCoroutine(CheckStreamStatus());
 
         // Update 
-        StartCoroutine(LoadUpdateText(updateTitle, "http://updates.example/oos/update_title.txt"));
-        StartCoroutine(LoadUpdateText(updateText, "http://updates.example/oos/update_text.txt"));
-        StartCoroutine(LoadUpdateText(updateNext, "http://updates.example/oos/update_next.txt"));
+        StartCoroutine(LoadUpdateText(updateTitle, updatesUrl + "update_title.txt"));
+        StartCoroutine(LoadUpdateText(updateText, updatesUrl + "update_text.txt"));
+        StartCoroutine(LoadUpdateText(updateNext, updatesUrl + "update_next.txt"));
     }
 
     IEnumerator CheckStreamStatus()
     {
-        WWW www = new WWW("https://api.twitch.tv/kraken/streams/examplestudio?client_id=YOUR_TWITCH_CLIENT_ID");
+        WWW www = new WWW(streamStatusUrl);
         while (!www.isDone) yield return 1;
 
         var N = SimpleJSON.JSON.Parse(www.text);
