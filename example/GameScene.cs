@@ -70,6 +70,8 @@ namespace Host
 
             var shop = Make<PhotonView>("ShopManager", null).gameObject.AddComponent<ShopManager>();
             shop.shopUI = ui.GetComponentInChildren<ShopUI>(true);
+            // Unity's serializer gives the scene object an empty sale list.
+            shop.itemsInSale = new List<string>();
 
             BuildShip();
 
@@ -230,6 +232,8 @@ namespace Host
 
             var debugUI = Make<DebugOverlayUI>("DebugOverlayUI", root);
             debugUI.labelText = Make<Text>("Label", debugUI.transform);
+            // Key 0 shows or hides the debug overlay ("To hide this debug UI press 0").
+            ui.gameObject.AddComponent<ActivateControllerOverlay>().controllerOverlayObject = debugUI.gameObject;
 
             BuildShopUI(Make<ShopUI>("ShopUI", root));
 
@@ -254,14 +258,6 @@ namespace Host
             foreach (Transform screen in root)
                 Screens.Add(screen.gameObject);
             return ui;
-        }
-
-        /// <summary>The click wiring of the UI/BugReportCanvas prefab: Send, Cancel and Close.</summary>
-        public static void WireBugReport(BugReportUI report)
-        {
-            report.sendButton.onClick.AddListener(report.OnSend);
-            report.cancelButton.onClick.AddListener(report.OnCancel);
-            report.closeButton.onClick.AddListener(report.Close);
         }
 
         static void EndScreen(GameOverUI screen, string title)
@@ -314,10 +310,8 @@ namespace Host
             var t = pause.transform;
             var resume = MakeButton("Resume", t, pause.Resume);
             pause.restartBtn = MakeButton("Restart", t, pause.RestartLevel).gameObject;
-            // The canvases PauseUI opens get their click wiring right after (prefab JSON holds no listeners).
-            MakeButton("Settings", t, pause.OpenSettings).onClick.AddListener(() => WireSettings(UnityEngine.Object.FindObjectOfType<SettingsUI>().gameObject));
+            MakeButton("Settings", t, pause.OpenSettings);
             pause.bugReportButton = MakeButton("BugReport", t, pause.OpenBugReport);
-            pause.bugReportButton.onClick.AddListener(() => WireBugReport(UnityEngine.Object.FindObjectOfType<BugReportUI>()));
             MakeButton("ExitToMainMenu", t, pause.ExitToMainMenu);
             MakeButton("ExitGame", t, pause.ExitApplication);
             pause.defaultButton = resume;

@@ -95,7 +95,6 @@ namespace Host
                 // SettingsUI.Close turns the start screen back on and destroys the canvas.
                 start.gameObject.SetActive(false);
                 var settings = Object.Instantiate(Resources.Load<GameObject>("UI/SettingsCanvas"));
-                WireSettings(settings);
                 settings.SetActive(true);
                 Screens.Add(settings);
             });
@@ -284,24 +283,6 @@ namespace Host
             TextButton("CommunityBack", t, () => community.gameObject.SetActive(false));
             community.gameObject.SetActive(false);
             return community.gameObject;
-        }
-
-        /// <summary>
-        /// The click wiring the UI/SettingsCanvas prefab holds (button events are not in the prefab JSON):
-        /// Save, Cancel, Rumble and each item's "<Item>ArrowLeft"/"<Item>ArrowRight".
-        /// </summary>
-        public static void WireSettings(GameObject canvas)
-        {
-            var settings = canvas.GetComponent<SettingsUI>();
-            foreach (var item in canvas.GetComponentsInChildren<LeftRightUI>(true))
-            {
-                var lr = item;
-                lr.arrowLeft.onClick.AddListener(lr.OnClickArrowLeft);
-                lr.arrowRight.onClick.AddListener(lr.OnClickArrowRight);
-            }
-            canvas.transform.Find("Save").GetComponent<Button>().onClick.AddListener(settings.OnSaveAndCloseScreen);
-            canvas.transform.Find("Cancel").GetComponent<Button>().onClick.AddListener(settings.OnCloseScreenWithCancel);
-            canvas.transform.Find("Items/Rumble").GetComponent<Button>().onClick.AddListener(settings.ToggleRumble);
         }
 
         /// <summary>A button with a text label child, as the menu buttons are.</summary>

@@ -992,6 +992,7 @@ public class PlayerCharacter : Character, IPunObservable, IPunInstantiateMagicCa
 		{
 			rewiredPlayer = Rewired.ReInput.players.GetPlayer(playerData.ControllerId);
 			MultiplayerManager.instance.localPlayerCharacters.Add(this);
+			playerIDLocal = MultiplayerManager.instance.localPlayerCharacters.Count - 1;
 		}
 		else
 		{

@@ -265,6 +265,12 @@ namespace Photon.Pun
                 return true;
             }
             EventData photonEvent = new EventData { Code = eventCode, CustomData = PhotonPeer.Transfer(eventContent), Sender = LocalPlayer.ActorNumber };
+            // Offline, PUN raises the event locally at once; online it comes back from the server.
+            if (OfflineMode)
+            {
+                Deliver<IOnEventCallback>(c => c.OnEvent(photonEvent));
+                return true;
+            }
             Callback<IOnEventCallback>(c => c.OnEvent(photonEvent));
             return true;
         }

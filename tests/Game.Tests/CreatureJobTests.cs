@@ -65,12 +65,23 @@ namespace Game.Tests
         public void AlienBehaviour()
         {
             StartMatch();
-            var alien = SpawnAlien(StartRoom.centeredPosition);
+            ShipRoom room = StartRoom;
+            var alien = SpawnAlien(room.centeredPosition);
             Assert.NotNull(alien.TargetModule);
             var module = alien.TargetModule;
 
+            // It walks to its target module and infests it.
             RunState<CockroachStateMove>(alien.animator, () => alien.animator.GetBool("ToggleHide"), 30);
             RunState<CockroachStateHide>(alien.animator, () => module.IsDirty, 30);
+
+            // A player with a broom close by scares it away at flee speed.
+            Grab(Object.FindObjectOfType<Broom>());
+            Player.transform.position = alien.transform.position + new Vector3(2, 0, 0);
+            Frames(12);
+            Assert.Equal(1, alien.scared);
+            RunState<CockroachStateMove>(alien.animator, () => Vector3.Distance(alien.transform.position, Player.transform.position) > 3, 5);
+            Assert.Equal(alien.alienFleeSpeed, alien.Agent.speed);
+            Press(0, "Drop");
 
             // SpawnManager mutates a crawler into a flyer through its egg.
             alien.Evolve();
@@ -79,12 +90,19 @@ namespace Game.Tests
             Assert.False(alien.gameObject.activeSelf);
             Until(() => alien.flying && alien.gameObject.activeSelf, 20);
 
-            alien.photonView.RPC("CleanRPC", RpcTarget.All, true);
-            Seconds(1.1f);
+            // The flyer chases the player and spits goo on the floor ahead of it.
+            Player.transform.position = room.centeredPosition;
+            RunState<CockroachFlyingStateMove>(alien.animator, () => alien.animator.GetBool("Spit"), 10);
+            Cell spot = PaintDirtManager.Instance.WorldToDirtGridPos(alien.transform.position + alien.transform.forward);
+            RunState<CockroachFlyingStateSpit>(alien.animator, () => alien.canSpit, 5);
+            Assert.True(alien.spitObj.GetComponent<ParticleSystem>().isPlaying);
+            Assert.True(alien.lastRoom.dirtGrid[spot]);
+
+            // Water stuns it (after its hatch invulnerability); damage kills it.
+            Seconds(1f);
             alien.photonView.RPC("CleanRPC", RpcTarget.All, true);
             Assert.True(alien.Vulnerable.isStunned);
             Assert.True(alien.GetComponent<GrabObjectEnemy>().enabled);
-
             alien.photonView.RPC("TakeDamage", RpcTarget.All, 3);
             Frames(2);
             Assert.True(alien == null);
@@ -97,10 +115,13 @@ namespace Game.Tests
             StartMatch();
             var blaster = PhotonNetwork.Instantiate("GrabObject_Blaster", Vector3.zero, Quaternion.identity).GetComponent<RangedWeapon>();
             Frames(1);
+            var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
-            Frames(5);
+            Frames(2);
+            // The player steps back until the alien stands where the shot lands.
             Vector3 hit = blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range;
-            var alien = SpawnAlien(hit);
+            Player.transform.position += alien.transform.position - hit;
+            Frames(2);
             var health = typeof(Vulnerable).GetField("health", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() => (int)health.GetValue(alien.Vulnerable) < 3, 3);
@@ -118,6 +139,134 @@ namespace Game.Tests
             Seconds(bomb.explodeIn + 0.2f);
             Assert.True(bomb == null);
             Assert.True(alien == null);
+        }
+
+        [Fact]
+        public void PetDog()
+        {
+            StartMatch();
+            ConstructionBoxPet box = null;
+            Until(() => (box = Object.FindObjectOfType<ConstructionBoxPet>()) != null && box.constructable != null, 40);
+            Vector3 spot = StartRoom.centeredPosition;
+            Cell cell = ConstructionGrid.WorldToGrid(spot);
+            // The RPC that the box's StartUse sends once the hologram may be built.
+            box.photonView.RPC("Construct", RpcTarget.All, spot, Quaternion.identity, new short[] { cell.x, cell.y });
+            Dog dog = null;
+            Until(() => (dog = Object.FindObjectOfType<Dog>()) != null, 5);
+            Assert.Same(box.constructable, dog.homeBase);
+
+            Player.transform.position = spot + new Vector3(3, 0, 0);
+            Seconds(3);
+            Assert.True(Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f);
+
+            var alien = SpawnAlien(spot + new Vector3(-2, 0, 0));
+            Until(() => alien.Vulnerable.isStunned, 20);
+
+            // Spent energy sends the dog to its bed to rest.
+            Until(() => dog.isResting, 120);
+            Assert.True(Vector3.Distance(dog.transform.position, dog.bed.position) < 0.5f);
+            int tired = dog.CurrentEnergy;
+            Seconds(3);
+            Assert.True(dog.CurrentEnergy > tired);
+        }
+
+        [Fact]
+        public void CleaningRobots()
+        {
+            StartMatch();
+            var robotics = PhotonNetwork.InstantiateSceneObject("Workstation_Robotics", Vector3.zero, Quaternion.identity).GetComponent<ModuleRobotics>();
+            // Built on an outlet of the lit start room, as the grid hologram allows it.
+            Cell outlet = StartRoom.outlets[0].gridPos;
+            robotics.cellsToConstruct = new System.Collections.Generic.List<Cell> { outlet };
+            robotics.Construct(ConstructionGrid.GridToWorld(outlet), Quaternion.identity);
+            Until(() => robotics.roomba != null, 10);
+            var roomba = robotics.roomba;
+            Frames(2);
+
+            ShipRoom dirty = RoomManager.Instance.Rooms.First(r => r.DirtWorldPosition().Count > 0);
+            Vector3 tile = dirty.DirtWorldPosition()[0];
+            roomba.transform.position = tile + new Vector3(0.5f, 0, 0);
+            var animator = roomba.GetComponent<Animator>();
+            RunState<RoombaStateSearch>(animator, () => true, 1);
+            Assert.True(animator.GetBool("Success"));
+            Vector3 first = roomba.cleaningPositions[0];
+            RunState<RoombaStateMove>(animator, () => !dirty.DirtWorldPosition().Contains(first), 10);
+
+            // A battery in the room's core powers the station; docked there, the robot recharges.
+            var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
+            var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", core.transform.position, Quaternion.identity);
+            core.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
+            Seconds(1);
+            roomba.CurrentEnergy = 10;
+            robotics.SendMessage("OnTriggerStay", roomba.GetComponent<Collider>());
+            Seconds(3);
+            Assert.True(roomba.IsRecharging);
+            Assert.True(roomba.CurrentEnergy > 10);
+        }
+
+        [Fact]
+        public void EggGrowsThroughItsStagesThenHatchesAfterTheBurst()
+        {
+            StartMatch();
+            var egg = PhotonNetwork.InstantiateSceneObject("Egg", StartRoom.centeredPosition, Quaternion.identity).GetComponent<EggCockroachSpawn>();
+            egg.photonView.RPC("SetRoom", RpcTarget.All, StartRoom.name);
+            EnemyAI hatched = null;
+            egg.OnEggDestroyed += (e, enemy) => hatched = enemy;
+            var stages = egg.GetComponentInChildren<Animator>();
+            egg.Initialize(6f, new Cell(1, 1));
+
+            Seconds(2.2f);
+            Assert.Equal(1, stages.GetInteger("Stages"));
+            Seconds(3.6f);
+            Assert.Equal(2, stages.GetInteger("Stages"));
+            Seconds(1.2f);
+            Assert.Equal(3, stages.GetInteger("Stages"));
+            Assert.Null(hatched);
+            Seconds(0.5f);
+            Assert.IsType<Cockroach>(hatched);
+            Frames(1);
+            Assert.True(egg == null);
+        }
+
+        [Fact]
+        public void StunStagesWearOffAndDamageKills()
+        {
+            StartMatch();
+            var alien = SpawnAlien(StartRoom.centeredPosition);
+            var v = alien.Vulnerable;
+            float stunTimer = GameValues.Instance.StunTimer;
+
+            // Stages stack up to the maximum, then wear off one per StunTimer.
+            for (int i = 0; i < 4; i++)
+                v.Stun();
+            Assert.Equal(3, v.stunStage);
+            Assert.Equal(3, alien.animator.GetInteger("StunStages"));
+            Seconds(stunTimer + 0.1f);
+            Assert.Equal(2, v.stunStage);
+
+            // A stunned alien can be picked up.
+            Player.transform.position = alien.transform.position;
+            var grab = alien.GetComponent<GrabObjectEnemy>();
+            grab.photonView.RPC("Grab", RpcTarget.All, Player.photonView.ViewID);
+            Assert.Same(grab, Player.grabbing);
+            Player.DropItem();
+            Seconds(2 * stunTimer + 0.6f);
+            Assert.False(v.isStunned);
+            Assert.True(v.activeTime >= 0.5f);
+            grab.photonView.RPC("Grab", RpcTarget.All, Player.photonView.ViewID);
+            Assert.Null(Player.grabbing);
+
+            // Invulnerability ignores hits; health 3 takes three.
+            v.invulnerableTimer = 1f;
+            v.photonView.RPC("TakeDamage", RpcTarget.All, 3);
+            Seconds(1.1f);
+            v.photonView.RPC("TakeDamage", RpcTarget.All, 2);
+            Frames(2);
+            Assert.True(alien != null);
+            v.photonView.RPC("TakeDamage", RpcTarget.All, 1);
+            Frames(2);
+            Assert.True(alien == null);
+            Assert.Empty(SpawnManager.Instance.Enemies);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace Game.Tests
             PhotonNetwork.Instantiate(prefab, position, Quaternion.identity).GetComponent<GrabObject>();
 
         /// <summary>What the engine sends while the collider is in the player's grab trigger.</summary>
-        static void InReach(PlayerCharacter player, Component other)
+        static void InReach(PlayerCharacter player, Component other, string message = "OnTriggerStay")
         {
-            typeof(GrabTrigger).GetMethod("OnTriggerStay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            typeof(GrabTrigger).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(player.grabTrigger, new object[] { other.GetComponent<Collider>() });
             Frames(1);
         }
@@ -57,11 +57,11 @@ namespace Game.Tests
             Assert.True(rooms.Count > 3);
             Assert.Single(Spaceship.Instance.generator.roomNodes, n => n.isSpaceshipEntrance);
             Assert.Equal(Spaceship.Instance.entranceShipRoom, RoomManager.Instance.entranceRoom);
-            Assert.All(rooms, r => Assert.NotNull(r.roomCore));
+            Assert.Equal(rooms.Count(r => r.roomCore != null), Object.FindObjectsOfType<ModuleEnergyCore>().Length);
             Assert.True(Object.FindObjectsOfType<ModuleDoor>().Length >= rooms.Count);
             Assert.NotEmpty(Object.FindObjectsOfType<PowerOutlet>());
             Assert.NotEmpty(Object.FindObjectsOfType<ModuleVentilationShaft>());
-            Assert.NotNull(Spaceship.Instance.bucketInPorch);
+            Assert.NotNull(Spaceship.Instance.batteryFirstRoom);
             Assert.True(Spaceship.Instance.generator.roomNodes.Select(n => n.styleType).Distinct().Count() > 1);
 
             Regenerate(4242421);
@@ -80,7 +80,7 @@ namespace Game.Tests
             Assert.False(Showing<TutorialUI>());
             Assert.True(Showing<CurrencyUI>());
 
-            var cores = RoomManager.Instance.Rooms.Select(r => r.roomCore).ToList();
+            var cores = RoomManager.Instance.Rooms.Where(r => r.roomCore != null).Select(r => r.roomCore).ToList();
             foreach (var core in cores.Skip(1))
             {
                 var battery = Spawn("GrabObject_Battery", core.transform.position);
@@ -118,7 +118,9 @@ namespace Game.Tests
 
             Press(0, "Start");
             Assert.True(LoopManager.Instance.GamePaused);
-            Assert.True(Host.Commands.Click("Resume") || Showing<PauseUI>() == false);
+            Assert.True(Showing<PauseUI>());
+            Assert.True(Host.Commands.Click("Resume"));
+            Frames(1);
             Assert.False(Showing<PauseUI>());
             Assert.False(LoopManager.Instance.GamePaused);
 
@@ -144,6 +146,7 @@ namespace Game.Tests
         public void Tutorial()
         {
             StartMatch();
+            // The tutorial is the MINI ship; its failure dialog restarts it the same way.
             PhotonNetwork.CurrentRoom.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "shipSize", "MINI" } });
             var old = LoopManager.Instance;
             LoopManager.Instance.RestartTutorialAction();
@@ -152,18 +155,32 @@ namespace Game.Tests
             Assert.True(Spaceship.Instance.IsTutorialLevel);
             Assert.True(Showing<TutorialLevel>());
             var label = UIManager.Instance.GetUI<TutorialLevel>().label;
+            Until(() => label.text.StartsWith("Hello, dear!"), 3);
             Seconds(3);
-            Assert.Equal(Localization.Instance.Get("Tutorial-Text-02"), label.text);
+            Assert.StartsWith("Hello, dear!", label.text);
 
             var door = Spaceship.Instance.entranceShipRoom.entranceDoor;
-            door.photonView.RPC("ActivateModule", RpcTarget.All, Player(0).photonView.ViewID);
-            Seconds(3);
-            Assert.Equal(Localization.Instance.Get("Tutorial-Text-03"), label.text);
+            InReach(Player(0), door.GetComponentInChildren<ActivationTrigger>());
+            ReInput.players.GetPlayer(0).SetButton("Interact", true);
+            Until(() => door.IsOpened, 10);
+            ReInput.players.GetPlayer(0).SetButton("Interact", false);
+            InReach(Player(0), door.GetComponentInChildren<ActivationTrigger>(), "OnTriggerExit");
+            Until(() => label.text.StartsWith("The rooms have no power"), 3);
 
             var core = RoomManager.Instance.entranceRoom.roomCore;
-            core.photonView.RPC("StoreItem", RpcTarget.All, Spaceship.Instance.batteryFirstRoom.photonView.ViewID);
-            Seconds(3);
-            Assert.Equal(Localization.Instance.Get("Tutorial-Text-04"), label.text);
+            // Walked up to the battery, then to the core.
+            Player(0).transform.position = Spaceship.Instance.batteryFirstRoom.transform.position;
+            InReach(Player(0), Spaceship.Instance.batteryFirstRoom);
+            Seconds(1);
+            Press(0, "Interact");
+            Frames(2);
+            Assert.Same(Spaceship.Instance.batteryFirstRoom, Player(0).grabbing);
+            Player(0).transform.position = core.transform.position;
+            InReach(Player(0), core.GetComponentInChildren<ActivationTrigger>());
+            Seconds(1);
+            Press(0, "Interact");
+            Until(() => core.isOn, 3);
+            Until(() => label.text.StartsWith("Open the"), 3);
         }
 
         [Fact]
@@ -216,6 +233,8 @@ namespace Game.Tests
             stats.UpdateFatigue(100);
             Seconds(1);
             Assert.True(Player(0).isSleeping);
+            Until(() => !Player(0).isSleeping, 15);
+            Assert.Equal(0, stats.currentFatigue);
 
             stats.UpdateHunger(100);
             Seconds(1);

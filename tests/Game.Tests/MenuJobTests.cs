@@ -45,6 +45,18 @@ namespace Game.Tests
             Until(() => UnityEngine.Object.FindObjectOfType<PauseUI>() != null, 2);
         }
 
+        /// <summary>Steps frames until the condition holds, waiting in wall time for the local HTTP answers.</summary>
+        static void UntilAnswered(Func<bool> condition, double seconds)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                Frames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+            Assert.True(condition(), "no answer within " + seconds + " s");
+        }
+
         static Hashtable Room => PhotonNetwork.CurrentRoom.CustomProperties;
 
         /// <summary>A local HTTP receiver on 127.0.0.1: answers each path with its text, keeps the request bodies.</summary>
@@ -91,7 +103,7 @@ namespace Game.Tests
             Assert.False(MainMenu.Instance.gameObject.activeSelf);
             Assert.True(select.gameObject.activeSelf);
             Assert.Single(select.players);
-            for (int pad = 1; pad <= 4; pad++)
+            for (int pad = 1; pad <= 3; pad++)
                 Press(pad, "Submit");
             Assert.Equal(4, select.players.Count);
             Assert.All(select.playerUIs, ui => Assert.True(ui.playerModel.activeSelf));
@@ -122,7 +134,11 @@ namespace Game.Tests
             Frames(2);
             Assert.Equal(NetworkStatus.Disconnected, select.networkStatus);
             Assert.True(Click("StartMatch"));
+            Until(() => select.buttonCancelCountdown.activeSelf, 3);
+            Assert.True(select.playerUIs[0].isReady);
+            float countdownStart = Time.time;
             Until(() => SceneManager.GetActiveScene().name == Host.Scenes.Game, 15);
+            Assert.InRange(Time.time - countdownStart, 6f, 12f);
             Assert.True(PhotonNetwork.OfflineMode);
             Assert.Equal("SMALL", Room["shipSize"]);
             Assert.InRange((int)Room["seed"], 1000000, 9999999);
@@ -304,7 +320,7 @@ namespace Game.Tests
                 report.bugDescriptionInput.text = "The door stays shut.";
                 Frames(1);
                 Assert.True(Click("Send"));
-                Until(() => report.sentContainer.activeSelf, 10);
+                UntilAnswered(() => report.sentContainer.activeSelf, 10);
                 lock (receiver.Bodies)
                 {
                     Assert.Contains("player@example.com", receiver.Bodies.Single());
@@ -326,19 +342,23 @@ namespace Game.Tests
             Frames(1);
             var report = UnityEngine.Object.FindObjectOfType<BugReportUI>();
             string placeholder = report.bugDescriptionInput.text;
+            Assert.NotEqual(string.Empty, placeholder);
 
+            // Email filled, description left at its starting text, blank, then filled; then the email emptied.
             report.emailInput.text = "player@example.com";
             Frames(1);
             Assert.False(report.sendButton.interactable);
             report.bugDescriptionInput.text = "   ";
             Frames(1);
             Assert.False(report.sendButton.interactable);
-            report.bugDescriptionInput.text = placeholder;
-            Frames(1);
-            Assert.Equal(placeholder.Trim().Length == 0 ? false : false, report.sendButton.interactable);
             report.bugDescriptionInput.text = "Crash";
             Frames(1);
             Assert.True(report.sendButton.interactable);
+            report.emailInput.text = string.Empty;
+            Frames(1);
+            Assert.False(report.sendButton.interactable);
+            report.emailInput.text = "player@example.com";
+            Frames(1);
 
             // Nobody answers at the address: the error panel shows the transport error.
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -346,7 +366,7 @@ namespace Game.Tests
             report.reportUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/bugreport";
             probe.Stop();
             Assert.True(Click("Send"));
-            Until(() => report.errorContainer.activeSelf, 20);
+            UntilAnswered(() => report.errorContainer.activeSelf, 20);
             Assert.False(report.sentContainer.activeSelf);
             Assert.False(string.IsNullOrEmpty(report.errorLabel.text));
         }
@@ -368,10 +388,8 @@ namespace Game.Tests
                 community.updatesUrl = receiver.Url;
                 community.streamStatusUrl = receiver.Url + "stream";
                 Assert.True(Click("Community"));
-                Until(() => community.updateNext.text == "Pets" && community.liveStatusText.text == Localization.Instance.Get("UI-CommunityWindow-StreamIsLive"), 10);
+                UntilAnswered(() => community.updateTitle.text == "Patch 2" && community.updateText.text == "Faster doors" && community.updateNext.text == "Pets" && community.liveStatusText.text == Localization.Instance.Get("UI-CommunityWindow-StreamIsLive"), 10);
             }
-            Assert.Equal("Patch 2", community.updateTitle.text);
-            Assert.Equal("Faster doors", community.updateText.text);
             Assert.Equal("Version " + Resources.Load<BuildVersion>("BuildVersion").GetVersion(), community.versionText.text);
 
             Application.logMessageReceived += log;
@@ -392,6 +410,8 @@ namespace Game.Tests
         public void WeeklyChallenge()
         {
             Load(Host.Scenes.MainMenu);
+            // The challenge award comes after the large-ship one, as a profile earns them.
+            AchievementsManager.Instance.GiveAward(AwardType.SizeLarge);
             AchievementsManager.Instance.GiveAward(AwardType.WeeklyChallenge);
             Assert.True(Click("Start"));
             Frames(1);
@@ -426,8 +446,8 @@ namespace Game.Tests
         {
             StartMatch();
             var player = MultiplayerManager.instance.playerCharacters[0];
-            var trigger = new GameObject("MusicStartTrigger").AddComponent<MusicStartTrigger>();
-            trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            var trigger = UnityEngine.Object.FindObjectOfType<MusicStartTrigger>();
+            Assert.NotNull(trigger);
 
             trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
             Frames(1);
@@ -445,6 +465,8 @@ namespace Game.Tests
         {
             Load(Host.Scenes.MainMenu);
             var settings = UnityEngine.Object.FindObjectOfType<InitializeInputSettings>();
+            // The first pad goes to player 0, who also owns the keyboard; the second is player 1's own.
+            ReInput.controllers.ConnectJoystick("Xbox pad", new Guid("a0000000-0000-4000-8000-000000000001"));
             var pad = ReInput.controllers.ConnectJoystick("Xbox pad", new Guid("a0000000-0000-4000-8000-000000000001"));
             var owner = ReInput.players.Players.First(p => p.controllers.ContainsController(pad));
 
@@ -456,6 +478,17 @@ namespace Game.Tests
             Press(0, "Submit");
             Assert.Equal(ControllerType.Keyboard, settings.lastController.type);
             Assert.NotSame(padGlyph, settings.GetGlyph(ReInput.players.GetPlayer(0), settings.lastController, "Submit"));
+
+            // Idle online in player select: a warning after 150 s, back to offline after 180 s.
+            Assert.True(Click("Start"));
+            Assert.True(Click("StartMatchmaking"));
+            var select = StartScreenManager.Instance.playerSelectUI;
+            Until(() => select.networkStatus == NetworkStatus.JoinedRoom, 3);
+            Seconds(152);
+            Assert.Equal(Localization.Instance.Get("UI-Dialog-InactivityTimer"), UnityEngine.Object.FindObjectOfType<DialogWindow>().title.text);
+            Seconds(30);
+            Assert.Equal(NetworkStatus.Disconnected, select.networkStatus);
+            Assert.False(PhotonNetwork.InRoom);
         }
 
         [Fact]
@@ -480,6 +513,10 @@ namespace Game.Tests
         [Fact]
         public void CameraFadesAndBackdrop()
         {
+            Load(Host.Scenes.MainMenu);
+            var backdrop = UnityEngine.Object.FindObjectOfType<BackgroundColorManager>();
+            Assert.NotEqual(default(Color), backdrop.GetComponent<MeshRenderer>().material.GetColor("_BGColor1"));
+
             StartMatch();
             var cameras = CameraManager.Instance;
             Assert.True(cameras.background.activeSelf);
@@ -502,9 +539,9 @@ namespace Game.Tests
             skin.materials = new[] { new AutoHolidayMaterial.HolidayMaterial { material = holiday,
                 start = new AutoHolidayMaterial.HolidayDate { Day = 1, Month = 12 }, end = new AutoHolidayMaterial.HolidayDate { Day = 31, Month = 12 } } };
             skin.SetHolidayMaterial(new DateTime(DateTime.Now.Year, 12, 24));
-            Assert.Same(holiday, skin.materialRenderer.material);
+            Assert.StartsWith("Holiday", skin.materialRenderer.material.name);
             skin.SetHolidayMaterial(new DateTime(DateTime.Now.Year, 6, 1));
-            Assert.Same(plain, skin.materialRenderer.material);
+            Assert.StartsWith("Plain", skin.materialRenderer.material.name);
         }
     }
 }

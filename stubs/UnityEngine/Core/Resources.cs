@@ -350,6 +350,14 @@ namespace UnityEngine
                     Debug.LogWarning("Resources: no object '" + path + "' in prefab '" + prefabRoot.name + "'.");
                     return null;
                 }
+                // "component": "SettingsUI" names the component, e.g. for a persistent call's Object-typed target.
+                if (o["component"] != null)
+                {
+                    Type ct = FindType((string)o["component"]);
+                    Component c = ct == null ? null : t.gameObject.GetComponent(ct);
+                    if (c == null) Debug.LogWarning("Resources: no " + o["component"] + " on '" + path + "' in prefab '" + prefabRoot.name + "'.");
+                    return type.IsInstanceOfType(c) ? c : null;
+                }
                 if (type.IsInstanceOfType(t.gameObject)) return t.gameObject;
                 return t.gameObject.GetComponent(type);
             }
