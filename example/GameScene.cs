@@ -134,8 +134,8 @@ namespace Host
             generator.maxOverlap = 0.5f;
             generator.maxRoomCells = 36;
             generator.sizeForDebugging = "SMALL";
-            // A fixed tutorial layout (three rooms, two outlets in the entrance) that the tutorial steps fit.
-            generator.tutorialSeed = 1;
+            // A fixed tutorial layout (three rooms) that the tutorial steps fit: its alien spot (114, 0, 110) lies in the third room.
+            generator.tutorialSeed = 13;
 
             var ship = Make<PhotonView>("Spaceship", generator.transform).gameObject.AddComponent<Spaceship>();
             generator.spaceship = ship;

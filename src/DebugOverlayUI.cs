@@ -91,7 +91,7 @@ public class DebugOverlayUI : MonoBehaviour
             {
                 foreach (var player in MultiplayerManager.instance.playerCharacters)
                 {
-                    player.playerStamina.UpdateDirt(0);
+                    player.playerStamina.UpdateDirt(0, true);
                 }
             }
             labelText.text += $"<color=#FFAA88>Clean Player Characters: [1]\n</color>";
@@ -108,7 +108,7 @@ public class DebugOverlayUI : MonoBehaviour
             {
                 foreach (var player in MultiplayerManager.instance.playerCharacters)
                 {
-                    player.playerStamina.UpdateHunger(0);
+                    player.playerStamina.UpdateHunger(0, true);
                 }
             }
             labelText.text += $"<color=#FFAA88>Reset Hunger: [2]\n</color>";
@@ -142,7 +142,7 @@ public class DebugOverlayUI : MonoBehaviour
             {
                 foreach (var player in MultiplayerManager.instance.playerCharacters)
                 {
-                    player.playerStamina.UpdateFatigue(0);
+                    player.playerStamina.UpdateFatigue(0, true);
                 }
             }
             labelText.text += $"<color=#FFAA88>Reset Fatigue: [4]\n</color>";

@@ -244,9 +244,7 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
 
     private void UpdateUIValues()
     {
-        // This is an int divided by HungerMax; if HungerMax is an int the fill only steps between
-        // 0 and 1.
-        hungerUI.fillAmount = currentHunger / GameValues.Instance.HungerMax;
+        hungerUI.fillAmount = (float)currentHunger / GameValues.Instance.HungerMax;
         fatigueUI.fillAmount = currentFatigue / (float)GetMaxFatigue();
     }
 
@@ -305,7 +303,7 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
 
         // The bands below are checked from the top down, so each band's lower bound is only ever
         // reached after the higher ones fail.
-        float currentPercentage = currentHunger / GameValues.Instance.HungerMax;
+        float currentPercentage = (float)currentHunger / GameValues.Instance.HungerMax;
 
         if (currentPercentage >= 1f)
         {
@@ -602,7 +600,7 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
         }
 
         // At 100% dirtiness the player dies on every client.
-        var currentPercentage = currentDirtiness / GameValues.Instance.DirtinessMax;
+        var currentPercentage = (float)currentDirtiness / GameValues.Instance.DirtinessMax;
 
         if (currentPercentage >= 1f)
         {

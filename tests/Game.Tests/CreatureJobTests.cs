@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
 
-        /// <summary>An alien hatched the way an egg makes it, a step in front of the player.</summary>
+        /// <summary>An alien made the way a hatching egg makes it, tracked by SpawnManager.</summary>
         static Cockroach SpawnAlien(Vector3 position)
         {
             var alien = PhotonNetwork.InstantiateSceneObject("Enemy_AlienCockroach", position, Quaternion.identity).GetComponent<Cockroach>();
@@ -43,15 +43,38 @@ namespace Game.Tests
             Assert.Same(item, Player.grabbing);
         }
 
+        /// <summary>The player eats a meal from the hand, so a long wait does not end in hunger.</summary>
+        static void Eat(string food)
+        {
+            var meal = PhotonNetwork.Instantiate(food, Vector3.zero, Quaternion.identity).GetComponent<Fruit>();
+            Frames(1);
+            Grab(meal);
+            Player.rewiredPlayer.SetButton("UseItem", true);
+            Until(() => meal == null, 20);
+            Player.rewiredPlayer.SetButton("UseItem", false);
+        }
+
+        /// <summary>A workstation put together on a grid cell, as its box does when placed.</summary>
+        static T Construct<T>(string workstation, Cell cell) where T : Constructable
+        {
+            var module = PhotonNetwork.InstantiateSceneObject(workstation, Vector3.zero, Quaternion.identity).GetComponent<T>();
+            module.cellsToConstruct = new System.Collections.Generic.List<Cell> { cell };
+            module.Construct(ConstructionGrid.GridToWorld(cell), Quaternion.identity);
+            return module;
+        }
+
         [Fact]
         public void EggWavesRoomEggsAndVentShafts()
         {
+            // A ship whose explored room borders fogged rooms through dirty doors.
+            UnityEngine.Random.InitState(1);
             StartMatch();
             var shaft = Object.FindObjectOfType<ModuleVentilationShaft>();
 
             Until(() => Object.FindObjectOfType<EggCockroachSpawn>() != null, 90);
             Until(() => SpawnManager.Instance.Enemies.Count > 0, 40);
             Assert.IsType<Cockroach>(SpawnManager.Instance.Enemies[0]);
+            Eat("GrabObject_Chicken");
 
             Until(() => shaft.IsDirty, 120);
             Assert.Equal(shaft.gooStages, shaft.currStage);
@@ -122,14 +145,15 @@ namespace Game.Tests
             Vector3 hit = blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range;
             Player.transform.position += alien.transform.position - hit;
             Frames(2);
-            var health = typeof(Vulnerable).GetField("health", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // Three hits of the blaster kill it.
             Player.rewiredPlayer.SetButton("UseItem", true);
-            Until(() => (int)health.GetValue(alien.Vulnerable) < 3, 3);
+            Until(() => alien == null, 5);
             Player.rewiredPlayer.SetButton("UseItem", false);
             Frames(2);
 
+            // The thrown bomb explodes next to another one.
             var bomb = PhotonNetwork.Instantiate("GrabObject_Bomb", Vector3.zero, Quaternion.identity).GetComponent<ThrowWeapon>();
-            Frames(1);
+            alien = SpawnAlien(StartRoom.centeredPosition);
             Press(0, "Drop");
             Grab(bomb);
             Player.rewiredPlayer.SetButton("UseItem", true);
@@ -159,11 +183,12 @@ namespace Game.Tests
             Seconds(3);
             Assert.True(Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f);
 
-            var alien = SpawnAlien(spot + new Vector3(-2, 0, 0));
+            var alien = SpawnAlien(dog.transform.position + new Vector3(1, 0, 0));
             Until(() => alien.Vulnerable.isStunned, 20);
 
             // Spent energy sends the dog to its bed to rest.
-            Until(() => dog.isResting, 120);
+            try { Until(() => dog.isResting, 120); }
+            catch (Exception) { Console.WriteLine("DBG energy=" + dog.CurrentEnergy + " eat=" + dog.isEating + " delay=" + dog.actionDelay + " target=" + dog.target + " pos=" + dog.transform.position + " bed=" + dog.bed.position + " agent=" + dog.navMeshAgent.enabled + " dest=" + dog.navMeshAgent.destination + " stop=" + dog.navMeshAgent.stoppingDistance + " rem=" + dog.navMeshAgent.remainingDistance + " hasPath=" + dog.navMeshAgent.hasPath + " stored=" + dog.homeBase.hasStoredItem + " player=" + Player.transform.position + " out=" + Player.isPassedOut); throw; }
             Assert.True(Vector3.Distance(dog.transform.position, dog.bed.position) < 0.5f);
             int tired = dog.CurrentEnergy;
             Seconds(3);
@@ -174,11 +199,8 @@ namespace Game.Tests
         public void CleaningRobots()
         {
             StartMatch();
-            var robotics = PhotonNetwork.InstantiateSceneObject("Workstation_Robotics", Vector3.zero, Quaternion.identity).GetComponent<ModuleRobotics>();
-            // Built on an outlet of the lit start room, as the grid hologram allows it.
-            Cell outlet = StartRoom.outlets[0].gridPos;
-            robotics.cellsToConstruct = new System.Collections.Generic.List<Cell> { outlet };
-            robotics.Construct(ConstructionGrid.GridToWorld(outlet), Quaternion.identity);
+            // Built on an outlet of the start room, as the grid hologram allows it.
+            var robotics = Construct<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
             Until(() => robotics.roomba != null, 10);
             var roomba = robotics.roomba;
             Frames(2);
@@ -202,6 +224,20 @@ namespace Game.Tests
             Seconds(3);
             Assert.True(roomba.IsRecharging);
             Assert.True(roomba.CurrentEnergy > 10);
+
+            // The Floomba harvests a grown fruit from the horta.
+            var horta = Construct<ModuleHorta>("Workstation_Horta", StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c)
+                && ConstructionGrid.Instance.GetGridState(ModuleTier.Middle, c) != GridState.Occupied));
+            var flobotics = Construct<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);
+            Floomba floomba = null;
+            Until(() => (floomba = Object.FindObjectOfType<Floomba>()) != null, 5);
+            Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
+            var fruit = horta.StoredItem;
+            animator = floomba.GetComponent<Animator>();
+            RunState<FloombaStateSearch>(animator, () => true, 1);
+            Assert.True(animator.GetBool("Harvesting"));
+            RunState<FloombaStateHarvestFruit>(animator, () => floomba.grabbing != null, 20);
+            Assert.Same(fruit, floomba.grabbing);
         }
 
         [Fact]
@@ -267,6 +303,26 @@ namespace Game.Tests
             Frames(2);
             Assert.True(alien == null);
             Assert.Empty(SpawnManager.Instance.Enemies);
+        }
+
+        [Fact]
+        public void RoomEggsStopAtTheRoomCapacityUnlessForced()
+        {
+            StartMatch();
+            var room = RoomManager.Instance.Rooms.OrderByDescending(r => r.DirtWorldPosition().Count).First();
+            int EggsIn() => Object.FindObjectsOfType<EggCockroachSpawn>().Count(e => e.room == room);
+
+            // At the start a room holds InitialMaxAliensPerRoom (1) eggs and aliens.
+            SpawnManager.Instance.StartCoroutine(SpawnManager.Instance.SpawnEgg(room));
+            Seconds(0.5f);
+            Assert.Equal(1, EggsIn());
+            SpawnManager.Instance.StartCoroutine(SpawnManager.Instance.SpawnEgg(room));
+            Seconds(0.5f);
+            Assert.Equal(1, EggsIn());
+            SpawnManager.Instance.StartCoroutine(SpawnManager.Instance.SpawnEgg(room, true));
+            Seconds(0.5f);
+            Assert.Equal(2, EggsIn());
+            Assert.Equal(2, room.eggs.Count);
         }
     }
 }

@@ -16,15 +16,20 @@ namespace Game.Tests
 
         static bool Showing<T>() => UIManager.Instance.IsUIActive<T>();
 
-        /// <summary>Reloads 1_Game through scene Empty as the restart does, with the given seed.</summary>
-        static void Regenerate(int seed)
+        /// <summary>Runs what reloads 1_Game and waits until the next round is on.</summary>
+        static void NextRound(System.Action reload)
         {
             var old = LoopManager.Instance;
-            PhotonNetwork.CurrentRoom.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "seed", seed } });
-            LoopManager.Instance.photonView.RPC("Restart", RpcTarget.All, false);
-            PhotonNetwork.LoadLevel("Empty");
+            reload();
             Until(() => LoopManager.SingletonInScene != null && LoopManager.Instance != old && LoopManager.Instance.matchTime > 0, 120);
         }
+
+        /// <summary>Sets a room property and reloads 1_Game through scene Empty, as the restarts do.</summary>
+        static void Reload(string property, object value) => NextRound(() =>
+        {
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { property, value } });
+            LoopManager.Instance.RestartTutorialAction();
+        });
 
         static string Layout() => string.Join(";", Spaceship.Instance.generator.roomNodes.Select(n =>
             $"{n.rect.x},{n.rect.y},{n.rect.width},{n.rect.height},{n.styleType},{n.isSpaceshipEntrance},{n.doors.Count},{n.outletsPos.Count}"));
@@ -35,8 +40,34 @@ namespace Game.Tests
         /// <summary>What the engine sends while the collider is in the player's grab trigger.</summary>
         static void InReach(PlayerCharacter player, Component other, string message = "OnTriggerStay")
         {
-            typeof(GrabTrigger).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(player.grabTrigger, new object[] { other.GetComponent<Collider>() });
+            player.grabTrigger.SendMessage(message, other.GetComponent<Collider>());
+            Frames(1);
+        }
+
+        /// <summary>Walks up to the module: the engine reports its activation trigger.</summary>
+        static void Reach(int pad, Module module)
+        {
+            Player(pad).transform.position = module.transform.position;
+            InReach(Player(pad), module.GetComponentInChildren<ActivationTrigger>());
+            Seconds(1);
+        }
+
+        /// <summary>Walks up to the item and picks it up.</summary>
+        static void Grab(int pad, GrabObject item)
+        {
+            Player(pad).transform.position = item.transform.position;
+            InReach(Player(pad), item);
+            Press(pad, "Interact");
+            Frames(2);
+            Assert.Same(item, Player(pad).grabbing);
+        }
+
+        /// <summary>A key pressed for one frame.</summary>
+        static void Key(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Frames(1);
+            Input.SetKey(key, false);
             Frames(1);
         }
 
@@ -50,7 +81,7 @@ namespace Game.Tests
         public void GenerateTheSpaceship()
         {
             StartMatch();
-            Regenerate(4242421);
+            Reload("seed", 4242421);
             string layout = Layout();
             var rooms = RoomManager.Instance.Rooms;
 
@@ -64,9 +95,9 @@ namespace Game.Tests
             Assert.NotNull(Spaceship.Instance.batteryFirstRoom);
             Assert.True(Spaceship.Instance.generator.roomNodes.Select(n => n.styleType).Distinct().Count() > 1);
 
-            Regenerate(4242421);
+            Reload("seed", 4242421);
             Assert.Equal(layout, Layout());
-            Regenerate(1234567);
+            Reload("seed", 1234567);
             Assert.NotEqual(layout, Layout());
         }
 
@@ -127,15 +158,11 @@ namespace Game.Tests
             Press(0, "Start");
             Assert.True(Showing<PauseUI>());
             Assert.True(Host.Commands.Click("Restart"));
-            ClickDialog(0);
-            var old = LoopManager.Instance;
-            Until(() => LoopManager.SingletonInScene != null && LoopManager.Instance != old && LoopManager.Instance.matchTime > 0, 120);
+            NextRound(() => ClickDialog(0));
             Assert.NotEqual(seed, Spaceship.Instance.generator.seed);
             Assert.Single(MultiplayerManager.instance.playerCharacters);
 
-            Input.SetKey(KeyCode.Escape, true);
-            Frames(2);
-            Input.SetKey(KeyCode.Escape, false);
+            Key(KeyCode.Escape);
             Assert.True(Host.Commands.Click("ExitToMainMenu"));
             ClickDialog(0);
             Until(() => SceneManager.GetActiveScene().name == Host.Scenes.MainMenu, 5);
@@ -146,11 +173,8 @@ namespace Game.Tests
         public void Tutorial()
         {
             StartMatch();
-            // The tutorial is the MINI ship; its failure dialog restarts it the same way.
-            PhotonNetwork.CurrentRoom.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "shipSize", "MINI" } });
-            var old = LoopManager.Instance;
-            LoopManager.Instance.RestartTutorialAction();
-            Until(() => LoopManager.SingletonInScene != null && LoopManager.Instance != old && LoopManager.Instance.matchTime > 0, 120);
+            // The tutorial is the MINI ship, restarted as its failure dialog does.
+            Reload("shipSize", "MINI");
 
             Assert.True(Spaceship.Instance.IsTutorialLevel);
             Assert.True(Showing<TutorialLevel>());
@@ -160,7 +184,7 @@ namespace Game.Tests
             Assert.StartsWith("Hello, dear!", label.text);
 
             var door = Spaceship.Instance.entranceShipRoom.entranceDoor;
-            InReach(Player(0), door.GetComponentInChildren<ActivationTrigger>());
+            Reach(0, door);
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
             Until(() => door.IsOpened, 10);
             ReInput.players.GetPlayer(0).SetButton("Interact", false);
@@ -168,16 +192,9 @@ namespace Game.Tests
             Until(() => label.text.StartsWith("The rooms have no power"), 3);
 
             var core = RoomManager.Instance.entranceRoom.roomCore;
-            // Walked up to the battery, then to the core.
-            Player(0).transform.position = Spaceship.Instance.batteryFirstRoom.transform.position;
-            InReach(Player(0), Spaceship.Instance.batteryFirstRoom);
             Seconds(1);
-            Press(0, "Interact");
-            Frames(2);
-            Assert.Same(Spaceship.Instance.batteryFirstRoom, Player(0).grabbing);
-            Player(0).transform.position = core.transform.position;
-            InReach(Player(0), core.GetComponentInChildren<ActivationTrigger>());
-            Seconds(1);
+            Grab(0, Spaceship.Instance.batteryFirstRoom);
+            Reach(0, core);
             Press(0, "Interact");
             Until(() => core.isOn, 3);
             Until(() => label.text.StartsWith("Open the"), 3);
@@ -195,12 +212,12 @@ namespace Game.Tests
 
             var broom = Spawn("GrabObject_Broom", Player(0).transform.position);
             var battery = Spawn("GrabObject_Battery", Player(0).transform.position);
-            InReach(Player(0), broom);
+            // The broom comes first by priority, though the battery was in reach first.
             InReach(Player(0), battery);
-            var first = broom.grabPriority <= battery.grabPriority ? (GrabObject)broom : battery;
+            InReach(Player(0), broom);
             Press(0, "Interact");
             Frames(2);
-            Assert.Same(first, Player(0).grabbing);
+            Assert.Same(broom, Player(0).grabbing);
 
             Press(0, "Info");
             Assert.True(Showing<InfoUI>());
@@ -212,13 +229,13 @@ namespace Game.Tests
             InReach(Player(0), Player(1));
             Press(0, "Drop");
             Frames(2);
-            Assert.Same(first, Player(1).grabbing);
+            Assert.Same(broom, Player(1).grabbing);
             Assert.Null(Player(0).grabbing);
 
             Press(1, "Drop");
             Frames(2);
             Assert.Null(Player(1).grabbing);
-            Assert.False(first.isBeingGrabbed);
+            Assert.False(broom.isBeingGrabbed);
         }
 
         [Fact]
@@ -226,9 +243,13 @@ namespace Game.Tests
         {
             StartMatch();
             var stats = Player(0).playerStamina;
+            // Goo an alien leaves under the player in the entrance: one hit of dirt, and the spot is wiped.
+            Player(0).transform.position = ConstructionGrid.GridToWorld(RoomManager.Instance.entranceRoom.floorCells[0]);
+            PaintDirtManager.Instance.photonView.RPC("DirtFloor", RpcTarget.All, DirtType.GooBlue, Player(0).transform.position, 0f);
             Seconds(60);
             Assert.True(stats.currentHunger > 0 && stats.currentFatigue > 0);
             Assert.Equal(0, stats.currentHunger % 2);
+            Assert.Equal(10, stats.currentDirtiness);
 
             stats.UpdateFatigue(100);
             Seconds(1);
@@ -246,12 +267,21 @@ namespace Game.Tests
         {
             StartMatch();
             var stats = Player(0).playerStamina;
+            var flies = Player(0).GetComponentInChildren<GooDirtyManager>().gooFliesParticle;
             float speed = stats.originalMoveSpeed;
 
             stats.UpdateHunger(-20);
             stats.UpdateFatigue(-20);
             stats.UpdateDirt(-20);
             Assert.Equal(0, stats.currentHunger + stats.currentFatigue + stats.currentDirtiness);
+
+            // The hunger meter fills by the fraction; from Critical its balloon stays up.
+            stats.UpdateHunger(50);
+            Frames(1);
+            Assert.Equal(0.5f, Player(0).transform.Find("StatsUI/Hunger/Fill").GetComponent<Image>().fillAmount, 3);
+            stats.UpdateHunger(45);
+            Seconds(3);
+            Assert.Equal(1f, stats.hungerCanvasGroup.alpha);
 
             stats.UpdateFatigue(75);
             Assert.Equal(speed * 0.8f, Player(0).moveSpeed, 3);
@@ -260,10 +290,16 @@ namespace Game.Tests
             stats.UpdateFatigue(-95);
             Assert.Equal(speed, Player(0).moveSpeed, 3);
 
+            // A light stain has no flies; they come from the High stage.
+            stats.UpdateDirt(35, true);
+            Frames(2);
+            Assert.False(flies.isPlaying);
+            stats.UpdateDirt(30);
+            Frames(2);
+            Assert.True(flies.isPlaying);
+
             stats.UpdateHunger(500);
             Assert.Equal(100, stats.currentHunger);
-            stats.UpdateDirt(50, true);
-            Assert.Equal(50, stats.currentDirtiness);
             Assert.False(Player(0).dead);
         }
 
@@ -271,12 +307,30 @@ namespace Game.Tests
         public void DieAndBeRevived()
         {
             StartMatch(1);
+            // A recycler built from a delivered box, as the shop sends it.
+            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_Common", Player(1).transform.position, Quaternion.identity).GetComponent<ConstructionBox>();
+            box.photonView.RPC("SetPrefabName", RpcTarget.All, "Workstation_Recycler");
+            Frames(2);
+            var recycler = (ModuleRecycler)box.constructable;
+            var cell = RoomManager.Instance.entranceRoom.floorCells.Last();
+            box.photonView.RPC("Construct", RpcTarget.All, ConstructionGrid.GridToWorld(cell), Quaternion.identity, new short[] { cell.x, cell.y });
+            Until(() => !recycler.isConstructing, 30);
+
             Player(0).playerStamina.UpdateDirt(100);
             Seconds(1);
             Assert.True(Player(0).dead);
             Assert.False(Player(0).gameObject.activeSelf);
             var body = Object.FindObjectOfType<PlayerDeadObject>();
             Assert.NotNull(body);
+
+            Grab(1, body);
+            Reach(1, recycler);
+            Press(1, "Interact");
+            Until(() => !Player(0).dead, 60);
+            Assert.True(Player(0).gameObject.activeSelf);
+            Assert.Equal(10, Player(0).playerStamina.currentDirtiness);
+            Frames(2);
+            Assert.True(body == null);
         }
 
         [Fact]
@@ -284,11 +338,7 @@ namespace Game.Tests
         {
             StartMatch(1);
             for (int i = 0; i < 2; i++)
-            {
-                var item = Spawn("GrabObject_Battery", Player(i).transform.position);
-                InReach(Player(i), item);
-                Press(i, "Interact");
-            }
+                Grab(i, Spawn("GrabObject_Battery", Player(i).transform.position));
             Player(1).playerStamina.UpdateDirt(100);
             Seconds(1);
 
@@ -304,23 +354,26 @@ namespace Game.Tests
         {
             StartMatch();
             var overlay = UIManager.Instance.GetUI<DebugOverlayUI>();
-            Input.SetKey(KeyCode.Alpha0, true);
-            Frames(1);
-            Input.SetKey(KeyCode.Alpha0, false);
-            Frames(1);
+            Assert.False(overlay.gameObject.activeInHierarchy);
+            Key(KeyCode.Alpha0);
             Assert.True(overlay.gameObject.activeInHierarchy);
             Assert.Contains("Level Seed: " + Spaceship.Instance.generator.seed, overlay.labelText.text);
+            Assert.Contains("Room Count: " + RoomManager.Instance.RoomCount, overlay.labelText.text);
 
             int credits = LoopManager.Instance.Credits;
-            Input.SetKey(KeyCode.Alpha6, true);
-            Frames(1);
-            Input.SetKey(KeyCode.Alpha6, false);
+            Key(KeyCode.Alpha6);
             Assert.Equal(credits + 100, LoopManager.Instance.Credits);
 
-            Input.SetKey(KeyCode.F4, true);
-            Frames(1);
-            Input.SetKey(KeyCode.F4, false);
-            Frames(1);
+            var stats = Player(0).playerStamina;
+            Key(KeyCode.Alpha3);
+            Assert.Equal(50, stats.currentHunger);
+            Key(KeyCode.Alpha2);
+            Assert.Equal(0, stats.currentHunger);
+            stats.UpdateDirt(40);
+            Key(KeyCode.Alpha1);
+            Assert.Equal(0, stats.currentDirtiness);
+
+            Key(KeyCode.F4);
             Assert.True(Showing<VictoryUI>());
         }
 
@@ -353,7 +406,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EasyModeValues()
+        public void GameValuesInEasyMode()
         {
             PlayerPrefs.SetInt("accessibilityMode", 1);
             StartMatch(1);

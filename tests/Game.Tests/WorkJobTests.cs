@@ -1,9 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
 using Rewired;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
@@ -11,9 +11,6 @@ namespace Game.Tests
     /// <summary>Jobs of the ship's work: cleaning, shopping, building, power, workstations, food and rest.</summary>
     public class WorkJobTests : MatchHarness
     {
-        readonly ITestOutputHelper o;
-        public WorkJobTests(ITestOutputHelper o) { this.o = o; }
-
         static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
 
         static ShipRoom Entrance => Object.FindObjectsOfType<ShipRoom>().First(r => r.isSpaceshipEntrance);
@@ -23,7 +20,7 @@ namespace Game.Tests
         {
             item.transform.position = Player.transform.position + Player.transform.forward;
             Player.grabTrigger.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
-            Frames(1);
+            Seconds(0.2f);
             Press(0, "Interact");
             Assert.Same(item, Player.grabbing);
         }
@@ -36,6 +33,93 @@ namespace Game.Tests
             Seconds(0.5f);
         }
 
+        /// <summary>A free, clean floor cell of the room for the given tier.</summary>
+        static Cell FreeCell(ShipRoom room, ModuleTier tier, GridState state = GridState.Empty)
+        {
+            return room.floorCells.First(c => ConstructionGrid.Instance.GetGridState(tier, c) == state
+                && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c)));
+        }
+
+        /// <summary>
+        /// A workstation on free cells of the entrance: one needing an outlet is built from its box by
+        /// the player, the others are placed as the ship generator places one.
+        /// </summary>
+        static T Build<T>(string workstation) where T : Constructable
+        {
+            var room = Entrance;
+            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
+            bool medium = prefab.constructionSize == ModuleSize.Medium;
+            var grid = ConstructionGrid.Instance;
+            var cell = room.floorCells.First(c => grid.GetGridState(prefab.constructionTier, c) != GridState.Occupied
+                && prefab.needPowerOutlet == room.outletsCells.Contains(c) && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c))
+                && (!medium || grid.GetGridState(ModuleTier.Middle, c + new Cell(1, 0)) == GridState.Empty));
+            T module;
+            if (prefab.needPowerOutlet)
+            {
+                var box = Box(workstation, Player.transform.position);
+                Grab(box);
+                Aim(cell);
+                module = (T)box.constructable;
+                Press(0, "UseItem");
+            }
+            else
+            {
+                var cells = medium ? new List<Cell> { cell, cell + new Cell(1, 0) } : new List<Cell> { cell };
+                var position = (ConstructionGrid.GridToWorld(cells[0]) + ConstructionGrid.GridToWorld(cells[cells.Count - 1])) / 2;
+                module = PhotonNetwork.Instantiate(workstation, position, Quaternion.identity).GetComponent<T>();
+                module.cellsToConstruct = cells;
+                module.Construct(module.transform.position, module.transform.rotation);
+            }
+            Assert.True(module.isConstructing);
+            Until(() => !module.isConstructing, 30);
+            return module;
+        }
+
+        /// <summary>A construction box as the shop delivers it.</summary>
+        static ConstructionBox Box(string workstation, Vector3 position)
+        {
+            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
+            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_" + prefab.boxType, position, Quaternion.identity).GetComponent<ConstructionBox>();
+            box.ObjectId = prefab.ObjectId;
+            box.photonView.RPC("SetPrefabName", RpcTarget.All, workstation);
+            Frames(2);
+            return box;
+        }
+
+        /// <summary>Holds the box with the preview one step ahead on the cell.</summary>
+        static void Aim(Cell cell)
+        {
+            var side = new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) }
+                .FirstOrDefault(d => Entrance.floorCells.Contains(cell + new Cell((short)-d.x, (short)-d.y)));
+            var forward = side.Equals(default(Cell)) ? Vector3.forward : new Vector3(side.x, 0, side.y);
+            Player.transform.rotation = Quaternion.LookRotation(forward);
+            Player.transform.position = ConstructionGrid.GridToWorld(cell) - forward * 1.2f;
+            Seconds(0.5f);
+        }
+
+        /// <summary>The player carries the entrance's battery into its core.</summary>
+        static void PowerEntrance()
+        {
+            Seconds(2);
+            Grab(Object.FindObjectOfType<Battery>());
+            Reach(Entrance.roomCore);
+            Press(0, "Interact");
+            Frames(2);
+            Assert.True(Entrance.roomCore.isOn);
+        }
+
+        /// <summary>Waits for the horta's next fruit and picks it up.</summary>
+        static Fruit Harvest(ModuleHorta horta)
+        {
+            Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
+            var fruit = (Fruit)horta.StoredItem;
+            Reach(horta);
+            Press(0, "Interact");
+            Assert.Same(fruit, Player.grabbing);
+            Assert.True(horta.IsProcessing);
+            return fruit;
+        }
+
         [Fact]
         public void CleanDirtWithTheBroom()
         {
@@ -44,9 +128,8 @@ namespace Game.Tests
             Grab(Object.FindObjectOfType<Broom>());
             // Alien stains as a sleeping room gets them, enough for a trash bag.
             room.RandomizeDirt(3);
-            Frames(2);
-            int dirty = room.DirtPositions().Count;
-            o.WriteLine("dirty " + dirty);
+            Seconds(0.6f);
+            Assert.True(room.IsDirty);
 
             var dummy = Player.charAnimator.gameObject;
             for (int sweep = 0; sweep < 200 && room.DirtPositions().Count > 0; sweep++)
@@ -61,7 +144,7 @@ namespace Game.Tests
             Assert.False(room.IsDirty);
             Assert.True(room.floorParent.GetComponent<MeshRenderer>().material.GetFloat("_ShineProgress") > 0);
         }
-    
+
         [Fact]
         public void FillAndThrowABucket()
         {
@@ -90,7 +173,7 @@ namespace Game.Tests
             Assert.Same(bucket, faucet.StoredItem);
             Assert.True(bucket.IsFull);
         }
-    
+
         [Fact]
         public void QuarantineWithTheSpray()
         {
@@ -112,7 +195,7 @@ namespace Game.Tests
             Assert.True(spray == null);
             Assert.Null(Player.grabbing);
         }
-    
+
         [Fact]
         public void ShopPurchaseAndDelivery()
         {
@@ -125,11 +208,9 @@ namespace Game.Tests
             var purchase = ShopManager.Instance.shopPurchases.Last();
             Assert.Equal("Object-Broom", purchase.itemID);
             Assert.Equal(credits - purchase.pricePaid, LoopManager.Instance.Credits);
-            o.WriteLine(purchase.prefab.name + " " + purchase.pricePaid + " " + purchase.time);
 
             Seconds(purchase.time + 3);
             var delivered = Object.FindObjectsOfType<Broom>().Except(before).Single();
-            o.WriteLine(delivered.name);
             Assert.True(Vector3.Distance(delivered.transform.position, ShopManager.Instance.deliveryTransform.position) < 2);
         }
 
@@ -144,32 +225,6 @@ namespace Game.Tests
             Assert.Equal(5, LoopManager.Instance.Credits);
             Assert.Equal(purchases, ShopManager.Instance.shopPurchases.Count);
         }
-    
-        /// <summary>A free, clean floor cell of the room for the given tier.</summary>
-        static Cell FreeCell(ShipRoom room, ModuleTier tier, GridState state = GridState.Empty)
-        {
-            return room.floorCells.First(c => ConstructionGrid.Instance.GetGridState(tier, c) == state
-                && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c)));
-        }
-
-        /// <summary>A construction box as the shop delivers it.</summary>
-        static ConstructionBox Box(string workstation, Vector3 position)
-        {
-            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
-            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_" + prefab.boxType, position, Quaternion.identity).GetComponent<ConstructionBox>();
-            box.ObjectId = prefab.ObjectId;
-            box.photonView.RPC("SetPrefabName", RpcTarget.All, workstation);
-            Frames(2);
-            return box;
-        }
-
-        /// <summary>Holds the box with the preview one step ahead on the cell.</summary>
-        static void Aim(ConstructionBox box, Cell cell)
-        {
-            Player.transform.rotation = Quaternion.identity;
-            Player.transform.position = ConstructionGrid.GridToWorld(cell) - Vector3.forward * 1.2f;
-            Seconds(0.5f);
-        }
 
         [Fact]
         public void BuildAndDeconstructAModule()
@@ -179,7 +234,7 @@ namespace Game.Tests
             var cell = FreeCell(room, ModuleTier.Middle);
             var box = Box("Workstation_Bike", Player.transform.position);
             Grab(box);
-            Aim(box, cell);
+            Aim(cell);
             var bike = (ModuleBike)box.constructable;
             Assert.True(bike.gameObject.activeSelf);
             Assert.True(Object.FindObjectOfType<GridHUD>().canBuild);
@@ -188,7 +243,6 @@ namespace Game.Tests
             Assert.True(bike.isConstructing);
             Until(() => !bike.isConstructing, 30);
             Seconds(3);
-            Assert.False(bike.isConstructing);
             Assert.True(box == null);
             Assert.Equal(GridState.Occupied, ConstructionGrid.Instance.GetGridState(ModuleTier.Middle, cell));
             Assert.Contains(bike, room.constructablesInRoom);
@@ -214,18 +268,18 @@ namespace Game.Tests
             var outlet = FreeCell(room, ModuleTier.Middle, GridState.Outlet);
 
             // A lamp needs an outlet: refused on a plain floor cell, allowed on an outlet.
-            Aim(lamp, empty);
+            Aim(empty);
             Assert.False(hud.canBuild);
             Press(0, "UseItem");
             Assert.False(lamp.constructable.isConstructing);
-            Aim(lamp, outlet);
+            Aim(outlet);
             Assert.True(hud.canBuild);
             Assert.Same(room.GetOutlet(outlet), lamp.constructable.powerOutlet);
 
             // An occupied cell (the room's core) and a cell outside every room are refused.
-            Aim(lamp, ConstructionGrid.WorldToGrid(room.roomCore.transform.position));
+            Aim(ConstructionGrid.WorldToGrid(room.roomCore.transform.position));
             Assert.False(hud.canBuild);
-            Aim(lamp, ConstructionGrid.WorldToGrid(ShopManager.Instance.deliveryTransform.position));
+            Aim(ConstructionGrid.WorldToGrid(ShopManager.Instance.deliveryTransform.position));
             Assert.False(hud.canBuild);
         }
 
@@ -259,28 +313,174 @@ namespace Game.Tests
         public void DoorsRoomSleepAndFog()
         {
             StartMatch();
-            var door = Entrance.spaceshipDoors.First(d => !d.IsDirty && d.ConnectedRooms.Length == 2);
+            var door = Entrance.spaceshipDoors.First(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.All(r => r.roomCore != null));
             var room = door.ConnectedRooms.Single(r => r != Entrance);
             Until(() => room.fogofWar.fogofWarActive, 5);
             Until(() => room.inactive, GameValues.Instance.RoomDeactivateTime + 5);
 
+            // Washing the goo and eggs off the door wakes the room.
+            foreach (var egg in door.eggs)
+                egg.photonView.RPC("CleanRPC", RpcTarget.All, true);
+            door.photonView.RPC("CleanRPC", RpcTarget.All, true, true);
+            Assert.False(room.inactive);
+
+            // The player faces the door from the entrance side.
+            var side = Mathf.Sign(door.transform.InverseTransformPoint(room.centeredPosition).x);
+            Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
             Reach(door);
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
             Seconds(1);
             ReInput.players.GetPlayer(0).SetButton("Interact", false);
             Assert.True(door.IsOpened);
-            Until(() => !room.fogofWar.fogofWarActive && !room.inactive, 2);
+            Until(() => !room.fogofWar.fogofWarActive, 2);
 
+            // The door closes on its own; with nobody inside, the fog comes back.
             Until(() => !door.IsOpened, 30);
             Until(() => room.fogofWar.fogofWarActive, 5);
         }
 
         [Fact]
-        public void Dbg()
+        public void EarnCreditsRecyclerAndBike()
         {
             StartMatch();
-            foreach (var d in Object.FindObjectsOfType<ModuleDoor>())
-                o.WriteLine(d.name + " dirty " + d.IsDirty + " rooms " + string.Join(",", d.ConnectedRooms.Select(r => r.name)) + " entr " + Entrance.name);
+            var recycler = Build<ModuleRecycler>("Workstation_Recycler");
+            int credits = LoopManager.Instance.Credits;
+            Grab(PhotonNetwork.InstantiateSceneObject("GrabObject_Trash", Player.transform.position, Quaternion.identity).GetComponent<GrabObject>());
+            Reach(recycler);
+            Press(0, "Interact");
+            Assert.True(recycler.IsProcessing);
+            Seconds(4);
+            Assert.Equal(credits + 10, LoopManager.Instance.Credits);
+
+            var bike = Build<ModuleBike>("Workstation_Bike");
+            Reach(bike);
+            Press(0, "Interact");
+            Assert.Same(Player, bike.WhoIsUsing);
+            Until(() => LoopManager.Instance.Credits == credits + 10 + 2 * (int)GameValues.Instance.BikeCreditsTick, 3 * GameValues.Instance.BikeTickRate);
+        }
+
+        [Fact]
+        public void TVSales()
+        {
+            StartMatch();
+            var tv = Build<ModuleTV>("Workstation_TV");
+            Assert.Empty(ShopManager.Instance.itemsInSale);
+            PowerEntrance();
+            Frames(2);
+            Assert.True(tv.isPowered);
+            var sale = Assert.Single(ShopManager.Instance.itemsInSale);
+
+            // The shop lists the item at the discounted price.
+            Press(0, "Shop");
+            SelvoVik.OutOfSpace.UI.ItemButton button = null;
+            for (int i = 0; i < 100 && button == null; i++)
+            {
+                button = Object.FindObjectsOfType<SelvoVik.OutOfSpace.UI.ItemButton>().FirstOrDefault(b => b.ItemData != null && b.ItemData.ItemID == sale);
+                if (button == null)
+                    Press(0, i % 20 == 19 ? "CategoryRight" : "NavigateRight");
+            }
+            Assert.NotNull(button);
+            Assert.Equal(Mathf.RoundToInt(button.ItemData.Cost * (float)GameValues.Instance.TVDiscount), button.Cost);
+            Assert.True(button.Cost < button.ItemData.Cost);
+        }
+
+        [Fact]
+        public void WorkstationRecipes()
+        {
+            StartMatch();
+            PowerEntrance();
+            var heater = Build<ModuleHeater>("Workstation_Heater");
+            var fruit = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Grab(fruit);
+            Reach(heater);
+            Press(0, "Interact");
+            Assert.Same(fruit, heater.StoredItem);
+            Assert.True(heater.IsProcessing);
+            Seconds(9);
+            Assert.Null(Object.FindObjectsOfType<Fruit>().FirstOrDefault(f => f.name.StartsWith("GrabObject_Salad")));
+            Seconds(2);
+            Assert.True(fruit == null);
+            Assert.NotNull(Object.FindObjectsOfType<Fruit>().FirstOrDefault(f => f.name.StartsWith("GrabObject_Salad")));
+        }
+
+        [Fact]
+        public void GrowCookBlendStoreAndEatFood()
+        {
+            StartMatch();
+            var floorFruit = Object.FindObjectOfType<Fruit>();
+            PowerEntrance();
+            var fridge = Build<ModuleRefrigerator>("Workstation_Refrigerator");
+            var horta = Build<ModuleHorta>("Workstation_Horta");
+
+            // Eating a grown fruit lowers hunger.
+            var fruit = Harvest(horta);
+            Player.playerStamina.UpdateHunger(50);
+            int hunger = Player.playerStamina.currentHunger;
+            Seconds(0.5f);
+            Press(0, "UseItem");
+            Seconds(GameValues.Instance.FruitEatTime + 0.5f);
+            Assert.True(fruit == null);
+            // Hunger may also have risen by one stats tick meanwhile.
+            int eaten = hunger - 3 - GameValues.Instance.FruitHungerRecovery;
+            Assert.InRange(Player.playerStamina.currentHunger, eaten, eaten + 2 * (int)GameValues.Instance.HungerIncreasePerCheck);
+
+            // The mixer blends three fruits into a battery.
+            var mixer = Build<ModuleMixer>("Workstation_Mixer");
+            for (int i = 0; i < GameValues.Instance.MixerFruitsNeeded; i++)
+            {
+                Grab(PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>());
+                Reach(mixer);
+                Press(0, "Interact");
+                Assert.Null(Player.grabbing);
+            }
+            Until(() => mixer.StoredItem is Battery, 30);
+
+            // The fridge keeps food fresh while food left on the floor spoils into trash.
+            var kept = Harvest(horta);
+            Reach(fridge);
+            Press(0, "Interact");
+            Assert.Same(fridge, kept.whatIsStoring);
+            Until(() => floorFruit == null, floorFruit.shelfLife);
+            Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
+            Assert.True(kept != null);
+        }
+
+        [Fact]
+        public void RestShowerAndPassiveFurniture()
+        {
+            StartMatch();
+            PowerEntrance();
+            var stats = Player.playerStamina;
+
+            // A couch raises the fatigue cap and rests the player sitting on it.
+            int bonus = LoopManager.Instance.bonusMaxFatigue;
+            var couch = Build<ModuleCouch>("Workstation_Couch");
+            Assert.True(LoopManager.Instance.bonusMaxFatigue > bonus);
+            stats.UpdateFatigue(60);
+            int fatigue = stats.currentFatigue;
+            Reach(couch);
+            Press(0, "Interact");
+            Assert.Same(Player, couch.WhoIsUsing);
+            Seconds(3);
+            Assert.True(stats.currentFatigue < fatigue);
+            Press(0, "Interact");
+            Seconds(1);
+            Assert.Null(couch.WhoIsUsing);
+
+            // The shower washes the dirt off until the player is clean.
+            var cleaner = Build<ModuleCleaner>("Workstation_Cleaner");
+            stats.UpdateDirt(30);
+            Reach(cleaner);
+            Press(0, "Interact");
+            Assert.Same(Player, cleaner.WhoIsUsing);
+            Until(() => stats.currentDirtiness == 0 && !cleaner.IsProcessing, 20);
+
+            // A plant rests everyone in its room.
+            var plant = Build<ModulePlant>("Workstation_Plant");
+            Player.transform.position = plant.transform.position;
+            stats.UpdateFatigue(40);
+            Seconds(1.5f);
+            Assert.NotNull(Player.transform.Find("FX_Passive_RestRegen_Player(Clone)"));
         }
     }
 }
