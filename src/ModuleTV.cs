@@ -199,7 +199,7 @@ public class ModuleTV : Module, IPunObservable
         {
             PlayerStats stats = player.GetComponent<PlayerStats>();
 
-            if (stats.currentHunger / GameValues.Instance.HungerMax >= GameValues.Instance.HungerCritical)
+            if ((float)stats.currentHunger / GameValues.Instance.HungerMax >= GameValues.Instance.HungerCritical)
             {
                 if (tickets == 0)
                     tickets = ticketForCategory[SaleCategoryType.Hunger];

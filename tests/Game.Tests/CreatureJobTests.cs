@@ -10,6 +10,12 @@ namespace Game.Tests
     /// <summary>Jobs of the ship's creatures: eggs, aliens, weapons, the dog and the robots.</summary>
     public class CreatureJobTests : MatchHarness
     {
+        /// <summary>Every test plays the same seeded match, so layouts and the stand-in agent's arrivals repeat.</summary>
+        public CreatureJobTests()
+        {
+            UnityEngine.Random.InitState(1);
+        }
+
         static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
 
         /// <summary>An alien made the way a hatching egg makes it, tracked by SpawnManager.</summary>
@@ -66,8 +72,6 @@ namespace Game.Tests
         [Fact]
         public void EggWavesRoomEggsAndVentShafts()
         {
-            // A ship whose explored room borders fogged rooms through dirty doors.
-            UnityEngine.Random.InitState(1);
             StartMatch();
             var shaft = Object.FindObjectOfType<ModuleVentilationShaft>();
 
@@ -183,12 +187,11 @@ namespace Game.Tests
             Seconds(3);
             Assert.True(Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f);
 
-            var alien = SpawnAlien(dog.transform.position + new Vector3(1, 0, 0));
+            var alien = SpawnAlien(Vector3.MoveTowards(dog.transform.position, spot, 1));
             Until(() => alien.Vulnerable.isStunned, 20);
 
             // Spent energy sends the dog to its bed to rest.
-            try { Until(() => dog.isResting, 120); }
-            catch (Exception) { Console.WriteLine("DBG energy=" + dog.CurrentEnergy + " eat=" + dog.isEating + " delay=" + dog.actionDelay + " target=" + dog.target + " pos=" + dog.transform.position + " bed=" + dog.bed.position + " agent=" + dog.navMeshAgent.enabled + " dest=" + dog.navMeshAgent.destination + " stop=" + dog.navMeshAgent.stoppingDistance + " rem=" + dog.navMeshAgent.remainingDistance + " hasPath=" + dog.navMeshAgent.hasPath + " stored=" + dog.homeBase.hasStoredItem + " player=" + Player.transform.position + " out=" + Player.isPassedOut); throw; }
+            Until(() => dog.isResting, 120);
             Assert.True(Vector3.Distance(dog.transform.position, dog.bed.position) < 0.5f);
             int tired = dog.CurrentEnergy;
             Seconds(3);

@@ -100,6 +100,7 @@ namespace Game.Tests
         /// <summary>The player carries the entrance's battery into its core.</summary>
         static void PowerEntrance()
         {
+            // The core holds its wires dark for the first 2 s of the match.
             Seconds(2);
             Grab(Object.FindObjectOfType<Battery>());
             Reach(Entrance.roomCore);
@@ -289,13 +290,8 @@ namespace Game.Tests
             StartMatch();
             var room = Entrance;
             var core = room.roomCore;
-            Seconds(2);
             Assert.False(core.isOn);
-            Grab(Object.FindObjectOfType<Battery>());
-            Reach(core);
-            Press(0, "Interact");
-            Frames(2);
-            Assert.True(core.isOn);
+            PowerEntrance();
             Assert.Equal(RoomStatus.Safe, room.Status);
             Assert.NotEmpty(room.outlets);
             Assert.All(room.outlets, outlet => Assert.True(outlet.isPowered));
@@ -306,6 +302,7 @@ namespace Game.Tests
             Frames(2);
             Assert.IsType<Battery>(Player.grabbing);
             Assert.False(core.isOn);
+            Assert.Equal(RoomStatus.Disabled, room.Status);
             Assert.All(room.outlets, outlet => Assert.False(outlet.isPowered));
         }
 

@@ -98,7 +98,7 @@ namespace UnityEngine.AI
                 return false;
             m_Destination = target;
             m_HasPath = true;
-            m_RemainingDistance = Vector3.Distance(transform.position, target);
+            m_RemainingDistance = Remaining(Vector3.Distance(transform.position, target));
             NavMeshAgentDriver.Ensure();
             return true;
         }
@@ -127,6 +127,14 @@ namespace UnityEngine.AI
             return false;
         }
 
+        private const float ArriveTolerance = 1e-3f;
+
+        // Float noise must not leave an agent a hair beyond its stopping distance.
+        private float Remaining(float distance)
+        {
+            return distance > m_StoppingDistance && distance - m_StoppingDistance <= ArriveTolerance ? m_StoppingDistance : distance;
+        }
+
         // One frame of movement, called by the driver.
         internal void Step(float deltaTime)
         {
@@ -145,24 +153,31 @@ namespace UnityEngine.AI
             if (m_IsStopped || deltaTime <= 0f)
             {
                 m_Velocity = Vector3.zero;
-                m_RemainingDistance = distance;
+                m_RemainingDistance = Remaining(distance);
                 return;
             }
 
-            float travel = Mathf.Min(m_Speed * deltaTime, Mathf.Max(0f, distance - m_StoppingDistance));
-            if (travel <= 0f || distance <= 1e-4f)
+            // Within the tolerance of its stopping distance the agent has arrived and stands still.
+            float ahead = distance - m_StoppingDistance;
+            float travel = Mathf.Min(m_Speed * deltaTime, ahead);
+            if (ahead <= ArriveTolerance || travel <= 0f)
             {
                 m_Velocity = Vector3.zero;
-                m_RemainingDistance = distance;
-                if (distance <= 1e-4f)
+                m_RemainingDistance = Remaining(distance);
+                if (distance <= ArriveTolerance)
+                {
+                    transform.position = m_Destination;
+                    m_RemainingDistance = 0f;
                     m_HasPath = false;
+                }
                 return;
             }
 
             Vector3 dir = offset / distance;
-            transform.position += dir * travel;
+            // The last step lands on the destination itself, as Unity's agent reaches its path end.
+            transform.position = travel >= distance ? m_Destination : transform.position + dir * travel;
             m_Velocity = dir * (travel / deltaTime);
-            m_RemainingDistance = distance - travel;
+            m_RemainingDistance = Remaining(distance - travel);
 
             Vector3 flat = new Vector3(dir.x, 0f, dir.z);
             if (m_UpdateRotation && flat.sqrMagnitude > 1e-8f)
