@@ -218,6 +218,11 @@ namespace Host
             ui.buttonInviteFriends = TextButton("InviteFriends", t, ui.InviteFriend);
             ui.buttonStartMatch = TextButton("StartMatch", t, ui.StartMatch);
             ui.buttonStartMatch.AddComponent<Image>();
+            // The confirm button's icon, which follows the last used device.
+            var glyph = Make<Image>("StartMatchGlyph", ui.buttonStartMatch.transform).gameObject.AddComponent<ControllerGlyph>();
+            glyph.actionName = "Submit";
+            glyph.controllerToUse = ControllerGlyph.ControllerToUse.LastUsed;
+            glyph.keyboardKeyText = Label("Key", glyph.transform);
             ui.buttonBackToMenu = TextButton("Back", t, ui.BackToMainMenuButton);
             ui.buttonBackToSelection = TextButton("BackToSelection", t, ui.CloseFriendList);
             ui.buttonBackToSelection.SetActive(false);

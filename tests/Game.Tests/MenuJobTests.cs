@@ -470,17 +470,21 @@ namespace Game.Tests
             var pad = ReInput.controllers.ConnectJoystick("Xbox pad", new Guid("a0000000-0000-4000-8000-000000000001"));
             var owner = ReInput.players.Players.First(p => p.controllers.ContainsController(pad));
 
+            Assert.True(Click("Start"));
+            var icon = UnityEngine.Object.FindObjectOfType<ControllerGlyph>();
             Press(owner.id, "Submit");
             Assert.Same(pad, settings.lastController);
-            var padGlyph = settings.GetGlyph(owner, pad, "Submit");
-            Assert.NotNull(padGlyph);
+            var padGlyph = icon.GetComponent<Image>().sprite;
+            Assert.Same(settings.GetGlyph(owner, pad, "Submit"), padGlyph);
+            Assert.StartsWith("XboxOne_", padGlyph.name);
+            Assert.Equal("", icon.keyboardKeyText.text);
 
             Press(0, "Submit");
             Assert.Equal(ControllerType.Keyboard, settings.lastController.type);
-            Assert.NotSame(padGlyph, settings.GetGlyph(ReInput.players.GetPlayer(0), settings.lastController, "Submit"));
+            Assert.NotSame(padGlyph, icon.GetComponent<Image>().sprite);
+            Assert.Equal("Ent", icon.keyboardKeyText.text);
 
             // Idle online in player select: a warning after 150 s, back to offline after 180 s.
-            Assert.True(Click("Start"));
             Assert.True(Click("StartMatchmaking"));
             var select = StartScreenManager.Instance.playerSelectUI;
             Until(() => select.networkStatus == NetworkStatus.JoinedRoom, 3);
@@ -530,18 +534,14 @@ namespace Game.Tests
             Seconds(1.2f);
             Assert.Equal(1f, mask.GetFloat("_Mask"), 3);
 
-            // Holiday skins by date.
-            var holiday = new Material() { name = "Holiday" };
-            var plain = new Material() { name = "Plain" };
-            var skin = new GameObject("Skin").AddComponent<AutoHolidayMaterial>();
-            skin.materialRenderer = skin.gameObject.AddComponent<MeshRenderer>();
-            skin.defaultMaterial = plain;
-            skin.materials = new[] { new AutoHolidayMaterial.HolidayMaterial { material = holiday,
-                start = new AutoHolidayMaterial.HolidayDate { Day = 1, Month = 12 }, end = new AutoHolidayMaterial.HolidayDate { Day = 31, Month = 12 } } };
+            // Holiday skins by date, on the boxes the shop delivers.
+            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_Common", Vector3.zero, Quaternion.identity);
+            Frames(1);
+            var skin = box.GetComponentInChildren<AutoHolidayMaterial>();
             skin.SetHolidayMaterial(new DateTime(DateTime.Now.Year, 12, 24));
-            Assert.StartsWith("Holiday", skin.materialRenderer.material.name);
+            Assert.StartsWith("Box-Christmas", skin.materialRenderer.material.name);
             skin.SetHolidayMaterial(new DateTime(DateTime.Now.Year, 6, 1));
-            Assert.StartsWith("Plain", skin.materialRenderer.material.name);
+            Assert.DoesNotContain("Christmas", skin.materialRenderer.material.name);
         }
     }
 }
