@@ -10,7 +10,7 @@ namespace Game.Tests
     /// <summary>Jobs of the ship's creatures: eggs, aliens, weapons, the dog and the robots.</summary>
     public class CreatureJobTests : MatchHarness
     {
-        /// <summary>Every test plays the same seeded match, so layouts and the stand-in agent's arrivals repeat.</summary>
+        /// <summary>Every test plays the same seeded ship: door eggs need a dirty door next to fog, and the spit spot shifts with the flyer's sway.</summary>
         public CreatureJobTests()
         {
             UnityEngine.Random.InitState(1);
