@@ -16,8 +16,6 @@ namespace Game.Tests
             UnityEngine.Random.InitState(1);
         }
 
-        static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
-
         /// <summary>An alien made the way a hatching egg makes it, tracked by SpawnManager.</summary>
         static Cockroach SpawnAlien(Vector3 position)
         {
@@ -37,16 +35,6 @@ namespace Game.Tests
             state.OnStateEnter(animator, default, 0);
             Until(() => { state.OnStateUpdate(animator, default, 0); return until(); }, seconds);
             state.OnStateExit(animator, default, 0);
-        }
-
-        /// <summary>The engine reports the item in the grab trigger; the pad presses Interact.</summary>
-        static void Grab(GrabObject item)
-        {
-            item.transform.position = Player.transform.position + Player.transform.forward;
-            Player.grabTrigger.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
-            Frames(1);
-            Press(0, "Interact");
-            Assert.Same(item, Player.grabbing);
         }
 
         /// <summary>The player eats a meal from the hand, so a long wait does not end in hunger.</summary>

@@ -1,5 +1,6 @@
 using System;
 using Rewired;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -25,6 +26,27 @@ namespace Game.Tests
             ReInput.players.GetPlayer(player).SetButton(action, true);
             Frames(1);
             ReInput.players.GetPlayer(player).SetButton(action, false);
+            Frames(1);
+        }
+
+        protected static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
+
+        /// <summary>The engine reports the item in the grab trigger; the pad presses Interact.</summary>
+        protected static void Grab(GrabObject item)
+        {
+            item.transform.position = Player.transform.position + Player.transform.forward;
+            Player.grabTrigger.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
+            Seconds(0.2f);
+            Press(0, "Interact");
+            Assert.Same(item, Player.grabbing);
+        }
+
+        /// <summary>A key pressed for one frame.</summary>
+        protected static void Key(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Frames(1);
+            Input.SetKey(key, false);
             Frames(1);
         }
 

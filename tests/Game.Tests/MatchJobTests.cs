@@ -12,7 +12,7 @@ namespace Game.Tests
     /// <summary>Jobs of a running round.</summary>
     public class MatchJobTests : MatchHarness
     {
-        static PlayerCharacter Player(int i) => MultiplayerManager.instance.playerCharacters[i];
+        static new PlayerCharacter Player(int i) => MultiplayerManager.instance.playerCharacters[i];
 
         static bool Showing<T>() => UIManager.Instance.IsUIActive<T>();
 
@@ -60,15 +60,6 @@ namespace Game.Tests
             Press(pad, "Interact");
             Frames(2);
             Assert.Same(item, Player(pad).grabbing);
-        }
-
-        /// <summary>A key pressed for one frame.</summary>
-        static void Key(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Frames(1);
-            Input.SetKey(key, false);
-            Frames(1);
         }
 
         static void ClickDialog(int button)

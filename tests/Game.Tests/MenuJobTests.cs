@@ -23,14 +23,6 @@ namespace Game.Tests
     {
         static bool Click(string name) => Host.Commands.Click(name);
 
-        static void Key(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Frames(1);
-            Input.SetKey(key, false);
-            Frames(1);
-        }
-
         static PlayerSelectUI OpenPlayerSelect()
         {
             Load(Host.Scenes.MainMenu);

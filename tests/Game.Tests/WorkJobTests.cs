@@ -11,19 +11,7 @@ namespace Game.Tests
     /// <summary>Jobs of the ship's work: cleaning, shopping, building, power, workstations, food and rest.</summary>
     public class WorkJobTests : MatchHarness
     {
-        static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
-
         static ShipRoom Entrance => Object.FindObjectsOfType<ShipRoom>().First(r => r.isSpaceshipEntrance);
-
-        /// <summary>The engine reports the item in the grab trigger; the pad presses Interact.</summary>
-        static void Grab(GrabObject item)
-        {
-            item.transform.position = Player.transform.position + Player.transform.forward;
-            Player.grabTrigger.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
-            Seconds(0.2f);
-            Press(0, "Interact");
-            Assert.Same(item, Player.grabbing);
-        }
 
         /// <summary>The engine reports the module's activation trigger in the grab trigger.</summary>
         static void Reach(Constructable module)
