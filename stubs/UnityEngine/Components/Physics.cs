@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine physics queries (Physics, RaycastHit, QueryTriggerInteraction): overlap by distance, casts hit nothing; not the real engine.
+// Stand-in for UnityEngine physics queries (Physics, RaycastHit, QueryTriggerInteraction): overlaps and sphere casts by distance, rays hit nothing; not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -44,6 +44,17 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var result = new List<Collider>();
+            foreach (var collider in Candidates(layerMask, queryTriggerInteraction))
+            {
+                if ((collider.transform.position - position).sqrMagnitude <= radius * radius)
+                    result.Add(collider);
+            }
+            return result.ToArray();
+        }
+
+        private static List<Collider> Candidates(int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var result = new List<Collider>();
             foreach (var collider in Object.FindObjectsOfType<Collider>())
             {
                 if (collider == null || !collider.enabled || !collider.gameObject.activeInHierarchy)
@@ -52,10 +63,9 @@ namespace UnityEngine
                     continue;
                 if (collider.isTrigger && !HitsTriggers(queryTriggerInteraction))
                     continue;
-                if ((collider.transform.position - position).sqrMagnitude <= radius * radius)
-                    result.Add(collider);
+                result.Add(collider);
             }
-            return result.ToArray();
+            return result;
         }
 
         private static bool HitsTriggers(QueryTriggerInteraction query)
@@ -64,7 +74,7 @@ namespace UnityEngine
                    (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
         }
 
-        // No collision geometry is simulated, so casts hit nothing.
+        // No collision geometry is simulated, so rays hit nothing.
         public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -97,16 +107,26 @@ namespace UnityEngine
             return new RaycastHit[0];
         }
 
+        // A sphere swept along the ray: the colliders whose position lies within the radius of the swept
+        // segment, measured as OverlapSphere measures.
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            var hits = new List<RaycastHit>();
+            foreach (var collider in Candidates(layerMask, queryTriggerInteraction))
+            {
+                Vector3 position = collider.transform.position;
+                float along = Mathf.Clamp(Vector3.Dot(position - ray.origin, ray.direction), 0f, maxDistance);
+                if ((position - (ray.origin + ray.direction * along)).sqrMagnitude <= radius * radius)
+                    hits.Add(new RaycastHit { collider = collider, point = position, distance = along, normal = -ray.direction });
+            }
+            return hits.ToArray();
         }
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return SphereCastAll(new Ray(origin, direction), radius, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
