@@ -73,7 +73,7 @@ public class BucketEffect : MonoBehaviour
 	{
 		rooms.Clear();
 
-		var whoIsUsingRoom = whoIsUsing.GetComponent<PlayerCharacter>().GetCurrentRoom();
+		var whoIsUsingRoom = whoIsUsing.GetComponent<Character>().GetCurrentRoom();
 		if(whoIsUsingRoom)
 			rooms.Add(whoIsUsingRoom.name);
 

@@ -184,6 +184,23 @@ namespace Game.Tests
             int tired = dog.CurrentEnergy;
             Seconds(3);
             Assert.True(dog.CurrentEnergy > tired);
+
+            // Below 80 % it leaves the bed for a fruit on the floor near by and eats it up.
+            Vector3 floor = Vector3.MoveTowards(dog.transform.position, Player.transform.position, 1.5f);
+            var fruit = PhotonNetwork.Instantiate("GrabObject_Fruit", new Vector3(floor.x, 0, floor.z), Quaternion.identity).GetComponent<Fruit>();
+            Until(() => dog.isEating, 10);
+            int hungry = dog.CurrentEnergy;
+            Until(() => fruit == null, 10);
+            Assert.True(dog.CurrentEnergy > hungry);
+
+            // Below 50 % it drinks a full bucket until it is empty.
+            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", new Vector3(floor.x, 0, floor.z), Quaternion.identity).GetComponent<Bucket>();
+            Frames(1);
+            bucket.FillBucket(true); // as a faucet fills it
+            Until(() => dog.isDrinking, 30);
+            int thirsty = dog.CurrentEnergy;
+            Until(() => !bucket.isFull, 20);
+            Assert.True(dog.CurrentEnergy > thirsty);
         }
 
         [Fact]
