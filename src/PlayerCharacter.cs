@@ -880,7 +880,7 @@ public class PlayerCharacter : Character, IPunObservable, IPunInstantiateMagicCa
 		{
 			// The owner creates the networked body. Its instantiation data carries this ViewID so
 			// it can be linked back to this player.
-			PhotonNetwork.Instantiate("GrabObject_PlayerDead", base.transform.position, base.transform.rotation, 0, new object[1] { base.photonView.ViewID });
+			playerDeadObject = PhotonNetwork.Instantiate("GrabObject_PlayerDead", base.transform.position, base.transform.rotation, 0, new object[1] { base.photonView.ViewID }).GetComponent<PlayerDeadObject>();
 			if (PlayerPrefs.GetInt("rumble", 1) > 0)
 			{
 				rewiredPlayer.SetVibration(0, 1f, 0.2f);

@@ -313,6 +313,7 @@ namespace Game.Tests
             Assert.False(Player(0).gameObject.activeSelf);
             var body = Object.FindObjectOfType<PlayerDeadObject>();
             Assert.NotNull(body);
+            Assert.Same(body, Player(0).playerDeadObject);
 
             Grab(1, body);
             Reach(1, recycler);
