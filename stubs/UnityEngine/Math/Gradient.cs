@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Gradient: colour and alpha keys over time 0..1, blended or fixed; not the real engine.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -14,13 +15,13 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys
         {
             get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = SortedColorKeys(value); }
+            set { m_ColorKeys = SortedByTime(value, k => k.time); }
         }
 
         public GradientAlphaKey[] alphaKeys
         {
             get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = SortedAlphaKeys(value); }
+            set { m_AlphaKeys = SortedByTime(value, k => k.time); }
         }
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
@@ -78,38 +79,10 @@ namespace UnityEngine
             return t1 > t0 ? (time - t0) / (t1 - t0) : 1f;
         }
 
-        static GradientColorKey[] SortedColorKeys(GradientColorKey[] keys)
+        // Stable: keys at the same time keep their order.
+        static T[] SortedByTime<T>(T[] keys, Func<T, float> time)
         {
-            GradientColorKey[] copy = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-            for (int i = 1; i < copy.Length; i++)
-            {
-                GradientColorKey k = copy[i];
-                int j = i - 1;
-                while (j >= 0 && copy[j].time > k.time)
-                {
-                    copy[j + 1] = copy[j];
-                    j--;
-                }
-                copy[j + 1] = k;
-            }
-            return copy;
-        }
-
-        static GradientAlphaKey[] SortedAlphaKeys(GradientAlphaKey[] keys)
-        {
-            GradientAlphaKey[] copy = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-            for (int i = 1; i < copy.Length; i++)
-            {
-                GradientAlphaKey k = copy[i];
-                int j = i - 1;
-                while (j >= 0 && copy[j].time > k.time)
-                {
-                    copy[j + 1] = copy[j];
-                    j--;
-                }
-                copy[j + 1] = k;
-            }
-            return copy;
+            return keys == null ? new T[0] : keys.OrderBy(time).ToArray();
         }
     }
 }
