@@ -16,18 +16,32 @@ public class ChallengeObjectMorph : Challenge
 
     public override void Execute(object o)
     {
-        ChallengeManager.Instance.ObjectMorph += Morph;
+        // One handler for every ObjectMorph challenge, so that a spawn is morphed once.
+        ChallengeManager.Instance.ObjectMorph -= MorphOnce;
+        ChallengeManager.Instance.ObjectMorph += MorphOnce;
     }
 
-    private void Morph(MonoBehaviour source, string prefabName, Vector3 position, Quaternion rotation)
+    private static void MorphOnce(MonoBehaviour source, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        foreach (ChallengeObjectMorph challenge in ChallengeManager.Instance.GetAllActiveChallengesOfType(ChallengeType.ObjectMorph))
+        {
+            if (challenge.Morph(prefabName, position, rotation))
+            {
+                return;
+            }
+        }
+    }
+
+    private bool Morph(string prefabName, Vector3 position, Quaternion rotation)
     {
         if (!morphAll && objectsToMorph.Find(go => go.name == prefabName) == null)
         {
-            return;
+            return false;
         }
 
         List<GameObject> others = objectsToMorph.FindAll(go => go != null && go.name != prefabName);
         string morphInto = others.Count > 0 ? others[randomGenerator.Next(others.Count)].name : prefabName;
         PhotonNetwork.InstantiateSceneObject(morphInto, position, rotation, 0);
+        return true;
     }
 }

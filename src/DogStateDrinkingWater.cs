@@ -132,6 +132,7 @@ public class DogStateDrinkingWater : State
         dog.isDrinking = false;
 
         dog.navMeshAgent.enabled = true;
+        dog.navMeshAgent.isStopped = false;
 
         StartState(new DogStateMoveAroundPlayer());
     }

@@ -125,6 +125,7 @@ public class DogStateEatFoodOnTheFloor : State
         dog.isEating = false;
 
         dog.navMeshAgent.enabled = true;
+        dog.navMeshAgent.isStopped = false;
 
         StartState(new DogStateMoveAroundPlayer());
     }

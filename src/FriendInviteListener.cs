@@ -27,7 +27,7 @@ public class FriendInviteListener : Singleton<FriendInviteListener>
 	private void OnInviteReceived(GameRichPresenceJoinRequested_t pCallback)
 	{
 		NetworkConnect.instance.Disconnect();
-		if (Singleton<StartScreenManager>.Instance.playerSelectUI != null)
+		if (Singleton<StartScreenManager>.SingletonInScene != null && Singleton<StartScreenManager>.Instance.playerSelectUI != null)
 		{
 			Singleton<StartScreenManager>.Instance.playerSelectUI.gameObject.SetActive(value: false);
 		}

@@ -165,6 +165,7 @@ public class MultiplayerManager : MonoBehaviour
             };
 
             PhotonNetwork.Instantiate("PlayerCharacter", Singleton<PlayerSpawner>.Instance.playerInstantiatePos[0].transform.position, Quaternion.identity, 0, objectsToSend);
+            localPlayersCount += 1;
         }
     }
 

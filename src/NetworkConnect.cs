@@ -90,7 +90,7 @@ public class NetworkConnect : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
 
             PhotonNetwork.OfflineMode = false;
             
-            string photonRegion = "Best"; // Best reservado pela Photon para o melhor server
+            string photonRegion = "BEST"; // Best reservado pela Photon para o melhor server
             string language = string.Empty;
 
             PhotonNetwork.PhotonServerSettings.AppSettings.AppIdRealtime = "YOUR_PHOTON_APP_ID";

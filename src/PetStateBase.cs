@@ -100,13 +100,13 @@ public class PetStateBase : State
                         // Lifts the pet 0.1 units into the bed only on the first frame of resting.
                         pet.transform.position += new Vector3(0, 0.1f, 0);
                     }
-
-                    // With MaxEnergy 100, the pet leaves once CurrentEnergy reaches 50.
-                    if (pet.CurrentEnergy >= pet.MaxEnergy * 0.5f)
-                    {
-                        TimeToLeave();
-                    }
                 }
+            }
+
+            // With MaxEnergy 100, the pet leaves once CurrentEnergy reaches 50.
+            if (pet.isResting && pet.CurrentEnergy >= pet.MaxEnergy * 0.5f)
+            {
+                TimeToLeave();
             }
         }
     }

@@ -92,7 +92,7 @@ namespace Photon.Pun
                 offlineMode = value;
                 if (value)
                 {
-                    Callback<IConnectionCallbacks>(c => c.OnConnectedToMaster());
+                    Deliver<IConnectionCallbacks>(c => c.OnConnectedToMaster());
                 }
                 else
                 {
@@ -254,7 +254,7 @@ namespace Photon.Pun
         /// <summary>Others reach nobody; All and MasterClient reach this client next frame.</summary>
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
-            if (!InRoom || eventCode >= 200)
+            if (!OfflineMode && (!InRoom || eventCode >= 200))
             {
                 Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
                 return false;

@@ -184,6 +184,8 @@ namespace Game.Tests
             int tired = dog.CurrentEnergy;
             Seconds(3);
             Assert.True(dog.CurrentEnergy > tired);
+            Until(() => !dog.isResting, 60);
+            Assert.True(dog.CurrentEnergy >= dog.MaxEnergy * 0.5f);
 
             // Below 80 % it leaves the bed for a fruit on the floor near by and eats it up.
             Vector3 floor = Vector3.MoveTowards(dog.transform.position, Player.transform.position, 1.5f);
@@ -201,6 +203,11 @@ namespace Game.Tests
             int thirsty = dog.CurrentEnergy;
             Until(() => !bucket.isFull, 20);
             Assert.True(dog.CurrentEnergy > thirsty);
+
+            // Done drinking, it follows the player again.
+            Player.transform.position = dog.transform.position + new Vector3(6, 0, 0);
+            Seconds(4);
+            Assert.True(Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f);
         }
 
         [Fact]

@@ -351,6 +351,8 @@ namespace Game.Tests
             Assert.True(overlay.gameObject.activeInHierarchy);
             Assert.Contains("Level Seed: " + Spaceship.Instance.generator.seed, overlay.labelText.text);
             Assert.Contains("Room Count: " + RoomManager.Instance.RoomCount, overlay.labelText.text);
+            Assert.Contains("Local Players: 1\n", overlay.labelText.text);
+            Assert.Contains("Online Players: 0\n", overlay.labelText.text);
 
             int credits = LoopManager.Instance.Credits;
             Key(KeyCode.Alpha6);

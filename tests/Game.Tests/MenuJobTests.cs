@@ -106,6 +106,18 @@ namespace Game.Tests
             Press(3, "Cancel");
             Assert.Equal(3, select.players.Count);
             Assert.DoesNotContain(select.players, p => p.ControllerId == 3);
+
+            // The last one leaving goes back to the title, offline, without matchmaking.
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            for (int pad = 2; pad >= 0; pad--)
+                Press(pad, "Cancel");
+            Seconds(1.5f);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+            Assert.True(MainMenu.Instance.gameObject.activeSelf);
+            Assert.Equal(NetworkStatus.Disconnected, select.networkStatus);
         }
 
         [Fact]
@@ -118,6 +130,7 @@ namespace Game.Tests
             Until(() => select.networkStatus == NetworkStatus.JoinedRoom, 3);
             Assert.False(PhotonNetwork.OfflineMode);
             Assert.True(PhotonNetwork.InRoom);
+            Assert.Equal(string.Empty, PhotonNetwork.PhotonServerSettings.AppSettings.FixedRegion);
             Frames(2);
             Assert.False(select.buttonStartMatch.GetComponent<Button>().interactable);
 
@@ -160,6 +173,16 @@ namespace Game.Tests
             Assert.Equal(Localization.Instance.Get("UI-Dialog-JoinRoomFailTitle"), UnityEngine.Object.FindObjectOfType<DialogWindow>().title.text);
             Assert.Equal(string.Empty, FriendInviteListener.Instance.connectionParam);
             Assert.False(PhotonNetwork.InRoom);
+        }
+
+        [Fact]
+        public void InviteReceivedInAMatchReturnsToPlayerSelect()
+        {
+            StartMatch();
+            Callback<GameRichPresenceJoinRequested_t>.Deliver(new GameRichPresenceJoinRequested_t { m_rgchConnect = "room42|eu|1.0|123" });
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.MainMenu, 3);
+            Until(() => StartScreenManager.Instance.playerSelectUI.gameObject.activeSelf, 3);
+            Until(() => PhotonNetwork.CloudRegion == "eu", 3);
         }
 
         [Fact]
@@ -424,6 +447,11 @@ namespace Game.Tests
             Assert.Equal(challenges.challengeSeed, Room["seed"]);
             Assert.Equal(2, challenges.challenges.Count);
             Assert.NotNull(challenges.ObjectMorph);
+            // One spawn of a morphed object gives one object, however many morph challenges list it.
+            var morph = (ChallengeObjectMorph)challenges.GetAllActiveChallengesOfType(ChallengeType.ObjectMorph)[0];
+            int spawned = UnityEngine.Object.FindObjectsOfType<PhotonView>().Length;
+            challenges.ObjectMorph(null, morph.objectsToMorph[0].name, Vector3.zero, Quaternion.identity);
+            Assert.Equal(spawned + 1, UnityEngine.Object.FindObjectsOfType<PhotonView>().Length);
 
             // A win stores the week's seed.
             foreach (var room in RoomManager.Instance.Rooms)
