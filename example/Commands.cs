@@ -1,16 +1,19 @@
 using System;
 using System.Linq;
 using Rewired;
+using Steamworks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Host
 {
-    /// <summary>Typed lines turned into what a player does: pad actions, keys, clicks, waiting.</summary>
+    /// <summary>Typed lines turned into what a player does: pad actions, keys, clicks, waiting; and the devices and Steam around it.</summary>
     public static class Commands
     {
         public const string Help = "press <player> <action> | hold <player> <action> | release <player> <action> | " +
-            "axis <player> <action> <value> | key <KeyCode> | click <button name> | wait <seconds> | status | quit";
+            "axis <player> <action> <value> | key <KeyCode> | click <button name or label> | wait <seconds> | " +
+            "pad <player> [Xbox|PlayStation] | steam <user> <friend>... | joinrequest <friend> <room|region|version|hash> | status | quit";
 
         /// <summary>Runs one command line; false when the host should stop.</summary>
         public static bool Run(string line, View view)
@@ -43,6 +46,21 @@ namespace Host
                     if (!Click(rest))
                         Console.WriteLine("no active button named '" + rest + "'");
                     break;
+                case "pad":
+                    Console.WriteLine("  " + PlugInPad(words));
+                    break;
+                case "steam":
+                    LocalSteam.Start(words[1], words.Skip(2));
+                    Console.WriteLine("  steam: signed in as " + words[1] + ", friends: " + string.Join(", ", words.Skip(2)));
+                    return true;
+                case "joinrequest":
+                    if (!LocalSteam.Running || LocalSteam.Friend(words[1]).m_SteamID == 0)
+                    {
+                        Console.WriteLine("  steam: no friend named '" + words[1] + "' (start Steam with: steam <user> <friend>...)");
+                        return true;
+                    }
+                    Callback<GameRichPresenceJoinRequested_t>.Deliver(new GameRichPresenceJoinRequested_t { m_steamIDFriend = LocalSteam.Friend(words[1]), m_rgchConnect = words[2] });
+                    break;
                 case "wait":
                     Program.Run(Program.ParseFloat(words[1]));
                     return !EngineLoop.QuitRequested;
@@ -62,11 +80,25 @@ namespace Host
 
         static Player Pad(string[] words) => ReInput.players.GetPlayer(int.Parse(words[1]));
 
-        /// <summary>What a mouse click on an active, interactable button does.</summary>
+        /// <summary>Plugs a pad of a controller type of the glyph table (the first by default) into a player.</summary>
+        static string PlugInPad(string[] words)
+        {
+            var player = Pad(words);
+            var row = CSVReader.Read("ControllerGlyphs").FirstOrDefault(r => words.Length < 3 ||
+                r["Controller"].StartsWith(words[2], StringComparison.OrdinalIgnoreCase));
+            if (row == null)
+                return "no pad type '" + words[2] + "' in ControllerGlyphs";
+            ReInput.controllers.ConnectJoystick(row["Controller"], new Guid(row["GUID"]), player);
+            return row["Controller"] + " plugged into player " + player.id;
+        }
+
+        /// <summary>What a mouse click on an active, interactable button does; found by its name or its label.</summary>
         public static bool Click(string name)
         {
             var button = UnityEngine.Object.FindObjectsOfType<Button>()
-                .FirstOrDefault(b => string.Equals(b.gameObject.name, name, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(b => string.Equals(b.gameObject.name, name, StringComparison.OrdinalIgnoreCase)) ??
+                UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>()
+                    .Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)));
             if (button == null)
                 return false;
             button.OnPointerClick(null);

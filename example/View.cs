@@ -1,18 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Photon.Pun;
+using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Host
 {
-    /// <summary>Prints what a player would see: scene, screens, texts that change, network, loading.</summary>
+    /// <summary>Prints what a player would see: scene, screens, texts and glyphs that change, network, loading; and Steam invites sent.</summary>
     public class View
     {
         string lastScreens, lastNetwork, lastLoading, lastEnd;
-        readonly Dictionary<string, string> texts = new Dictionary<string, string>();
+        readonly Dictionary<UnityEngine.Object, string> shown = new Dictionary<UnityEngine.Object, string>();
+        int invitesShown;
 
         public void Print()
         {
@@ -25,12 +29,26 @@ namespace Host
             Changed(ref lastEnd, End());
             foreach (var label in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
             {
-                string key = Path(label.transform), text = label.text ?? "";
-                if (text.Length == 0 || (texts.TryGetValue(key, out var old) && old == text))
+                string text = label.text ?? "";
+                if (text.Length == 0 || (shown.TryGetValue(label, out var old) && old == text))
                     continue;
-                texts[key] = text;
-                Console.WriteLine("  text " + key + ": " + text.Replace("\n", " / "));
+                shown[label] = text;
+                Console.WriteLine("  text " + Path(label.transform) + ": " + text.Replace("\n", " / "));
             }
+            foreach (var glyph in UnityEngine.Object.FindObjectsOfType<ControllerGlyph>())
+            {
+                var sprite = glyph.GetComponent<Image>().sprite;
+                string now = (sprite != null ? sprite.name : "none") +
+                    (glyph.keyboardKeyText != null && !string.IsNullOrEmpty(glyph.keyboardKeyText.text) ? " key " + glyph.keyboardKeyText.text : "");
+                if (shown.TryGetValue(glyph, out var old) && old == now)
+                    continue;
+                shown[glyph] = now;
+                Console.WriteLine("  glyph " + Path(glyph.transform) + ": " + now);
+            }
+            for (; invitesShown < LocalSteam.Invites.Count; invitesShown++)
+                Console.WriteLine("  steam: invited " + LocalSteam.Invites[invitesShown].Key + " with " + LocalSteam.Invites[invitesShown].Value);
+            if (invitesShown > LocalSteam.Invites.Count)
+                invitesShown = LocalSteam.Invites.Count;
         }
 
         public void PrintStatus()
@@ -49,9 +67,48 @@ namespace Host
                     Console.WriteLine("  player " + (pc.playerData != null ? pc.playerData.Nickname : pc.name) +
                         (s != null ? ": hunger " + s.currentHunger + ", fatigue " + s.currentFatigue + ", dirt " + s.currentDirtiness : "") +
                         (pc.dead ? ", dead" : "") + (pc.isPassedOut ? ", passed out" : ""));
+                    PrintWhere(pc);
                 }
             Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
         }
+
+        /// <summary>Where a player stands, what it holds and has in reach, and what its room holds, with the
+        /// offsets a user walks with: right is MoveHorizontal +1, up is MoveVertical +1.</summary>
+        static void PrintWhere(PlayerCharacter pc)
+        {
+            var reach = pc.grabTrigger;
+            var inReach = new[] { reach != null && reach.grabObject != null ? Name(reach.grabObject) : null,
+                reach != null && reach.activationTrigger != null ? "module " + Name(reach.activationTrigger.constructable) : null,
+                pc.characterInReach != null ? "player " + Name(pc.characterInReach) : null }.Where(n => n != null);
+            // The player's room as Character.GetCurrentRoom finds it, without keeping it.
+            var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(pc.transform.position) ?? pc.lastRoom : null;
+            Console.WriteLine("    at " + Floor(pc.transform.position) + (room != null ? " in " + room.name : "") +
+                ", holds " + (pc.grabbing != null ? Name(pc.grabbing) : "nothing") + ", in reach: " + (inReach.Any() ? string.Join(", ", inReach) : "nothing"));
+            if (room == null)
+                return;
+            // An item is in the room of the floor cell it lies on; what lies outside every room (the
+            // porch before the entrance) is listed for every room.
+            var items = UnityEngine.Object.FindObjectsOfType<GrabObject>()
+                .Select(g => (thing: (Component)g, rooms: new[] { RoomManager.Instance.GetRoomThatContains(g.transform.position, 0) }));
+            var modules = UnityEngine.Object.FindObjectsOfType<Constructable>().Select(c => (thing: (Component)c, rooms: c.GetCurrentRoom()));
+            Console.WriteLine("    items: " + Listed(pc, room, items));
+            Console.WriteLine("    modules: " + Listed(pc, room, modules));
+        }
+
+        static string Listed(PlayerCharacter pc, ShipRoom room, IEnumerable<(Component thing, ShipRoom[] rooms)> things) =>
+            string.Join("; ", things.Where(t => t.rooms.Contains(room) || t.rooms.All(r => r == null))
+                .Select(t => Name(t.thing) + (t.rooms.Contains(room) ? "" : " outside rooms") + Offset(pc, t.thing.transform)));
+
+        static string Offset(PlayerCharacter pc, Transform t)
+        {
+            var stick = Quaternion.Inverse(Quaternion.Euler(0f, 45f, 0f)) * (t.position - pc.transform.position);
+            return " at " + Floor(t.position) + ", " + stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " +
+                stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
+        }
+
+        static string Floor(Vector3 p) => "(" + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture) + ")";
+
+        static string Name(Component c) => c.name.Replace("(Clone)", "");
 
         static string Network()
         {

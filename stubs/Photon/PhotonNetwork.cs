@@ -27,7 +27,8 @@ namespace Photon.Pun
         AllBufferedViaServer
     }
 
-    public class ServerSettings
+    // The project's PhotonServerSettings asset (Resources/PhotonServerSettings).
+    public class ServerSettings : ScriptableObject
     {
         public AppSettings AppSettings = new AppSettings();
     }
@@ -54,7 +55,7 @@ namespace Photon.Pun
 
         public static Player LocalPlayer { get; private set; } = new Player(1, true);
 
-        public static ServerSettings PhotonServerSettings { get; private set; } = new ServerSettings();
+        public static ServerSettings PhotonServerSettings { get; private set; } = Resources.Load<ServerSettings>("PhotonServerSettings");
 
         public static bool AutomaticallySyncScene { get; set; }
 
@@ -538,7 +539,7 @@ namespace Photon.Pun
             room = null;
             authValues = null;
             LocalPlayer = new Player(1, true);
-            PhotonServerSettings = new ServerSettings();
+            PhotonServerSettings = Resources.Load<ServerSettings>("PhotonServerSettings");
             IsMessageQueueRunning = true;
             callbackTargets.Clear();
             pending.Clear();

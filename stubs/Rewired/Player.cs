@@ -362,17 +362,17 @@ namespace Rewired
                 }
             }
 
-            // Input set on the player counts for its keyboard, else its first joystick, else its mouse.
+            // Input set on the player comes from the pad plugged into it, else its keyboard, else its mouse.
             internal void NoteActivity()
             {
                 Controller controller = null;
-                if (hasKeyboard)
-                {
-                    controller = ReInput.controllers.keyboard;
-                }
-                else if (joysticks.Count > 0)
+                if (joysticks.Count > 0)
                 {
                     controller = joysticks[0];
+                }
+                else if (hasKeyboard)
+                {
+                    controller = ReInput.controllers.keyboard;
                 }
                 else if (hasMouse)
                 {

@@ -145,20 +145,12 @@ namespace Rewired
                 return false;
             }
 
-            // Host/test hook: plugs in a gamepad; it goes to the first game player without a
-            // joystick, as Rewired's auto-assignment does.
-            public Joystick ConnectJoystick(string name, Guid hardwareTypeGuid)
+            // Host/test hook: plugs in a gamepad and assigns it to the given player.
+            public Joystick ConnectJoystick(string name, Guid hardwareTypeGuid, Player player)
             {
                 Joystick joystick = new Joystick(nextJoystickId++, name, hardwareTypeGuid);
                 joysticks.Add(joystick);
-                foreach (Player player in players.Players)
-                {
-                    if (player.controllers.joystickCount == 0)
-                    {
-                        player.controllers.AddController(joystick, true);
-                        break;
-                    }
-                }
+                player.controllers.AddController(joystick, true);
                 return joystick;
             }
 

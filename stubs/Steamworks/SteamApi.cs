@@ -1,32 +1,35 @@
 // Stand-in for Steamworks.NET (SteamFriends, SteamUser, SteamUtils, SteamApps, SteamUserStats):
-// Steam is not running, so the calls answer as a signed-out client with no friends; not the real library.
+// the calls answer from the local Steam client (LocalSteam): its user, its friends, all online and in
+// no game; invites are recorded there; not the real library.
+using System.Collections.Generic;
+
 namespace Steamworks
 {
     public static class SteamFriends
     {
         public static string GetPersonaName()
         {
-            return "Player";
+            return LocalSteam.UserName;
         }
 
         public static int GetFriendCount(EFriendFlags iFriendFlags)
         {
-            return 0;
+            return LocalSteam.FriendCount;
         }
 
         public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
         {
-            return new CSteamID(0);
+            return LocalSteam.FriendAt(iFriend);
         }
 
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            return string.Empty;
+            return LocalSteam.NameOf(steamIDFriend) ?? string.Empty;
         }
 
         public static EPersonaState GetFriendPersonaState(CSteamID steamIDFriend)
         {
-            return EPersonaState.k_EPersonaStateOffline;
+            return LocalSteam.NameOf(steamIDFriend) != null ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
         }
 
         public static bool GetFriendGamePlayed(CSteamID steamIDFriend, out FriendGameInfo_t pFriendGameInfo)
@@ -42,7 +45,13 @@ namespace Steamworks
 
         public static bool InviteUserToGame(CSteamID steamIDFriend, string pchConnectString)
         {
-            return false;
+            string friend = LocalSteam.NameOf(steamIDFriend);
+            if (friend == null)
+            {
+                return false;
+            }
+            LocalSteam.Invites.Add(new KeyValuePair<string, string>(friend, pchConnectString));
+            return true;
         }
     }
 
@@ -50,7 +59,7 @@ namespace Steamworks
     {
         public static CSteamID GetSteamID()
         {
-            return new CSteamID(0);
+            return LocalSteam.User;
         }
     }
 

@@ -22,6 +22,10 @@ namespace Game.Tests
             Directory.CreateDirectory(DataPath);
             Application.SetPersistentDataPath(DataPath);
             Host.Scenes.Register();
+            // Pads plugged in and Steam started by an earlier test are gone.
+            foreach (var player in Rewired.ReInput.players.Players)
+                player.controllers.Joysticks.Clear();
+            Steamworks.LocalSteam.Stop();
         }
 
         /// <summary>Loads a scene as the host does and runs its first frame.</summary>

@@ -139,25 +139,31 @@ namespace Game.Tests
         [Fact]
         public void InviteASteamFriendAndAcceptAnInvite()
         {
+            // Steam started as the host's `steam Ann Bob Cleo` does.
+            LocalSteam.Start("Ann", new[] { "Bob", "Cleo" });
             var select = OpenPlayerSelect();
 
             Assert.True(Click("InviteFriends"));
             Frames(1);
             var friends = select.friendInviteWindow;
-            Assert.True(friends.gameObject.activeSelf);
-            Assert.True(friends.noFriendsText.activeSelf);
-            Assert.Empty(friends.friendsContainerParent.GetComponentsInChildren<FriendButton>());
-            // Without Steam there is no invite string to send.
-            Assert.Equal(string.Empty, FriendInviteListener.Instance.GetConnectionString());
-            Assert.True(Click("FriendsBack"));
+            Assert.False(friends.noFriendsText.activeSelf);
+            Assert.Equal(new[] { "Bob", "Cleo" }, friends.friendsContainerParent.GetComponentsInChildren<FriendButton>().Select(b => b.friendName.text));
+            // From local play the invite opens a private room first, then sends room|region|version|hash.
+            Assert.True(Click("Cleo"));
+            Assert.True(Click(Localization.Instance.Get("UI-Dialog-FriendInviteOKButton")));
+            Until(() => LocalSteam.Invites.Count == 1, 3);
+            Assert.Equal("Cleo", LocalSteam.Invites[0].Key);
+            Assert.Equal(new[] { PhotonNetwork.CurrentRoom.Name, PhotonNetwork.CloudRegion, "1.0", "1" }, LocalSteam.Invites[0].Value.Split('|'));
+            Assert.True(Click(Localization.Instance.Get("UI-Dialog-OKButton")));
+            Frames(1);
 
-            // A friend's invite: the receiver goes to player select and joins that room in that region.
-            Callback<GameRichPresenceJoinRequested_t>.Deliver(new GameRichPresenceJoinRequested_t { m_rgchConnect = "room42|eu|1.0|123" });
+            // A friend's join request: the receiver goes to player select and joins that room in that region.
+            Callback<GameRichPresenceJoinRequested_t>.Deliver(new GameRichPresenceJoinRequested_t { m_steamIDFriend = LocalSteam.Friend("Bob"), m_rgchConnect = "room42|eu|1.0|2" });
             Until(() => PhotonNetwork.CloudRegion == "eu", 3);
             Assert.True(select.gameObject.activeSelf);
             // The stand-in server has no room "room42": the join fails and the player is told so.
-            Until(() => UnityEngine.Object.FindObjectOfType<DialogWindow>() != null, 3);
-            Assert.Equal(Localization.Instance.Get("UI-Dialog-JoinRoomFailTitle"), UnityEngine.Object.FindObjectOfType<DialogWindow>().title.text);
+            string failTitle = Localization.Instance.Get("UI-Dialog-JoinRoomFailTitle");
+            Until(() => UnityEngine.Object.FindObjectsOfType<DialogWindow>().Any(d => d.title.text == failTitle), 3);
             Assert.Equal(string.Empty, FriendInviteListener.Instance.connectionParam);
             Assert.False(PhotonNetwork.InRoom);
         }
@@ -457,14 +463,14 @@ namespace Game.Tests
         {
             Load(Host.Scenes.MainMenu);
             var settings = UnityEngine.Object.FindObjectOfType<InitializeInputSettings>();
-            // The first pad goes to player 0, who also owns the keyboard; the second is player 1's own.
-            ReInput.controllers.ConnectJoystick("Xbox pad", new Guid("a0000000-0000-4000-8000-000000000001"));
-            var pad = ReInput.controllers.ConnectJoystick("Xbox pad", new Guid("a0000000-0000-4000-8000-000000000001"));
-            var owner = ReInput.players.Players.First(p => p.controllers.ContainsController(pad));
+            // A pad plugged into player 1, as the host's `pad 1 Xbox` does; player 0 owns the keyboard.
+            var xbox = new Guid("a0000000-0000-4000-8000-000000000001");
+            var owner = ReInput.players.GetPlayer(1);
+            var pad = ReInput.controllers.ConnectJoystick("Xbox gamepad", xbox, owner);
 
             Assert.True(Click("Start"));
             var icon = UnityEngine.Object.FindObjectOfType<ControllerGlyph>();
-            Press(owner.id, "Submit");
+            Press(1, "Submit");
             Assert.Same(pad, settings.lastController);
             var padGlyph = icon.GetComponent<Image>().sprite;
             Assert.Same(settings.GetGlyph(owner, pad, "Submit"), padGlyph);
@@ -475,6 +481,12 @@ namespace Game.Tests
             Assert.Equal(ControllerType.Keyboard, settings.lastController.type);
             Assert.NotSame(padGlyph, icon.GetComponent<Image>().sprite);
             Assert.Equal("Ent", icon.keyboardKeyText.text);
+
+            // Player 0 plugs in a pad too: its presses now come from that pad, its last active controller.
+            var ownPad = ReInput.controllers.ConnectJoystick("Xbox gamepad", xbox, ReInput.players.GetPlayer(0));
+            Press(0, "Submit");
+            Assert.Same(ownPad, ReInput.players.GetPlayer(0).controllers.GetLastActiveController());
+            Assert.Same(ownPad, settings.lastController);
 
             // Idle online in player select: a warning after 150 s, back to offline after 180 s.
             Assert.True(Click("StartMatchmaking"));
