@@ -313,9 +313,11 @@ namespace Game.Tests
             var side = Mathf.Sign(door.transform.InverseTransformPoint(room.centeredPosition).x);
             Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
             Reach(door);
+            // Held for less than the door's hold time (a longer hold closes it again), it stays open.
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
-            Seconds(1);
+            Seconds(0.4f);
             ReInput.players.GetPlayer(0).SetButton("Interact", false);
+            Seconds(1);
             Assert.True(door.IsOpened);
             Until(() => !room.fogofWar.fogofWarActive, 2);
 
