@@ -128,8 +128,19 @@ namespace Game.Tests
         public void Weapons()
         {
             StartMatch();
-            var blaster = PhotonNetwork.Instantiate("GrabObject_Blaster", Vector3.zero, Quaternion.identity).GetComponent<RangedWeapon>();
-            Frames(1);
+            // The shop sells the weaponry workstation; built on a powered outlet, it makes a blaster of a battery.
+            Assert.Contains(ShopManager.Instance.UnlockedShopData, d => d.Item.name == "Workstation_Weaponry");
+            var weaponry = Construct<ModuleWeaponry>("Workstation_Weaponry", StartRoom.outlets[0].gridPos);
+            Until(() => !weaponry.isConstructing, 30);
+            var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
+            foreach (Module module in new[] { core, weaponry })
+            {
+                var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", module.transform.position, Quaternion.identity);
+                Frames(1);
+                module.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
+            }
+            RangedWeapon blaster = null;
+            Until(() => (blaster = Object.FindObjectOfType<RangedWeapon>()) != null, 15);
             var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
             Frames(2);
