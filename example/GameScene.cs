@@ -133,7 +133,8 @@ namespace Host
             generator.minOverlap = 0.1f;
             generator.maxOverlap = 0.5f;
             generator.maxRoomCells = 36;
-            generator.sizeForDebugging = "SMALL";
+            // A room without "shipSize" is the tutorial's: the main menu's Tutorial entry opens one.
+            generator.sizeForDebugging = "MINI";
             // A fixed tutorial layout (three rooms) that the tutorial steps fit: its alien spot (114, 0, 110) lies in the third room.
             generator.tutorialSeed = 13;
 

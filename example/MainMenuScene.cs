@@ -11,7 +11,7 @@
 //   status
 //   quit
 //
-// Other buttons: Compendium, Community, Settings, Quit (main menu); Back, ShipSize arrows ("ShipSizeArrowLeft",
+// Other buttons: Tutorial, Compendium, Community, Settings, Quit (main menu); Back, ShipSize arrows ("ShipSizeArrowLeft",
 // "ShipSizeArrowRight"), WeeklyChallenge (shown once the WeeklyChallenge award is owned), StartMatchmaking,
 // CancelMatchmaking, GoOffline, MakePrivate, MakePublic, InviteFriends, CancelCountdown (player select);
 // FriendsBack (friend list); CompendiumBack, ShowCredits (compendium); CommunityBack, PatchNotes, LiveStreaming,
@@ -83,14 +83,21 @@ namespace Host
             var compendium = BuildCompendium(start.transform);
             var community = BuildCommunity(start.transform);
 
-            TextButton("Start", mainMenu.transform, start.StartGame);
-            TextButton("Compendium", mainMenu.transform, () =>
+            MenuButton("Start", mainMenu.transform, start.StartGame);
+            // The tutorial is an offline room without "shipSize", so 1_Game's generator makes its MINI ship;
+            // the first player to press a button there joins (MultiplayerManager.LookForLocalPlayers).
+            MenuButton("Tutorial", mainMenu.transform, () =>
+            {
+                NetworkConnect.instance.Connect(false);
+                PhotonNetwork.LoadLevel(Game);
+            });
+            MenuButton("Compendium", mainMenu.transform, () =>
             {
                 canvas.gameObject.SetActive(false);
                 compendium.SetActive(true);
             });
-            TextButton("Community", mainMenu.transform, () => community.SetActive(true));
-            TextButton("Settings", mainMenu.transform, () =>
+            MenuButton("Community", mainMenu.transform, () => community.SetActive(true));
+            MenuButton("Settings", mainMenu.transform, () =>
             {
                 // SettingsUI.Close turns the start screen back on and destroys the canvas.
                 start.gameObject.SetActive(false);
@@ -98,7 +105,7 @@ namespace Host
                 settings.SetActive(true);
                 Screens.Add(settings);
             });
-            TextButton("Quit", mainMenu.transform, Application.Quit);
+            MenuButton("Quit", mainMenu.transform, Application.Quit);
 
             Screens.Add(mainMenu.gameObject);
             Screens.Add(playerSelect.gameObject);
@@ -296,6 +303,13 @@ namespace Host
             var button = MakeButton(name, parent, action);
             Label("Label", button.transform, name);
             return button.gameObject;
+        }
+
+        /// <summary>A main menu button whose label shows the text of "UI-MainMenu-" + name in the chosen language.</summary>
+        static void MenuButton(string name, Transform parent, UnityEngine.Events.UnityAction action)
+        {
+            var label = Label("Label", MakeButton(name, parent, action).transform, name);
+            label.GetComponent<LocalizedText>().key = "UI-MainMenu-" + name;
         }
 
         // Prefab-like templates: kept under an inactive holder, so only their copies come alive.

@@ -93,5 +93,10 @@ public class Localization : Singleton<Localization>
         Load();
         currentLanguage = language;
         PlayerPrefs.SetString("language", language);
+        // Labels on screen show the new language at once; the others read it when enabled.
+        foreach (LocalizedText text in FindObjectsOfType<LocalizedText>())
+        {
+            text.UpdateKey(text.key);
+        }
     }
 }

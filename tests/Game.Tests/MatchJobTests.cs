@@ -163,13 +163,15 @@ namespace Game.Tests
         [Fact]
         public void Tutorial()
         {
-            StartMatch();
-            // The tutorial is the MINI ship, restarted as its failure dialog does.
-            Reload("shipSize", "MINI");
-
+            // The main menu's Tutorial entry opens the MINI ship; the phone rings until a player presses a button to join.
+            Load(Host.Scenes.MainMenu);
+            Assert.True(Host.Commands.Click("Tutorial"));
+            Until(() => LoopManager.SingletonInScene != null && LoopManager.Instance.matchTime > 0, 60);
             Assert.True(Spaceship.Instance.IsTutorialLevel);
             Assert.True(Showing<TutorialLevel>());
             var label = UIManager.Instance.GetUI<TutorialLevel>().label;
+            Until(() => label.text.StartsWith("Ring, ring!"), 3);
+            Press(0, "Submit");
             Until(() => label.text.StartsWith("Hello, dear!"), 3);
             Seconds(3);
             Assert.StartsWith("Hello, dear!", label.text);

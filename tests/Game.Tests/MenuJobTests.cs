@@ -490,17 +490,30 @@ namespace Game.Tests
         [Fact]
         public void Language()
         {
-            var select = OpenPlayerSelect();
+            Load(Host.Scenes.MainMenu);
             var loc = Localization.Instance;
-
-            Assert.Equal("Get ready", select.buttonStartMatch.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            var startLabel = MainMenu.Instance.transform.Find("Start/Label").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("Start", startLabel.text);
             Assert.Equal("No-Such-Key", loc.Get("No-Such-Key"));
+
+            // The settings' carousel offers the table's languages; after Save the labels show the chosen one.
+            Assert.True(Click("Settings"));
+            Frames(1);
+            Assert.True(Click("LanguageArrowRight"));
+            Assert.True(Click("Save"));
+            Frames(1);
+            Assert.Equal("Russian", loc.CurrentLanguage);
+            Assert.Equal("Начать", startLabel.text);
+            Assert.Equal("Да", Assets.SimpleLocalization.LocalizationManager.Localize("UI-Dialog-YesButton"));
+            Assert.True(Click("Start"));
+            Frames(1);
+            var select = StartScreenManager.Instance.playerSelectUI;
+            Assert.Equal("Приготовиться", select.buttonStartMatch.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             select.continueText.SendMessage("UpdateKey", "UI-Dialog-JoinRoomFailTitle");
-            Assert.Equal("Could not join", select.continueText.text);
+            Assert.Equal("Не удалось присоединиться", select.continueText.text);
 
             // A saved language the table lacks falls back to the first column.
-            loc.SetLanguage("Klingon");
-            Assert.Equal("Klingon", PlayerPrefs.GetString("language"));
+            PlayerPrefs.SetString("language", "Klingon");
             EngineLoop.Reset();
             Load(Host.Scenes.MainMenu);
             Assert.Equal("English", Localization.Instance.CurrentLanguage);
