@@ -50,7 +50,7 @@ public class AnimationAttackEventDummy : MonoBehaviour
     void OnDeathFinished()
     {
         // Requires PlayerParent to be set.
-        PlayerParent.StartCoroutine(PlayerParent.Die());
+        PlayerParent.Die();
     }
 
     void BroomAttackSound(string path)

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Photon.Pun;
 using UnityEngine;
@@ -27,15 +26,6 @@ namespace Game.Tests
 
         /// <summary>The lit room the crew starts in.</summary>
         static ShipRoom StartRoom => ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && !m.IsDirty).currentRoom;
-
-        /// <summary>Runs an animator state as Unity's animator would, until the condition holds.</summary>
-        static void RunState<T>(Animator animator, Func<bool> until, float seconds) where T : StateMachineBehaviour
-        {
-            var state = ScriptableObject.CreateInstance<T>();
-            state.OnStateEnter(animator, default, 0);
-            Until(() => { state.OnStateUpdate(animator, default, 0); return until(); }, seconds);
-            state.OnStateExit(animator, default, 0);
-        }
 
         /// <summary>The player eats a meal from the hand, so a long wait does not end in hunger.</summary>
         static void Eat(string food)
@@ -85,18 +75,29 @@ namespace Game.Tests
             Assert.NotNull(alien.TargetModule);
             var module = alien.TargetModule;
 
-            // It walks to its target module and infests it.
-            RunState<CockroachStateMove>(alien.animator, () => alien.animator.GetBool("ToggleHide"), 30);
-            RunState<CockroachStateHide>(alien.animator, () => module.IsDirty, 30);
+            // It walks to its target module, hides there and infests it.
+            Until(() => module.IsDirty, 60);
+            Assert.True(Vector3.Distance(alien.transform.position, module.transform.position) < 1.5f);
 
             // A player with a broom close by scares it away at flee speed.
             Grab(Object.FindObjectOfType<Broom>());
             Player.transform.position = alien.transform.position + new Vector3(2, 0, 0);
-            Frames(12);
-            Assert.Equal(1, alien.scared);
-            RunState<CockroachStateMove>(alien.animator, () => Vector3.Distance(alien.transform.position, Player.transform.position) > 3, 5);
+            Until(() => alien.scared == 1, 0.5f);
+            Until(() => Vector3.Distance(alien.transform.position, Player.transform.position) > 3, 5);
             Assert.Equal(alien.alienFleeSpeed, alien.Agent.speed);
+
+            // The player catches up and swings the broom at it until it is stunned.
+            var broom = (Broom)Player.grabbing;
+            Player.rewiredPlayer.SetButton("UseItem", true);
+            Until(() =>
+            {
+                Player.transform.position += alien.transform.position - broom.hitPosTransform.position;
+                return alien.Vulnerable.isStunned;
+            }, 5);
+            Player.rewiredPlayer.SetButton("UseItem", false);
+            Frames(1);
             Press(0, "Drop");
+            Until(() => !alien.Vulnerable.isStunned, 3 * GameValues.Instance.StunTimer + 1);
 
             // SpawnManager mutates a crawler into a flyer through its egg.
             alien.Evolve();
@@ -107,16 +108,21 @@ namespace Game.Tests
 
             // The flyer chases the player and spits goo on the floor ahead of it.
             Player.transform.position = room.centeredPosition;
-            RunState<CockroachFlyingStateMove>(alien.animator, () => alien.animator.GetBool("Spit"), 10);
+            var spit = alien.spitObj.GetComponent<ParticleSystem>();
+            Until(() => spit.isPlaying, 10);
             Cell spot = PaintDirtManager.Instance.WorldToDirtGridPos(alien.transform.position + alien.transform.forward);
-            RunState<CockroachFlyingStateSpit>(alien.animator, () => alien.canSpit, 5);
-            Assert.True(alien.spitObj.GetComponent<ParticleSystem>().isPlaying);
+            Seconds(0.5f);
             Assert.True(alien.lastRoom.dirtGrid[spot]);
 
-            // Water stuns it (after its hatch invulnerability); damage kills it.
-            Seconds(1f);
-            alien.photonView.RPC("CleanRPC", RpcTarget.All, true);
-            Assert.True(alien.Vulnerable.isStunned);
+            // A full bucket thrown at it stuns it; damage kills it.
+            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
+            Frames(1);
+            bucket.FillBucket(true); // as a faucet fills it
+            Grab(bucket);
+            Player.transform.rotation = Quaternion.LookRotation(Vector3.Scale(alien.transform.position - Player.transform.position, new Vector3(1, 0, 1)));
+            Press(0, "UseItem");
+            Until(() => alien.Vulnerable.isStunned, 2);
+            Assert.False(bucket.IsFull);
             Assert.True(alien.GetComponent<GrabObjectEnemy>().enabled);
             alien.photonView.RPC("TakeDamage", RpcTarget.All, 3);
             Frames(2);
@@ -133,13 +139,14 @@ namespace Game.Tests
             var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
             Frames(2);
-            // The player steps back until the alien stands where the shot lands.
-            Vector3 hit = blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range;
-            Player.transform.position += alien.transform.position - hit;
+            // The player keeps stepping so that the walking alien stands where the shot lands.
+            void Aim() => Player.transform.position += alien.transform.position
+                - (blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range);
+            Aim();
             Frames(2);
             // Three hits of the blaster kill it.
             Player.rewiredPlayer.SetButton("UseItem", true);
-            Until(() => alien == null, 5);
+            Until(() => { if (alien != null) Aim(); return alien == null; }, 5);
             Player.rewiredPlayer.SetButton("UseItem", false);
             Frames(2);
 
@@ -207,44 +214,39 @@ namespace Game.Tests
         public void CleaningRobots()
         {
             StartMatch();
-            // Built on an outlet of the start room, as the grid hologram allows it.
-            var robotics = Construct<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
-            Until(() => robotics.roomba != null, 10);
-            var roomba = robotics.roomba;
-            Frames(2);
-
-            ShipRoom dirty = RoomManager.Instance.Rooms.First(r => r.DirtWorldPosition().Count > 0);
-            Vector3 tile = dirty.DirtWorldPosition()[0];
-            roomba.transform.position = tile + new Vector3(0.5f, 0, 0);
-            var animator = roomba.GetComponent<Animator>();
-            RunState<RoombaStateSearch>(animator, () => true, 1);
-            Assert.True(animator.GetBool("Success"));
-            Vector3 first = roomba.cleaningPositions[0];
-            RunState<RoombaStateMove>(animator, () => !dirty.DirtWorldPosition().Contains(first), 10);
-
-            // A battery in the room's core powers the station; docked there, the robot recharges.
+            // A battery in the start room's core powers the outlets the stations are built on.
             var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
             var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", core.transform.position, Quaternion.identity);
             core.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
             Seconds(1);
-            roomba.CurrentEnergy = 10;
+            // Built on an outlet of the start room, as the grid hologram allows it.
+            var robotics = Construct<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
+            Until(() => robotics.roomba != null, 10);
+            var roomba = robotics.roomba;
+
+            // Alien stains in its room: the robot drives over them and cleans them.
+            StartRoom.RandomizeDirt(2);
+            Frames(1);
+            Assert.NotEmpty(StartRoom.DirtWorldPosition());
+            Until(() => StartRoom.DirtWorldPosition().Count == 0, 30);
+
+            // Out of energy, it drives back to its station; docked there, it recharges.
+            roomba.CurrentEnergy = 0;
+            Until(() => Vector3.Distance(roomba.transform.position, robotics.transform.position) < 0.5f, 30);
             robotics.SendMessage("OnTriggerStay", roomba.GetComponent<Collider>());
             Seconds(3);
             Assert.True(roomba.IsRecharging);
-            Assert.True(roomba.CurrentEnergy > 10);
+            Assert.True(roomba.CurrentEnergy > 0);
 
-            // The Floomba harvests a grown fruit from the horta.
+            // A Floomba built next to a horta with a grown fruit harvests it.
             var horta = Construct<ModuleHorta>("Workstation_Horta", StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c)
                 && ConstructionGrid.Instance.GetGridState(ModuleTier.Middle, c) != GridState.Occupied));
-            var flobotics = Construct<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);
-            Floomba floomba = null;
-            Until(() => (floomba = Object.FindObjectOfType<Floomba>()) != null, 5);
             Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
             var fruit = horta.StoredItem;
-            animator = floomba.GetComponent<Animator>();
-            RunState<FloombaStateSearch>(animator, () => true, 1);
-            Assert.True(animator.GetBool("Harvesting"));
-            RunState<FloombaStateHarvestFruit>(animator, () => floomba.grabbing != null, 20);
+            Construct<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);
+            Floomba floomba = null;
+            Until(() => (floomba = Object.FindObjectOfType<Floomba>()) != null, 5);
+            Until(() => floomba.grabbing != null, 20);
             Assert.Same(fruit, floomba.grabbing);
         }
 

@@ -120,14 +120,16 @@ namespace Game.Tests
             Seconds(0.6f);
             Assert.True(room.IsDirty);
 
-            var dummy = Player.charAnimator.gameObject;
-            for (int sweep = 0; sweep < 200 && room.DirtPositions().Count > 0; sweep++)
+            // The player holds Use and steps from stain to stain; each swing of the broom sweeps.
+            ReInput.players.GetPlayer(0).SetButton("UseItem", true);
+            Until(() =>
             {
-                Player.transform.position = room.DirtWorldPosition()[0] - Player.transform.forward * 0.5f;
-                dummy.SendMessage("OnAnimationAttack");
-                Frames(2);
-            }
-            Assert.Empty(room.DirtPositions());
+                var dirt = room.DirtWorldPosition();
+                if (dirt.Count > 0)
+                    Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
+                return dirt.Count == 0;
+            }, 120);
+            ReInput.players.GetPlayer(0).SetButton("UseItem", false);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
             Seconds(1.5f);
             Assert.False(room.IsDirty);
@@ -152,8 +154,7 @@ namespace Game.Tests
             Player.transform.position = core.transform.position - Player.transform.forward * 2;
             Frames(30);
             Press(0, "UseItem");
-            Player.charAnimator.gameObject.SendMessage("OnBucketUse");
-            Seconds(0.5f);
+            Seconds(1);
             Assert.False(bucket.IsFull);
             Assert.False(core.IsDirty);
 

@@ -361,6 +361,14 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(t.gameObject)) return t.gameObject;
                 return t.gameObject.GetComponent(type);
             }
+            // A sub-asset of a named type, e.g. a state's behaviour: { "type": "CockroachStateIdle", "fields": { ... } }.
+            Type sub = o != null && o["type"] != null ? FindType((string)o["type"]) : null;
+            if (sub != null && type.IsAssignableFrom(sub) && typeof(ScriptableObject).IsAssignableFrom(sub))
+            {
+                Object asset = (Object)Activator.CreateInstance(sub, true);
+                if (o["fields"] is JObject) SetMembers(asset, (JObject)o["fields"], prefabRoot);
+                return asset;
+            }
             if (o != null && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && !type.IsAbstract)
             {
                 Object inline = (Object)Activator.CreateInstance(type, true);
