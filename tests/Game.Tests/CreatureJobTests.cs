@@ -132,12 +132,9 @@ namespace Game.Tests
             Frames(1);
             var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
+            // The player stands 2.5 m from the alien, facing it; three hits of the blaster kill it.
+            Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
             Frames(2);
-            // The player steps back until the alien stands where the shot lands.
-            Vector3 hit = blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range;
-            Player.transform.position += alien.transform.position - hit;
-            Frames(2);
-            // Three hits of the blaster kill it.
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() => alien == null, 5);
             Player.rewiredPlayer.SetButton("UseItem", false);
@@ -147,6 +144,8 @@ namespace Game.Tests
             var bomb = PhotonNetwork.Instantiate("GrabObject_Bomb", Vector3.zero, Quaternion.identity).GetComponent<ThrowWeapon>();
             alien = SpawnAlien(StartRoom.centeredPosition);
             Press(0, "Drop");
+            // The player steps away from the blaster dropped at its feet.
+            Player.transform.position += Player.transform.right * 2;
             Grab(bomb);
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() => Player.grabbing == null, 3);
@@ -228,7 +227,7 @@ namespace Game.Tests
             core.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
             Seconds(1);
             roomba.CurrentEnergy = 10;
-            robotics.SendMessage("OnTriggerStay", roomba.GetComponent<Collider>());
+            roomba.transform.position = robotics.storeTransform.position;
             Seconds(3);
             Assert.True(roomba.IsRecharging);
             Assert.True(roomba.CurrentEnergy > 10);

@@ -31,11 +31,10 @@ namespace Game.Tests
 
         protected static PlayerCharacter Player => MultiplayerManager.instance.playerCharacters[0];
 
-        /// <summary>The engine reports the item in the grab trigger; the pad presses Interact.</summary>
+        /// <summary>The item lies on the floor in front of the player, who presses Interact.</summary>
         protected static void Grab(GrabObject item)
         {
             item.transform.position = Player.transform.position + Player.transform.forward;
-            Player.grabTrigger.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
             Seconds(0.2f);
             Press(0, "Interact");
             Assert.Same(item, Player.grabbing);

@@ -37,26 +37,18 @@ namespace Game.Tests
         static GrabObject Spawn(string prefab, Vector3 position) =>
             PhotonNetwork.Instantiate(prefab, position, Quaternion.identity).GetComponent<GrabObject>();
 
-        /// <summary>What the engine sends while the collider is in the player's grab trigger.</summary>
-        static void InReach(PlayerCharacter player, Component other, string message = "OnTriggerStay")
-        {
-            player.grabTrigger.SendMessage(message, other.GetComponent<Collider>());
-            Frames(1);
-        }
-
-        /// <summary>Walks up to the module: the engine reports its activation trigger.</summary>
+        /// <summary>Walks up to the module, facing it.</summary>
         static void Reach(int pad, Module module)
         {
-            Player(pad).transform.position = module.transform.position;
-            InReach(Player(pad), module.GetComponentInChildren<ActivationTrigger>());
+            Player(pad).transform.position = module.transform.position - Player(pad).transform.forward * 1.5f;
             Seconds(1);
         }
 
         /// <summary>Walks up to the item and picks it up.</summary>
         static void Grab(int pad, GrabObject item)
         {
-            Player(pad).transform.position = item.transform.position;
-            InReach(Player(pad), item);
+            Player(pad).transform.position = item.transform.position - Player(pad).transform.forward;
+            Seconds(0.2f);
             Press(pad, "Interact");
             Frames(2);
             Assert.Same(item, Player(pad).grabbing);
@@ -179,7 +171,6 @@ namespace Game.Tests
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
             Until(() => door.IsOpened, 10);
             ReInput.players.GetPlayer(0).SetButton("Interact", false);
-            InReach(Player(0), door.GetComponentInChildren<ActivationTrigger>(), "OnTriggerExit");
             Until(() => label.text.StartsWith("The rooms have no power"), 3);
 
             var core = RoomManager.Instance.entranceRoom.roomCore;
@@ -195,17 +186,12 @@ namespace Game.Tests
         public void MoveGrabDropGivePingInspect()
         {
             StartMatch(1);
-            var start = Player(0).transform.position;
-            ReInput.players.GetPlayer(0).SetAxis("MoveHorizontal", 1);
-            Seconds(0.5f);
-            ReInput.players.GetPlayer(0).SetAxis("MoveHorizontal", 0);
-            Assert.True(Vector3.Distance(start, Player(0).transform.position) > 0.5f);
-
-            var broom = Spawn("GrabObject_Broom", Player(0).transform.position);
-            var battery = Spawn("GrabObject_Battery", Player(0).transform.position);
-            // The broom comes first by priority, though the battery was in reach first.
-            InReach(Player(0), battery);
-            InReach(Player(0), broom);
+            // On the porch: the broom comes first by priority, though the battery was in reach first.
+            Vector3 ahead = Player(0).transform.position + Player(0).transform.forward;
+            var battery = Spawn("GrabObject_Battery", ahead);
+            Seconds(0.2f);
+            var broom = Spawn("GrabObject_Broom", ahead);
+            Seconds(0.2f);
             Press(0, "Interact");
             Frames(2);
             Assert.Same(broom, Player(0).grabbing);
@@ -217,7 +203,10 @@ namespace Game.Tests
             Press(0, "Ping");
             Assert.True(Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("FX_Ping")) > pings);
 
-            InReach(Player(0), Player(1));
+            // Player 1 steps in front of player 0, facing the same way.
+            Player(1).transform.position = ahead + Player(0).transform.forward * 0.2f;
+            Player(1).transform.rotation = Player(0).transform.rotation;
+            Seconds(0.2f);
             Press(0, "Drop");
             Frames(2);
             Assert.Same(broom, Player(1).grabbing);
@@ -227,6 +216,12 @@ namespace Game.Tests
             Frames(2);
             Assert.Null(Player(1).grabbing);
             Assert.False(broom.isBeingGrabbed);
+
+            var start = Player(0).transform.position;
+            ReInput.players.GetPlayer(0).SetAxis("MoveHorizontal", 1);
+            Seconds(0.5f);
+            ReInput.players.GetPlayer(0).SetAxis("MoveHorizontal", 0);
+            Assert.True(Vector3.Distance(start, Player(0).transform.position) > 0.5f);
         }
 
         [Fact]

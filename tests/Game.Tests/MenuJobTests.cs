@@ -441,9 +441,9 @@ namespace Game.Tests
             var trigger = UnityEngine.Object.FindObjectOfType<MusicStartTrigger>();
             Assert.NotNull(trigger);
 
-            trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-            Frames(1);
-            Assert.True(trigger == null);
+            // The player steps in through the entrance, onto the porch's trigger.
+            player.transform.position = trigger.transform.position;
+            Until(() => trigger == null, 1);
             Assert.Equal(0f, AudioManager.MusicParameters["Progression"]);
             Assert.Equal(0f, LoopManager.Instance.tensionLevel);
 

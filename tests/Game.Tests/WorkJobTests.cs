@@ -13,11 +13,10 @@ namespace Game.Tests
     {
         static ShipRoom Entrance => Object.FindObjectsOfType<ShipRoom>().First(r => r.isSpaceshipEntrance);
 
-        /// <summary>The engine reports the module's activation trigger in the grab trigger.</summary>
+        /// <summary>The player steps up to the module, facing it.</summary>
         static void Reach(Constructable module)
         {
             Player.transform.position = module.transform.position - Player.transform.forward * 1.5f;
-            Player.grabTrigger.SendMessage("OnTriggerStay", module.GetComponentInChildren<ActivationTrigger>().GetComponent<Collider>());
             Seconds(0.5f);
         }
 
@@ -172,7 +171,6 @@ namespace Game.Tests
             Grab(spray);
             var core = Entrance.roomCore;
             Player.transform.position = core.transform.position - Player.transform.forward * 1.5f;
-            spray.triggerTransform.SendMessage("OnTriggerStay", core.GetComponent<Collider>());
 
             ReInput.players.GetPlayer(0).SetButton("UseItem", true);
             Seconds(1.5f);
@@ -252,12 +250,12 @@ namespace Game.Tests
             var room = Entrance;
             var lamp = Box("Workstation_Lamp", Player.transform.position);
             Grab(lamp);
-            var hud = Object.FindObjectsOfType<GridHUD>().Single(h => h.constructable == lamp.constructable);
             var empty = FreeCell(room, ModuleTier.Middle);
             var outlet = FreeCell(room, ModuleTier.Middle, GridState.Outlet);
 
             // A lamp needs an outlet: refused on a plain floor cell, allowed on an outlet.
             Aim(empty);
+            var hud = Object.FindObjectsOfType<GridHUD>().Single(h => h.constructable == lamp.constructable);
             Assert.False(hud.canBuild);
             Press(0, "UseItem");
             Assert.False(lamp.constructable.isConstructing);

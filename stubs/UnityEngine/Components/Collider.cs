@@ -1,10 +1,26 @@
-// Stand-in for UnityEngine colliders and Collision: shapes and flags kept; a MeshCollider answers Collider.Raycast against its mesh; not the real engine.
+// Stand-in for UnityEngine colliders and Collision: world shapes from center/size/radius/height and the
+// transform's position, rotation and scale; rays hit a shape from outside (a MeshCollider's ray tests its
+// mesh, its overlaps use its bounds); not the real engine.
 namespace UnityEngine
 {
     public class Collider : Component
     {
         [SerializeField] private bool m_Enabled = true;
         [SerializeField] private bool m_IsTrigger;
+
+        // Every collider made, for the physics step (destroyed ones and prefab assets are dropped there).
+        internal static readonly System.Collections.Generic.List<Collider> all = new System.Collections.Generic.List<Collider>();
+
+        public Collider()
+        {
+            all.Add(this);
+        }
+
+        // The world frame of the collider's transform as the last physics step placed it, its reach there,
+        // and when (a change of the shape's size places it again).
+        internal ColliderFrame frame;
+        internal float reach;
+        internal int frameAt = -1;
 
         public bool enabled
         {
@@ -24,20 +40,56 @@ namespace UnityEngine
         }
 
         // World-space box around the collider's shape.
-        public virtual Bounds bounds
+        public Bounds bounds
         {
-            get { return new Bounds(transform.position, Vector3.zero); }
+            get { return Shape().bounds; }
         }
 
+        internal ColliderShape Shape()
+        {
+            return Shape(new ColliderFrame(transform.position, transform.rotation, transform.lossyScale));
+        }
+
+        // The shape placed by the frame of the collider's transform.
+        internal virtual ColliderShape Shape(ColliderFrame frame)
+        {
+            return ColliderShape.Box(frame.position, frame.rotation, Vector3.zero);
+        }
+
+        // The ray's first entry into the shape within maxDistance; a ray starting inside hits nothing.
         public virtual bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
-            return false;
+            float distance;
+            Vector3 normal;
+            if (!enabled || !Shape().Raycast(ray, maxDistance, out distance, out normal))
+                return false;
+            hitInfo.point = ray.origin + ray.direction * distance;
+            hitInfo.distance = distance;
+            hitInfo.normal = normal;
+            hitInfo.collider = this;
+            return true;
+        }
+
+        // A distance from the frame's position that the shape does not pass.
+        internal virtual float Reach(ColliderFrame frame)
+        {
+            return 0f;
+        }
+
+        internal static float MaxScale(ColliderFrame frame)
+        {
+            return MaxOf(frame.scale.x, MaxOf(frame.scale.y, frame.scale.z));
         }
 
         protected static Vector3 Abs(Vector3 v)
         {
             return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z));
+        }
+
+        protected static float MaxOf(float a, float b)
+        {
+            return Mathf.Max(Mathf.Abs(a), Mathf.Abs(b));
         }
     }
 
@@ -49,18 +101,23 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return m_Center; }
-            set { m_Center = value; }
+            set { m_Center = value; frameAt = -1; }
         }
 
         public Vector3 size
         {
             get { return m_Size; }
-            set { m_Size = value; }
+            set { m_Size = value; frameAt = -1; }
         }
 
-        public override Bounds bounds
+        internal override ColliderShape Shape(ColliderFrame frame)
         {
-            get { return new Bounds(transform.TransformPoint(m_Center), Vector3.Scale(Abs(transform.lossyScale), m_Size)); }
+            return ColliderShape.Box(frame.Point(m_Center), frame.rotation, Vector3.Scale(Abs(frame.scale), m_Size) * 0.5f);
+        }
+
+        internal override float Reach(ColliderFrame frame)
+        {
+            return MaxScale(frame) * (m_Center.magnitude + m_Size.magnitude * 0.5f);
         }
     }
 
@@ -72,23 +129,25 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return m_Center; }
-            set { m_Center = value; }
+            set { m_Center = value; frameAt = -1; }
         }
 
         public float radius
         {
             get { return m_Radius; }
-            set { m_Radius = value; }
+            set { m_Radius = value; frameAt = -1; }
         }
 
-        public override Bounds bounds
+        internal override ColliderShape Shape(ColliderFrame frame)
         {
-            get
-            {
-                Vector3 s = Abs(transform.lossyScale);
-                float r = m_Radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z));
-                return new Bounds(transform.TransformPoint(m_Center), Vector3.one * (2f * r));
-            }
+            Vector3 s = frame.scale;
+            Vector3 c = frame.Point(m_Center);
+            return ColliderShape.Capsule(c, c, m_Radius * MaxOf(s.x, MaxOf(s.y, s.z)));
+        }
+
+        internal override float Reach(ColliderFrame frame)
+        {
+            return MaxScale(frame) * (m_Center.magnitude + m_Radius);
         }
     }
 
@@ -102,37 +161,45 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return m_Center; }
-            set { m_Center = value; }
+            set { m_Center = value; frameAt = -1; }
         }
 
         public float radius
         {
             get { return m_Radius; }
-            set { m_Radius = value; }
+            set { m_Radius = value; frameAt = -1; }
         }
 
         public float height
         {
             get { return m_Height; }
-            set { m_Height = value; }
+            set { m_Height = value; frameAt = -1; }
         }
 
         // 0 = X, 1 = Y, 2 = Z.
         public int direction
         {
             get { return m_Direction; }
-            set { m_Direction = value; }
+            set { m_Direction = value; frameAt = -1; }
         }
 
-        public override Bounds bounds
+        // The radius scales with the larger of the two other axes, the height with its own axis.
+        internal override ColliderShape Shape(ColliderFrame frame)
         {
-            get
-            {
-                float d = 2f * m_Radius;
-                float h = Mathf.Max(m_Height, d);
-                Vector3 size = m_Direction == 0 ? new Vector3(h, d, d) : m_Direction == 2 ? new Vector3(d, d, h) : new Vector3(d, h, d);
-                return new Bounds(transform.TransformPoint(m_Center), Vector3.Scale(Abs(transform.lossyScale), size));
-            }
+            Vector3 s = frame.scale;
+            Vector3 axis = m_Direction == 0 ? Vector3.right : m_Direction == 2 ? Vector3.forward : Vector3.up;
+            float along = m_Direction == 0 ? s.x : m_Direction == 2 ? s.z : s.y;
+            float across = m_Direction == 0 ? MaxOf(s.y, s.z) : m_Direction == 2 ? MaxOf(s.x, s.y) : MaxOf(s.x, s.z);
+            float r = m_Radius * across;
+            float halfSegment = Mathf.Max(0f, m_Height * Mathf.Abs(along) * 0.5f - r);
+            Vector3 c = frame.Point(m_Center);
+            Vector3 d = frame.rotation * axis * halfSegment;
+            return ColliderShape.Capsule(c - d, c + d, r);
+        }
+
+        internal override float Reach(ColliderFrame frame)
+        {
+            return MaxScale(frame) * (m_Center.magnitude + Mathf.Max(m_Height * 0.5f, m_Radius));
         }
     }
 
@@ -144,7 +211,7 @@ namespace UnityEngine
         public Mesh sharedMesh
         {
             get { return m_Mesh; }
-            set { m_Mesh = value; }
+            set { m_Mesh = value; frameAt = -1; }
         }
 
         public bool convex
@@ -153,23 +220,26 @@ namespace UnityEngine
             set { m_Convex = value; }
         }
 
-        public override Bounds bounds
+        // Overlaps use the box around the mesh's vertices in world space.
+        internal override ColliderShape Shape(ColliderFrame frame)
         {
-            get
+            if (m_Mesh == null || m_Mesh.vertexCount == 0)
+                return base.Shape(frame);
+            Vector3[] verts = m_Mesh.vertices;
+            Vector3 min = frame.Point(verts[0]);
+            Vector3 max = min;
+            foreach (var v in verts)
             {
-                if (m_Mesh == null || m_Mesh.vertexCount == 0)
-                    return base.bounds;
-                Vector3[] verts = m_Mesh.vertices;
-                Vector3 min = transform.TransformPoint(verts[0]);
-                Vector3 max = min;
-                foreach (var v in verts)
-                {
-                    Vector3 w = transform.TransformPoint(v);
-                    min = Vector3.Min(min, w);
-                    max = Vector3.Max(max, w);
-                }
-                return new Bounds((min + max) * 0.5f, max - min);
+                Vector3 w = frame.Point(v);
+                min = Vector3.Min(min, w);
+                max = Vector3.Max(max, w);
             }
+            return ColliderShape.Box((min + max) * 0.5f, Quaternion.identity, (max - min) * 0.5f);
+        }
+
+        internal override float Reach(ColliderFrame frame)
+        {
+            return float.PositiveInfinity;
         }
 
         // Ray against the mesh's triangles in world space (Moller-Trumbore); the nearest hit wins.
@@ -234,8 +304,8 @@ namespace UnityEngine
         {
         }
 
-        // For the host or a test that delivers OnCollisionEnter.
-        public Collision(Collider collider, Vector3 relativeVelocity)
+        // The other collider of a contact, as the physics step reports it.
+        internal Collision(Collider collider, Vector3 relativeVelocity)
         {
             m_Collider = collider;
             m_RelativeVelocity = relativeVelocity;

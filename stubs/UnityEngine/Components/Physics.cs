@@ -1,4 +1,7 @@
-// Stand-in for UnityEngine physics queries (Physics, RaycastHit, QueryTriggerInteraction): overlaps and sphere casts by distance, rays hit nothing; not the real engine.
+// Stand-in for UnityEngine physics (Physics, RaycastHit, QueryTriggerInteraction): each physics step moves the
+// bodies (velocity, drag, gravity until they rest on a solid collider), finds the overlapping collider pairs and
+// sends their trigger and collision messages; rays hit collider shapes; overlaps and sphere casts by distance;
+// no other collision response; not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -74,37 +77,51 @@ namespace UnityEngine
                    (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
         }
 
-        // No collision geometry is simulated, so rays hit nothing.
+        // The nearest collider shape the ray enters within the distance.
         public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            RaycastHit hitInfo;
+            return Raycast(ray, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             hitInfo = new RaycastHit();
-            return false;
+            bool found = false;
+            foreach (var hit in RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction))
+            {
+                if (!found || hit.distance < hitInfo.distance)
+                    hitInfo = hit;
+                found = true;
+            }
+            return found;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            return Raycast(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = new RaycastHit();
-            return false;
+            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            var hits = new List<RaycastHit>();
+            foreach (var collider in Candidates(layerMask, queryTriggerInteraction))
+            {
+                RaycastHit hit;
+                if (ColliderShape.RayMeetsBounds(ray, collider.bounds, maxDistance) && collider.Raycast(ray, out hit, maxDistance))
+                    hits.Add(hit);
+            }
+            return hits.ToArray();
         }
 
         // A sphere swept along the ray: the colliders whose position lies within the radius of the swept
@@ -131,6 +148,229 @@ namespace UnityEngine
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
+        }
+
+        // Physics step
+
+        class Contact
+        {
+            public Collider first, second;
+            public Rigidbody firstBody, secondBody;
+            public bool trigger;
+        }
+
+        static Dictionary<long, Contact> contacts = new Dictionary<long, Contact>();
+
+        internal static void ResetContacts()
+        {
+            contacts.Clear();
+        }
+
+        // One physics step, after FixedUpdate: the active, enabled colliders whose shapes overlap, one of
+        // them with a Rigidbody and not both under the same one, are a pair. A pair with a trigger gets
+        // OnTriggerEnter on its first step, OnTriggerStay on each step and OnTriggerExit when it ends (also
+        // when a side is disabled or destroyed); two solid colliders, one of them with a non-kinematic
+        // Rigidbody, get OnCollision* likewise.
+        internal static void Simulate()
+        {
+            Rigidbody.all.RemoveAll(body => body.isDestroyed || body.go == null || body.go.dormant);
+            Move();
+            var owners = new Dictionary<Collider, Rigidbody>(ReferenceEqualityComparer.Instance);
+            foreach (Rigidbody body in Rigidbody.all)
+                Own(body.go.transformRef, body, owners);
+
+            // The enabled colliders of the active hierarchy, placed again when a transform up their
+            // hierarchy has changed; those of bodies and the others apart.
+            Collider.all.RemoveAll(collider => collider.isDestroyed || collider.go == null || collider.go.dormant);
+            var moving = new List<Collider>();
+            var movingBodies = new List<Rigidbody>();
+            var others = new List<Collider>();
+            foreach (Collider collider in Collider.all)
+            {
+                if (!collider.enabled)
+                    continue;
+                int latest = 0;
+                Transform t = collider.go.transformRef;
+                for (; t != null && t.go.selfActive; t = t.parentRef)
+                {
+                    if (t.changed > latest)
+                        latest = t.changed;
+                }
+                if (t != null)
+                    continue;
+                if (latest > collider.frameAt)
+                {
+                    var frame = new ColliderFrame(Vector3.zero, Quaternion.identity, Vector3.one);
+                    for (t = collider.go.transformRef; t != null; t = t.parentRef)
+                        frame = frame.Under(t);
+                    collider.frame = frame;
+                    collider.reach = collider.Reach(frame);
+                    collider.frameAt = Transform.changes;
+                }
+                Rigidbody body;
+                if (owners.TryGetValue(collider, out body))
+                {
+                    moving.Add(collider);
+                    movingBodies.Add(body);
+                }
+                else
+                    others.Add(collider);
+            }
+
+            var now = new Dictionary<long, Contact>();
+            var shapes = new ColliderShape[moving.Count];
+            for (int i = 0; i < moving.Count; i++)
+                shapes[i] = moving[i].Shape(moving[i].frame);
+            for (int i = 0; i < moving.Count; i++)
+            {
+                for (int j = i + 1; j < moving.Count; j++)
+                {
+                    if (!ReferenceEquals(movingBodies[i], movingBodies[j]))
+                        Touch(moving[i], movingBodies[i], shapes[i], moving[j], movingBodies[j], shapes[j], now);
+                }
+            }
+            // The others' shapes are placed once a body comes near.
+            Vector3 min = Vector3.one * float.PositiveInfinity, max = Vector3.one * float.NegativeInfinity;
+            foreach (ColliderShape shape in shapes)
+            {
+                min = Vector3.Min(min, shape.min);
+                max = Vector3.Max(max, shape.max);
+            }
+            foreach (Collider other in others)
+            {
+                Vector3 p = other.frame.position;
+                float r = other.reach;
+                if (p.x + r < min.x || p.x - r > max.x || p.z + r < min.z || p.z - r > max.z || p.y + r < min.y || p.y - r > max.y)
+                    continue;
+                bool placed = false;
+                ColliderShape shape = default;
+                for (int i = 0; i < moving.Count; i++)
+                {
+                    if (!shapes[i].Near(p, r))
+                        continue;
+                    if (!placed)
+                    {
+                        shape = other.Shape(other.frame);
+                        placed = true;
+                    }
+                    Touch(moving[i], movingBodies[i], shapes[i], other, null, shape, now);
+                }
+            }
+
+            var previous = contacts;
+            contacts = now;
+            foreach (var pair in now)
+            {
+                Contact before;
+                if (!previous.TryGetValue(pair.Key, out before) || before.trigger != pair.Value.trigger)
+                    Send(pair.Value, "Enter");
+                Send(pair.Value, "Stay");
+            }
+            foreach (var pair in previous)
+            {
+                Contact after;
+                if (!now.TryGetValue(pair.Key, out after) || after.trigger != pair.Value.trigger)
+                    Send(pair.Value, "Exit");
+            }
+        }
+
+        // A pair when the shapes overlap: with a trigger, or two solid colliders one of which has a
+        // non-kinematic body.
+        static void Touch(Collider a, Rigidbody aBody, in ColliderShape aShape, Collider b, Rigidbody bBody, in ColliderShape bShape, Dictionary<long, Contact> now)
+        {
+            bool trigger = a.isTrigger || b.isTrigger;
+            if (!trigger && (aBody is null || aBody.isKinematic) && (bBody is null || bBody.isKinematic))
+                return;
+            if (!ColliderShape.Overlap(aShape, bShape))
+                return;
+            if (a.GetInstanceID() > b.GetInstanceID())
+            {
+                now[((long)b.GetInstanceID() << 32) | (uint)a.GetInstanceID()] = new Contact { first = b, second = a, firstBody = bBody, secondBody = aBody, trigger = trigger };
+                return;
+            }
+            now[((long)a.GetInstanceID() << 32) | (uint)b.GetInstanceID()] = new Contact { first = a, second = b, firstBody = aBody, secondBody = bBody, trigger = trigger };
+        }
+
+        // A non-kinematic body moves by its velocity, slowed by its drag; under gravity it falls while none
+        // of its solid colliders touched another solid one in the last step. A body an enabled NavMeshAgent
+        // walks stays where the agent puts it. There is no other collision response.
+        static void Move()
+        {
+            var supported = new HashSet<Rigidbody>();
+            foreach (Contact contact in contacts.Values)
+            {
+                if (contact.trigger)
+                    continue;
+                if (contact.firstBody is object)
+                    supported.Add(contact.firstBody);
+                if (contact.secondBody is object)
+                    supported.Add(contact.secondBody);
+            }
+            float dt = Time.fixedDeltaTime;
+            foreach (Rigidbody body in Rigidbody.all)
+            {
+                if (body.isDestroyed || body.isKinematic || !body.go.activeInHierarchy)
+                    continue;
+                AI.NavMeshAgent agent = body.GetComponent<AI.NavMeshAgent>();
+                if (agent != null && agent.enabled)
+                    continue;
+                Vector3 v = body.velocity;
+                if (supported.Contains(body))
+                    v.y = Mathf.Max(0f, v.y);
+                else if (body.useGravity)
+                    v += gravity * dt;
+                v *= Mathf.Clamp01(1f - body.drag * dt);
+                RigidbodyConstraints frozen = body.constraints;
+                if ((frozen & RigidbodyConstraints.FreezePositionX) != 0)
+                    v.x = 0f;
+                if ((frozen & RigidbodyConstraints.FreezePositionY) != 0)
+                    v.y = 0f;
+                if ((frozen & RigidbodyConstraints.FreezePositionZ) != 0)
+                    v.z = 0f;
+                body.velocity = v;
+                if (v.sqrMagnitude > 0f)
+                    body.transform.position += v * dt;
+            }
+        }
+
+        // The colliders under the body, down to where another body begins.
+        static void Own(Transform t, Rigidbody body, Dictionary<Collider, Rigidbody> owners)
+        {
+            foreach (Component c in t.go.components)
+            {
+                if (c is Rigidbody && c != body)
+                    return;
+            }
+            foreach (Component c in t.go.components)
+            {
+                if (c is Collider)
+                    owners[(Collider)c] = body;
+            }
+            foreach (Transform child in t.children)
+                Own(child, body, owners);
+        }
+
+        static void Send(Contact contact, string phase)
+        {
+            string message = (contact.trigger ? "OnTrigger" : "OnCollision") + phase;
+            Notify(contact.first, contact.firstBody, contact.second, contact.secondBody, message, contact.trigger);
+            Notify(contact.second, contact.secondBody, contact.first, contact.firstBody, message, contact.trigger);
+        }
+
+        // To the collider's GameObject and to its Rigidbody's where that is another one.
+        static void Notify(Collider self, Rigidbody body, Collider other, Rigidbody otherBody, string message, bool trigger)
+        {
+            if (self == null)
+                return;
+            object value = trigger ? (object)other : new Collision(other, Velocity(body) - Velocity(otherBody));
+            EngineLoop.Deliver(self.gameObject, message, value);
+            if (body != null && body.gameObject != self.gameObject)
+                EngineLoop.Deliver(body.gameObject, message, value);
+        }
+
+        static Vector3 Velocity(Rigidbody body)
+        {
+            return body != null ? body.velocity : Vector3.zero;
         }
     }
 }

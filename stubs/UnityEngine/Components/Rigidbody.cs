@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody: keeps its state; forces change velocity, MovePosition/MoveRotation set the transform; no simulation; not the real engine.
+// Stand-in for UnityEngine.Rigidbody: keeps its state; forces change velocity, MovePosition/MoveRotation set the transform; the physics step (Physics) moves it; not the real engine.
 using System;
 
 namespace UnityEngine
@@ -47,6 +47,14 @@ namespace UnityEngine
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
         private bool m_Sleeping;
+
+        // Every Rigidbody made, for the physics step.
+        internal static readonly System.Collections.Generic.List<Rigidbody> all = new System.Collections.Generic.List<Rigidbody>();
+
+        public Rigidbody()
+        {
+            all.Add(this);
+        }
 
         public float mass
         {

@@ -1,5 +1,6 @@
 // Engine stand-in's frame driver (not a Unity type): the host calls Step(dt) once a frame.
-// It runs the lifecycle, coroutines, Invoke and end-of-frame destroys, and keeps the scene's object lists.
+// It runs the lifecycle, physics steps (FixedUpdate, trigger and collision messages), coroutines, Invoke
+// and end-of-frame destroys, and keeps the scene's object lists.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,8 +54,12 @@ namespace UnityEngine
                 }
             }
 
-            RunMessage("FixedUpdate");
-            ResumeCoroutines(WaitPhase.FixedUpdate);
+            while (Time.NextFixedStep())
+            {
+                RunMessage("FixedUpdate");
+                Physics.Simulate();
+                ResumeCoroutines(WaitPhase.FixedUpdate);
+            }
             RunMessage("Update");
             RunInvokes();
             ResumeCoroutines(WaitPhase.Frame);
@@ -74,6 +79,7 @@ namespace UnityEngine
             invokes.Clear();
             pendingDestroys.Clear();
             Time.ResetTime();
+            Physics.ResetContacts();
             Input.ResetInput();
             Resources.ClearCache();
             SceneManager.ResetScenes();
@@ -250,8 +256,19 @@ namespace UnityEngine
             return found;
         }
 
+        static readonly Dictionary<(Type, string, Type), MethodInfo> messageCache = new Dictionary<(Type, string, Type), MethodInfo>();
+
         // A method taking no argument or one argument compatible with value (SendMessage, Invoke, StartCoroutine(string)).
         internal static MethodInfo FindMessage(Type type, string name, object value)
+        {
+            (Type, string, Type) key = (type, name, value == null ? null : value.GetType());
+            MethodInfo found;
+            if (!messageCache.TryGetValue(key, out found))
+                messageCache[key] = found = LookUpMessage(type, name, value);
+            return found;
+        }
+
+        static MethodInfo LookUpMessage(Type type, string name, object value)
         {
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {

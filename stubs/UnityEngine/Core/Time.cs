@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Time (engine core): advanced by EngineLoop.Step.
+// Stand-in for UnityEngine.Time (engine core): advanced by EngineLoop.Step; inside a physics step deltaTime is the fixed step.
 namespace UnityEngine
 {
     public static class Time
@@ -6,7 +6,11 @@ namespace UnityEngine
         static float timeScaleValue = 1f;
 
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
+        static float frameDeltaTime;
+        static float fixedAccumulator;
+        static bool inFixedStep;
+
+        public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDeltaTime; } }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -27,8 +31,19 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = dt;
             unscaledTime += dt;
-            deltaTime = dt * timeScaleValue;
-            time += deltaTime;
+            frameDeltaTime = dt * timeScaleValue;
+            time += frameDeltaTime;
+            fixedAccumulator += frameDeltaTime;
+        }
+
+        // True while another physics step of fixedDeltaTime fits into the game time passed; then
+        // deltaTime answers the fixed step, as in FixedUpdate.
+        internal static bool NextFixedStep()
+        {
+            inFixedStep = fixedAccumulator >= fixedDeltaTime;
+            if (inFixedStep)
+                fixedAccumulator -= fixedDeltaTime;
+            return inFixedStep;
         }
 
         internal static void LevelLoaded()
@@ -39,7 +54,9 @@ namespace UnityEngine
         internal static void ResetTime()
         {
             time = 0f;
-            deltaTime = 0f;
+            frameDeltaTime = 0f;
+            fixedAccumulator = 0f;
+            inFixedStep = false;
             unscaledTime = 0f;
             unscaledDeltaTime = 0f;
             frameCount = 0;

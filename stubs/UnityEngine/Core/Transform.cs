@@ -12,22 +12,27 @@ namespace UnityEngine
         internal Transform parentRef;
         internal readonly List<Transform> children = new List<Transform>();
 
+        // Counts the changes of every transform's local pose or parent; each transform keeps the count at
+        // its own last change (the physics step places a collider again only after one up its hierarchy).
+        internal static int changes;
+        internal int changed = ++changes;
+
         public Vector3 localPosition
         {
             get { return localPos; }
-            set { localPos = value; }
+            set { localPos = value; changed = ++changes; }
         }
 
         public Quaternion localRotation
         {
             get { return localRot; }
-            set { localRot = value; }
+            set { localRot = value; changed = ++changes; }
         }
 
         public Vector3 localScale
         {
             get { return localScl; }
-            set { localScl = value; }
+            set { localScl = value; changed = ++changes; }
         }
 
         public Vector3 position
@@ -202,6 +207,7 @@ namespace UnityEngine
             Vector3 ws = lossyScale;
             if (parentRef != null) parentRef.children.Remove(this);
             parentRef = p;
+            changed = ++changes;
             if (p != null) p.children.Add(this);
             if (worldPositionStays)
             {
@@ -217,6 +223,7 @@ namespace UnityEngine
         {
             if (parentRef != null) parentRef.children.Remove(this);
             parentRef = p;
+            changed = ++changes;
             if (p != null) p.children.Add(this);
         }
 
