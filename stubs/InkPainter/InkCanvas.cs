@@ -28,8 +28,9 @@ namespace Es.InkPainter
             }
         }
 
-        // Texels per UV unit of the kept paint map.
-        private const int TexelsPerUV = 64;
+        // Texels per UV unit of the kept paint map: the floors map ten grid cells to one UV unit, and the
+        // game keeps its dirt in quarter cells, so a texel is one of its dirt cells.
+        private const int TexelsPerUV = 40;
 
         [SerializeField] private List<PaintSet> paintSet = new List<PaintSet>();
 
@@ -42,23 +43,21 @@ namespace Es.InkPainter
             paintSet.Add(set);
         }
 
-        // Paints a brush-sized disc around the hit point.
+        // Paints the texels within the brush's radius (half its scale in UV) of the texel under the hit point.
         public bool Paint(Brush brush, RaycastHit hit)
         {
             float texel = TexelSize();
             Vector3 p = transform.InverseTransformPoint(hit.point);
-            float radius = brush.Scale * 0.5f * LocalPerUV();
+            float radius = brush.Scale * 0.5f * TexelsPerUV;
             int cx = Mathf.RoundToInt(p.x / texel);
             int cz = Mathf.RoundToInt(p.z / texel);
-            int r = Mathf.CeilToInt(radius / texel);
-            for (int x = cx - r; x <= cx + r; x++)
+            int r = Mathf.FloorToInt(radius);
+            for (int x = -r; x <= r; x++)
             {
-                for (int z = cz - r; z <= cz + r; z++)
+                for (int z = -r; z <= r; z++)
                 {
-                    float dx = x * texel - p.x;
-                    float dz = z * texel - p.z;
-                    if (dx * dx + dz * dz <= radius * radius || (x == cx && z == cz))
-                        painted[Key(x, z)] = brush.Color;
+                    if (x * x + z * z <= radius * radius)
+                        painted[Key(cx + x, cz + z)] = brush.Color;
                 }
             }
             return true;

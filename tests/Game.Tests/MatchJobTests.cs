@@ -229,9 +229,11 @@ namespace Game.Tests
         {
             StartMatch();
             var stats = Player(0).playerStamina;
-            // Goo an alien leaves under the player in the entrance: one hit of dirt, and the spot is wiped.
+            // Goo an alien leaves in the entrance splashes the dirt cell next to it, where the player stands:
+            // one hit of dirt, and the spot is wiped.
             Player(0).transform.position = ConstructionGrid.GridToWorld(RoomManager.Instance.entranceRoom.floorCells[0]);
-            PaintDirtManager.Instance.photonView.RPC("DirtFloor", RpcTarget.All, DirtType.GooBlue, Player(0).transform.position, 0f);
+            Vector3 goo = Player(0).transform.position + Vector3.right * PaintDirtManager.cellSize;
+            PaintDirtManager.Instance.photonView.RPC("DirtFloor", RpcTarget.All, DirtType.GooBlue, goo, 0f);
             Seconds(60);
             Assert.True(stats.currentHunger > 0 && stats.currentFatigue > 0);
             Assert.Equal(0, stats.currentHunger % 2);
