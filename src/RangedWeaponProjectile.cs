@@ -119,7 +119,7 @@ public class RangedWeaponProjectile : MonoBehaviour
                 // The clamp stops the tracer from overshooting; inside 0.1 m it applies damage
                 // once, since Damage sets destroyed.
                 var translation = Vector3.ClampMagnitude(dir.normalized * speed * Time.deltaTime, dir.magnitude);
-                transform.Translate(translation);
+                transform.Translate(translation, Space.World);
 
                 if (Vector3.Distance(transform.position, destination) < 0.1f)
                 {

@@ -132,7 +132,8 @@ namespace Game.Tests
             Frames(1);
             var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
-            // The player stands 2.5 m from the alien, facing it; three hits of the blaster kill it.
+            // The player stands 2.5 m from the alien, facing it down a diagonal; three hits of the blaster kill it.
+            Player.transform.rotation = Quaternion.LookRotation(new Vector3(-1, 0, -1));
             Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
             Frames(2);
             Player.rewiredPlayer.SetButton("UseItem", true);
