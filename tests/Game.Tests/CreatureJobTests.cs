@@ -99,6 +99,8 @@ namespace Game.Tests
             Press(0, "Drop");
             Until(() => !alien.Vulnerable.isStunned, 3 * GameValues.Instance.StunTimer + 1);
 
+            // The knockback took it through the wall (the stand-in physics has no collision response): back in the room.
+            alien.transform.position = room.centeredPosition;
             // SpawnManager mutates a crawler into a flyer through its egg.
             alien.Evolve();
             Seconds(0.5f);
@@ -119,7 +121,9 @@ namespace Game.Tests
             Frames(1);
             bucket.FillBucket(true); // as a faucet fills it
             Grab(bucket);
-            Player.transform.rotation = Quaternion.LookRotation(Vector3.Scale(alien.transform.position - Player.transform.position, new Vector3(1, 0, 1)));
+            // The player steps back to face it from 1.5 m.
+            Player.transform.rotation = Quaternion.LookRotation(new Vector3(1, 0, 0));
+            Player.transform.position = new Vector3(alien.transform.position.x - 1.5f, 0, alien.transform.position.z);
             Press(0, "UseItem");
             Until(() => alien.Vulnerable.isStunned, 2);
             Assert.False(bucket.IsFull);
@@ -149,13 +153,12 @@ namespace Game.Tests
             Until(() => (blaster = Object.FindObjectOfType<RangedWeapon>()) != null, 15);
             var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
+            // The player stands 2.5 m from the alien, facing it down a diagonal; three hits of the blaster kill it.
+            Player.transform.rotation = Quaternion.LookRotation(new Vector3(-1, 0, -1));
+            Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
             Frames(2);
-            // The player keeps stepping so that the walking alien stands where the shot lands.
-            void Aim() => Player.transform.position += alien.transform.position
-                - (blaster.projectileSpawnPoint.position + blaster.transform.forward * blaster.range);
-            Aim();
-            Frames(2);
-            // Three hits of the blaster kill it.
+            // The player keeps facing the walking alien from 2.5 m.
+            void Aim() => Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() => { if (alien != null) Aim(); return alien == null; }, 5);
             Player.rewiredPlayer.SetButton("UseItem", false);
@@ -165,6 +168,8 @@ namespace Game.Tests
             var bomb = PhotonNetwork.Instantiate("GrabObject_Bomb", Vector3.zero, Quaternion.identity).GetComponent<ThrowWeapon>();
             alien = SpawnAlien(StartRoom.centeredPosition);
             Press(0, "Drop");
+            // The player steps away from the blaster dropped at its feet.
+            Player.transform.position += Player.transform.right * 2;
             Grab(bomb);
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() => Player.grabbing == null, 3);
@@ -251,7 +256,6 @@ namespace Game.Tests
             // Out of energy, it drives back to its station; docked there, it recharges.
             roomba.CurrentEnergy = 0;
             Until(() => Vector3.Distance(roomba.transform.position, robotics.transform.position) < 0.5f, 30);
-            robotics.SendMessage("OnTriggerStay", roomba.GetComponent<Collider>());
             Seconds(3);
             Assert.True(roomba.IsRecharging);
             Assert.True(roomba.CurrentEnergy > 0);
