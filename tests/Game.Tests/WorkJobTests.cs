@@ -28,8 +28,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A workstation on free cells of the entrance: one needing an outlet is built from its box by
-        /// the player, the others are placed as the ship generator places one.
+        /// A workstation on free cells of the entrance, away from the items lying there: one needing an
+        /// outlet is built from its box by the player, the others are placed as the ship generator places one.
         /// </summary>
         static T Build<T>(string workstation) where T : Constructable
         {
@@ -37,9 +37,11 @@ namespace Game.Tests
             var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
             bool medium = prefab.constructionSize == ModuleSize.Medium;
             var grid = ConstructionGrid.Instance;
+            var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
             var cell = room.floorCells.First(c => grid.GetGridState(prefab.constructionTier, c) != GridState.Occupied
                 && prefab.needPowerOutlet == room.outletsCells.Contains(c) && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c))
-                && (!medium || grid.GetGridState(ModuleTier.Middle, c + new Cell(1, 0)) == GridState.Empty));
+                && (!medium || grid.GetGridState(ModuleTier.Middle, c + new Cell(1, 0)) == GridState.Empty)
+                && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
             T module;
             if (prefab.needPowerOutlet)
             {
