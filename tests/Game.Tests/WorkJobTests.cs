@@ -299,8 +299,12 @@ namespace Game.Tests
         public void DoorsRoomSleepAndFog()
         {
             StartMatch();
-            var door = Entrance.spaceshipDoors.First(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.All(r => r.roomCore != null));
-            var room = door.ConnectedRooms.Single(r => r != Entrance);
+            // A door between two rooms with cores and with no other module beside it, the entrance's where it has one.
+            var modules = Object.FindObjectsOfType<Constructable>().Where(m => !(m is ModuleDoor)).ToList();
+            var door = Object.FindObjectsOfType<ModuleDoor>().Where(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.All(r => r.roomCore != null)
+                    && modules.All(m => Vector3.Distance(m.transform.position, d.transform.position) > 3))
+                .OrderBy(d => !d.ConnectedRooms.Contains(Entrance)).First();
+            var room = door.ConnectedRooms.Last(r => r != Entrance);
             Until(() => room.fogofWar.fogofWarActive, 5);
             Until(() => room.inactive, GameValues.Instance.RoomDeactivateTime + 5);
 
@@ -310,8 +314,8 @@ namespace Game.Tests
             door.photonView.RPC("CleanRPC", RpcTarget.All, true, true);
             Assert.False(room.inactive);
 
-            // The player faces the door from the entrance side.
-            var side = Mathf.Sign(door.transform.InverseTransformPoint(room.centeredPosition).x);
+            // The player faces the door from the other side.
+            var side = RoomManager.Instance.GetRoomThatContains(door.transform.position + door.transform.right * 2) == room ? 1f : -1f;
             Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
             Reach(door);
             // Held for less than the door's hold time (a longer hold closes it again), it stays open.
