@@ -38,9 +38,20 @@ namespace Game.Tests
             Player.rewiredPlayer.SetButton("UseItem", false);
         }
 
-        /// <summary>A workstation put together on a grid cell, as its box does when placed.</summary>
+        /// <summary>
+        /// A workstation put together on a grid cell: one needing an outlet is built from its box by the player,
+        /// the others are placed as the ship generator places one.
+        /// </summary>
         static T Construct<T>(string workstation, Cell cell) where T : Constructable
         {
+            if (Resources.Load<GameObject>(workstation).GetComponent<Constructable>().needPowerOutlet)
+            {
+                var box = Box(workstation, Player.transform.position);
+                Grab(box);
+                Aim(cell);
+                Press(0, "UseItem");
+                return (T)box.constructable;
+            }
             var module = PhotonNetwork.InstantiateSceneObject(workstation, Vector3.zero, Quaternion.identity).GetComponent<T>();
             module.cellsToConstruct = new System.Collections.Generic.List<Cell> { cell };
             module.Construct(ConstructionGrid.GridToWorld(cell), Quaternion.identity);
@@ -116,7 +127,7 @@ namespace Game.Tests
             Seconds(0.5f);
             Assert.True(alien.lastRoom.dirtGrid[spot]);
 
-            // A full bucket thrown at it stuns it; damage kills it.
+            // A full bucket thrown at it stuns it, so that it can be picked up.
             var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
             Frames(1);
             bucket.FillBucket(true); // as a faucet fills it
@@ -128,10 +139,6 @@ namespace Game.Tests
             Until(() => alien.Vulnerable.isStunned, 2);
             Assert.False(bucket.IsFull);
             Assert.True(alien.GetComponent<GrabObjectEnemy>().enabled);
-            alien.photonView.RPC("TakeDamage", RpcTarget.All, 3);
-            Frames(2);
-            Assert.True(alien == null);
-            Assert.DoesNotContain(alien, SpawnManager.Instance.Enemies);
         }
 
         [Fact]
@@ -147,7 +154,7 @@ namespace Game.Tests
             {
                 var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", module.transform.position, Quaternion.identity);
                 Frames(1);
-                module.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
+                Store(battery.GetComponent<GrabObject>(), module);
             }
             RangedWeapon blaster = null;
             Until(() => (blaster = Object.FindObjectOfType<RangedWeapon>()) != null, 15);
@@ -240,7 +247,8 @@ namespace Game.Tests
             // A battery in the start room's core powers the outlets the stations are built on.
             var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
             var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", core.transform.position, Quaternion.identity);
-            core.photonView.RPC("StoreItem", RpcTarget.All, battery.GetComponent<PhotonView>().ViewID);
+            Frames(1);
+            Store(battery.GetComponent<GrabObject>(), core);
             Seconds(1);
             // Built on an outlet of the start room, as the grid hologram allows it.
             var robotics = Construct<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
@@ -312,16 +320,15 @@ namespace Game.Tests
             Seconds(stunTimer + 0.1f);
             Assert.Equal(2, v.stunStage);
 
-            // A stunned alien can be picked up.
-            Player.transform.position = alien.transform.position;
-            var grab = alien.GetComponent<GrabObjectEnemy>();
-            grab.photonView.RPC("Grab", RpcTarget.All, Player.photonView.ViewID);
-            Assert.Same(grab, Player.grabbing);
-            Player.DropItem();
+            // A stunned alien can be picked up, an awake one can't.
+            Grab(alien.GetComponent<GrabObjectEnemy>());
+            Press(0, "Drop");
             Seconds(2 * stunTimer + 0.6f);
             Assert.False(v.isStunned);
             Assert.True(v.activeTime >= 0.5f);
-            grab.photonView.RPC("Grab", RpcTarget.All, Player.photonView.ViewID);
+            Player.transform.position = alien.transform.position - Player.transform.forward;
+            Seconds(0.2f);
+            Press(0, "Interact");
             Assert.Null(Player.grabbing);
 
             // Invulnerability ignores hits; health 3 takes three.

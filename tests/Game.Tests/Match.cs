@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
+using Photon.Pun;
 using Rewired;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -38,6 +41,69 @@ namespace Game.Tests
             Seconds(0.2f);
             Press(0, "Interact");
             Assert.Same(item, Player.grabbing);
+        }
+
+        /// <summary>The player steps up to the module, picks up the item there and puts it in with Interact.</summary>
+        protected static void Store(GrabObject item, Module module)
+        {
+            Face(module, 1.5f);
+            Grab(item);
+            Seconds(0.5f);
+            Press(0, "Interact");
+            Frames(2);
+        }
+
+        /// <summary>The player throws a bucket, filled as a faucet fills it, at the module, puts it down and steps back.</summary>
+        protected static void Wash(Module module)
+        {
+            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
+            Frames(1);
+            bucket.FillBucket(true);
+            Grab(bucket);
+            Face(module, 2);
+            Press(0, "UseItem");
+            Seconds(1);
+            Press(0, "Drop");
+            Player.transform.position -= Player.transform.forward * 3;
+        }
+
+        /// <summary>
+        /// The player stands at the distance from the module, facing it: in front of it, else at a side where no
+        /// other module's trigger reaches the 1 m around the point 0.8 m ahead of the player, which it grabs from.
+        /// </summary>
+        static void Face(Module module, float distance)
+        {
+            var triggers = Object.FindObjectsOfType<ActivationTrigger>().Where(t => t.constructable != module)
+                .Select(t => t.GetComponent<Collider>().bounds).ToList();
+            bool Clear(Vector3 p) => triggers.All(b => b.min.x > p.x + 0.5f || b.max.x < p.x - 0.5f || b.min.z > p.z + 0.5f || b.max.z < p.z - 0.5f);
+            var way = new[] { 0, 90, -90, 180 }.Select(angle => Quaternion.Euler(0, angle, 0) * module.transform.forward)
+                .Where(w => Clear(module.transform.position + w * (distance - 0.8f))).DefaultIfEmpty(module.transform.forward).First();
+            Player.transform.rotation = Quaternion.LookRotation(-way);
+            Player.transform.position = module.transform.position + way * distance;
+            Seconds(0.5f);
+        }
+
+        /// <summary>A construction box as the shop delivers it.</summary>
+        protected static ConstructionBox Box(string workstation, Vector3 position)
+        {
+            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
+            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_" + prefab.boxType, position, Quaternion.identity).GetComponent<ConstructionBox>();
+            box.ObjectId = prefab.ObjectId;
+            box.photonView.RPC("SetPrefabName", RpcTarget.All, workstation);
+            Frames(2);
+            return box;
+        }
+
+        /// <summary>Holds the box with the preview one step ahead on the cell.</summary>
+        protected static void Aim(Cell cell)
+        {
+            var room = RoomManager.Instance.GetRoomFromConstructableCell(cell) ?? RoomManager.Instance.entranceRoom;
+            var side = new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) }
+                .FirstOrDefault(d => room.floorCells.Contains(cell + new Cell((short)-d.x, (short)-d.y)));
+            var forward = side.Equals(default(Cell)) ? Vector3.forward : new Vector3(side.x, 0, side.y);
+            Player.transform.rotation = Quaternion.LookRotation(forward);
+            Player.transform.position = ConstructionGrid.GridToWorld(cell) - forward * 1.2f;
+            Seconds(0.5f);
         }
 
         /// <summary>A key pressed for one frame.</summary>

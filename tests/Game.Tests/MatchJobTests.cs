@@ -95,16 +95,14 @@ namespace Game.Tests
             Assert.True(Showing<CurrencyUI>());
 
             var cores = RoomManager.Instance.Rooms.Where(r => r.roomCore != null).Select(r => r.roomCore).ToList();
-            foreach (var core in cores.Skip(1))
+            // The player washes each core that is dirty and stores a battery in it; the last one wins the round.
+            foreach (var core in cores)
             {
-                var battery = Spawn("GrabObject_Battery", core.transform.position);
-                core.photonView.RPC("StoreItem", RpcTarget.All, battery.photonView.ViewID);
+                Assert.False(Showing<VictoryUI>());
+                if (core.IsDirty)
+                    Wash(core);
+                Store(Spawn("GrabObject_Battery", core.transform.position), core);
             }
-            Seconds(1);
-            Assert.False(Showing<VictoryUI>());
-
-            var last = Spawn("GrabObject_Battery", cores[0].transform.position);
-            cores[0].photonView.RPC("StoreItem", RpcTarget.All, last.photonView.ViewID);
             Until(() => Showing<VictoryUI>(), 5);
             Assert.All(cores, c => Assert.True(c.isOn));
             Assert.False(Showing<GameOverUI>());

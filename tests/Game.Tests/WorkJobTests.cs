@@ -64,26 +64,13 @@ namespace Game.Tests
             return module;
         }
 
-        /// <summary>A construction box as the shop delivers it.</summary>
-        static ConstructionBox Box(string workstation, Vector3 position)
+        /// <summary>The player, facing the target with a bucket in hand, throws it from 2 m.</summary>
+        static void Throw(Vector3 target)
         {
-            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
-            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_" + prefab.boxType, position, Quaternion.identity).GetComponent<ConstructionBox>();
-            box.ObjectId = prefab.ObjectId;
-            box.photonView.RPC("SetPrefabName", RpcTarget.All, workstation);
-            Frames(2);
-            return box;
-        }
-
-        /// <summary>Holds the box with the preview one step ahead on the cell.</summary>
-        static void Aim(Cell cell)
-        {
-            var side = new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) }
-                .FirstOrDefault(d => Entrance.floorCells.Contains(cell + new Cell((short)-d.x, (short)-d.y)));
-            var forward = side.Equals(default(Cell)) ? Vector3.forward : new Vector3(side.x, 0, side.y);
-            Player.transform.rotation = Quaternion.LookRotation(forward);
-            Player.transform.position = ConstructionGrid.GridToWorld(cell) - forward * 1.2f;
-            Seconds(0.5f);
+            Player.transform.position = target - Player.transform.forward * 2;
+            Frames(30);
+            Press(0, "UseItem");
+            Seconds(1);
         }
 
         /// <summary>The player carries the entrance's battery into its core.</summary>
@@ -152,10 +139,7 @@ namespace Game.Tests
             var core = Entrance.roomCore;
             core.photonView.RPC("CleanRPC", RpcTarget.All, false);
             Assert.True(core.IsDirty);
-            Player.transform.position = core.transform.position - Player.transform.forward * 2;
-            Frames(30);
-            Press(0, "UseItem");
-            Seconds(1);
+            Throw(core.transform.position);
             Assert.False(bucket.IsFull);
             Assert.False(core.IsDirty);
 
@@ -308,15 +292,18 @@ namespace Game.Tests
             Until(() => room.fogofWar.fogofWarActive, 5);
             Until(() => room.inactive, GameValues.Instance.RoomDeactivateTime + 5);
 
-            // Washing the goo and eggs off the door wakes the room.
-            foreach (var egg in door.eggs)
-                egg.photonView.RPC("CleanRPC", RpcTarget.All, true);
-            door.photonView.RPC("CleanRPC", RpcTarget.All, true, true);
-            Assert.False(room.inactive);
-
-            // The player faces the door from the other side.
+            // The player faces the door from the other side and throws a full bucket at it: washing the goo
+            // and eggs off the door wakes the room.
             var side = RoomManager.Instance.GetRoomThatContains(door.transform.position + door.transform.right * 2) == room ? 1f : -1f;
             Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
+            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
+            Frames(1);
+            bucket.FillBucket(true); // as a faucet fills it
+            Grab(bucket);
+            Throw(door.transform.position);
+            Assert.Empty(door.eggs);
+            Assert.False(room.inactive);
+            Press(0, "Drop");
             Reach(door);
             // Held for less than the door's hold time (a longer hold closes it again), it stays open.
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
