@@ -295,14 +295,7 @@ namespace Game.Tests
         public void DieAndBeRevived()
         {
             StartMatch(1);
-            // A recycler built from a delivered box, as the shop sends it.
-            var box = PhotonNetwork.InstantiateSceneObject("GrabObject_ConstructionBox_Common", Player(1).transform.position, Quaternion.identity).GetComponent<ConstructionBox>();
-            box.photonView.RPC("SetPrefabName", RpcTarget.All, "Workstation_Recycler");
-            Frames(2);
-            var recycler = (ModuleRecycler)box.constructable;
-            var cell = RoomManager.Instance.entranceRoom.floorCells.Last();
-            box.photonView.RPC("Construct", RpcTarget.All, ConstructionGrid.GridToWorld(cell), Quaternion.identity, new short[] { cell.x, cell.y });
-            Until(() => !recycler.isConstructing, 30);
+            var recycler = Build<ModuleRecycler>("Workstation_Recycler");
 
             Player(0).playerStamina.UpdateDirt(100);
             Seconds(1);

@@ -27,43 +27,6 @@ namespace Game.Tests
                 && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c)));
         }
 
-        /// <summary>
-        /// A workstation on free cells of the entrance, away from the items lying there: one needing an
-        /// outlet is built from its box by the player, the others are placed as the ship generator places one.
-        /// </summary>
-        static T Build<T>(string workstation) where T : Constructable
-        {
-            var room = Entrance;
-            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
-            bool medium = prefab.constructionSize == ModuleSize.Medium;
-            var grid = ConstructionGrid.Instance;
-            var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
-            var cell = room.floorCells.First(c => grid.GetGridState(prefab.constructionTier, c) != GridState.Occupied
-                && prefab.needPowerOutlet == room.outletsCells.Contains(c) && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c))
-                && (!medium || grid.GetGridState(ModuleTier.Middle, c + new Cell(1, 0)) == GridState.Empty)
-                && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
-            T module;
-            if (prefab.needPowerOutlet)
-            {
-                var box = Box(workstation, Player.transform.position);
-                Grab(box);
-                Aim(cell);
-                module = (T)box.constructable;
-                Press(0, "UseItem");
-            }
-            else
-            {
-                var cells = medium ? new List<Cell> { cell, cell + new Cell(1, 0) } : new List<Cell> { cell };
-                var position = (ConstructionGrid.GridToWorld(cells[0]) + ConstructionGrid.GridToWorld(cells[cells.Count - 1])) / 2;
-                module = PhotonNetwork.Instantiate(workstation, position, Quaternion.identity).GetComponent<T>();
-                module.cellsToConstruct = cells;
-                module.Construct(module.transform.position, module.transform.rotation);
-            }
-            Assert.True(module.isConstructing);
-            Until(() => !module.isConstructing, 30);
-            return module;
-        }
-
         /// <summary>The player, facing the target with a bucket in hand, throws it from 2 m.</summary>
         static void Throw(Vector3 target)
         {
