@@ -93,11 +93,15 @@ namespace Host
             var modules = UnityEngine.Object.FindObjectsOfType<Constructable>().Select(c => (thing: (Component)c, rooms: c.GetCurrentRoom()));
             Console.WriteLine("    items: " + Listed(pc, room, items));
             Console.WriteLine("    modules: " + Listed(pc, room, modules));
+            // The floor outlets a workstation that needs power is built on.
+            var outlets = UnityEngine.Object.FindObjectsOfType<PowerOutlet>()
+                .Select(o => (thing: (Component)o, rooms: new[] { RoomManager.Instance.GetRoomThatContains(o.transform.position, 0) }));
+            Console.WriteLine("    outlets: " + Listed(pc, room, outlets));
         }
 
         static string Listed(PlayerCharacter pc, ShipRoom room, IEnumerable<(Component thing, ShipRoom[] rooms)> things) =>
             string.Join("; ", things.Where(t => t.rooms.Contains(room) || t.rooms.All(r => r == null))
-                .Select(t => Name(t.thing) + (t.rooms.Contains(room) ? "" : " outside rooms") + Offset(pc, t.thing.transform)));
+                .Select(t => Name(t.thing) + (t.thing is ModuleDoor door && door.IsOpened ? " (open)" : "") + (t.rooms.Contains(room) ? "" : " outside rooms") + Offset(pc, t.thing.transform)));
 
         static string Offset(PlayerCharacter pc, Transform t)
         {
