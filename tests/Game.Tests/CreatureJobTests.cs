@@ -45,13 +45,7 @@ namespace Game.Tests
         static T Construct<T>(string workstation, Cell cell) where T : Constructable
         {
             if (Resources.Load<GameObject>(workstation).GetComponent<Constructable>().needPowerOutlet)
-            {
-                var box = Box(workstation, Player.transform.position);
-                Grab(box);
-                Aim(cell);
-                Press(0, "UseItem");
-                return (T)box.constructable;
-            }
+                return PlaceBox<T>(workstation, cell);
             var module = PhotonNetwork.InstantiateSceneObject(workstation, Vector3.zero, Quaternion.identity).GetComponent<T>();
             module.cellsToConstruct = new System.Collections.Generic.List<Cell> { cell };
             module.Construct(ConstructionGrid.GridToWorld(cell), Quaternion.identity);
@@ -128,10 +122,7 @@ namespace Game.Tests
             Assert.True(alien.lastRoom.dirtGrid[spot]);
 
             // A full bucket thrown at it stuns it, so that it can be picked up.
-            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
-            Frames(1);
-            bucket.FillBucket(true); // as a faucet fills it
-            Grab(bucket);
+            var bucket = GrabFullBucket();
             // The player steps back to face it from 1.5 m.
             Player.transform.rotation = Quaternion.LookRotation(new Vector3(1, 0, 0));
             Player.transform.position = new Vector3(alien.transform.position.x - 1.5f, 0, alien.transform.position.z);

@@ -54,13 +54,20 @@ namespace Game.Tests
             Frames(2);
         }
 
-        /// <summary>The player throws a bucket, filled as a faucet fills it, at the module, puts it down and steps back.</summary>
-        protected static void Wash(Module module)
+        /// <summary>A bucket, filled as a faucet fills it, picked up by the player.</summary>
+        protected static Bucket GrabFullBucket()
         {
             var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
             Frames(1);
             bucket.FillBucket(true);
             Grab(bucket);
+            return bucket;
+        }
+
+        /// <summary>The player throws a full bucket at the module, puts it down and steps back.</summary>
+        protected static void Wash(Module module)
+        {
+            GrabFullBucket();
             Face(module, 2);
             Press(0, "UseItem");
             Seconds(1);
@@ -101,13 +108,7 @@ namespace Game.Tests
                 && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
             T module;
             if (prefab.needPowerOutlet)
-            {
-                var box = Box(workstation, Player.transform.position);
-                Grab(box);
-                Aim(cell);
-                module = (T)box.constructable;
-                Press(0, "UseItem");
-            }
+                module = PlaceBox<T>(workstation, cell);
             else
             {
                 var cells = medium ? new List<Cell> { cell, cell + new Cell(1, 0) } : new List<Cell> { cell };
@@ -130,6 +131,16 @@ namespace Game.Tests
             box.photonView.RPC("SetPrefabName", RpcTarget.All, workstation);
             Frames(2);
             return box;
+        }
+
+        /// <summary>The player picks up the workstation's box, as the shop delivers it, and places it on the cell with UseItem.</summary>
+        protected static T PlaceBox<T>(string workstation, Cell cell) where T : Constructable
+        {
+            var box = Box(workstation, Player.transform.position);
+            Grab(box);
+            Aim(cell);
+            Press(0, "UseItem");
+            return (T)box.constructable;
         }
 
         /// <summary>Holds the box with the preview one step ahead on the cell.</summary>

@@ -41,10 +41,7 @@ namespace Game.Tests
         {
             // The core holds its wires dark for the first 2 s of the match.
             Seconds(2);
-            Grab(Object.FindObjectOfType<Battery>());
-            Reach(Entrance.roomCore);
-            Press(0, "Interact");
-            Frames(2);
+            Store(Object.FindObjectOfType<Battery>(), Entrance.roomCore);
             Assert.True(Entrance.roomCore.isOn);
         }
 
@@ -259,10 +256,7 @@ namespace Game.Tests
             // and eggs off the door wakes the room.
             var side = RoomManager.Instance.GetRoomThatContains(door.transform.position + door.transform.right * 2) == room ? 1f : -1f;
             Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
-            var bucket = PhotonNetwork.Instantiate("GrabObject_Bucket", Vector3.zero, Quaternion.identity).GetComponent<Bucket>();
-            Frames(1);
-            bucket.FillBucket(true); // as a faucet fills it
-            Grab(bucket);
+            GrabFullBucket();
             Throw(door.transform.position);
             Assert.Empty(door.eggs);
             Assert.False(room.inactive);
