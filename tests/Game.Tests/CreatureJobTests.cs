@@ -38,20 +38,6 @@ namespace Game.Tests
             Player.rewiredPlayer.SetButton("UseItem", false);
         }
 
-        /// <summary>
-        /// A workstation put together on a grid cell: one needing an outlet is built from its box by the player,
-        /// the others are placed as the ship generator places one.
-        /// </summary>
-        static T Construct<T>(string workstation, Cell cell) where T : Constructable
-        {
-            if (Resources.Load<GameObject>(workstation).GetComponent<Constructable>().needPowerOutlet)
-                return PlaceBox<T>(workstation, cell);
-            var module = PhotonNetwork.InstantiateSceneObject(workstation, Vector3.zero, Quaternion.identity).GetComponent<T>();
-            module.cellsToConstruct = new System.Collections.Generic.List<Cell> { cell };
-            module.Construct(ConstructionGrid.GridToWorld(cell), Quaternion.identity);
-            return module;
-        }
-
         [Fact]
         public void EggWavesRoomEggsAndVentShafts()
         {
@@ -138,7 +124,7 @@ namespace Game.Tests
             StartMatch();
             // The shop sells the weaponry workstation; built on a powered outlet, it makes a blaster of a battery.
             Assert.Contains(ShopManager.Instance.UnlockedShopData, d => d.Item.name == "Workstation_Weaponry");
-            var weaponry = Construct<ModuleWeaponry>("Workstation_Weaponry", StartRoom.outlets[0].gridPos);
+            var weaponry = PlaceBox<ModuleWeaponry>("Workstation_Weaponry", StartRoom.outlets[0].gridPos);
             Until(() => !weaponry.isConstructing, 30);
             var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
             foreach (Module module in new[] { core, weaponry })
@@ -184,10 +170,11 @@ namespace Game.Tests
             StartMatch();
             ConstructionBoxPet box = null;
             Until(() => (box = Object.FindObjectOfType<ConstructionBoxPet>()) != null && box.constructable != null, 40);
-            Vector3 spot = StartRoom.centeredPosition;
-            Cell cell = ConstructionGrid.WorldToGrid(spot);
-            // The RPC that the box's StartUse sends once the hologram may be built.
-            box.photonView.RPC("Construct", RpcTarget.All, spot, Quaternion.identity, new short[] { cell.x, cell.y });
+            Grab(box);
+            var cell = StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c) && Free(StartRoom, box.constructable, c));
+            Aim(cell, box.constructable);
+            Press(0, "UseItem");
+            Vector3 spot = box.constructable.transform.position;
             Dog dog = null;
             Until(() => (dog = Object.FindObjectOfType<Dog>()) != null, 5);
             Assert.Same(box.constructable, dog.homeBase);
@@ -225,10 +212,9 @@ namespace Game.Tests
             Until(() => !bucket.isFull, 20);
             Assert.True(dog.CurrentEnergy > thirsty);
 
-            // Done drinking, it follows the player again.
+            // Done drinking, it follows the player again, once it has barked at the alien that woke up.
             Player.transform.position = dog.transform.position + new Vector3(6, 0, 0);
-            Seconds(4);
-            Assert.True(Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f);
+            Until(() => Vector3.Distance(dog.transform.position, Player.transform.position) <= GameValues.Instance.dogMaxDistanceFromPlayer + 0.5f, 10);
         }
 
         [Fact]
@@ -242,7 +228,7 @@ namespace Game.Tests
             Store(battery.GetComponent<GrabObject>(), core);
             Seconds(1);
             // Built on an outlet of the start room, as the grid hologram allows it.
-            var robotics = Construct<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
+            var robotics = PlaceBox<ModuleRobotics>("Workstation_Robotics", StartRoom.outlets[0].gridPos);
             Until(() => robotics.roomba != null, 10);
             var roomba = robotics.roomba;
 
@@ -260,11 +246,11 @@ namespace Game.Tests
             Assert.True(roomba.CurrentEnergy > 0);
 
             // A Floomba built next to a horta with a grown fruit harvests it.
-            var horta = Construct<ModuleHorta>("Workstation_Horta", StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c)
-                && ConstructionGrid.Instance.GetGridState(ModuleTier.Middle, c) != GridState.Occupied));
+            var hortaPrefab = Resources.Load<GameObject>("Workstation_Horta").GetComponent<Constructable>();
+            var horta = PlaceBox<ModuleHorta>("Workstation_Horta", StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c) && Free(StartRoom, hortaPrefab, c)));
             Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
             var fruit = horta.StoredItem;
-            Construct<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);
+            PlaceBox<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);
             Floomba floomba = null;
             Until(() => (floomba = Object.FindObjectOfType<Floomba>()) != null, 5);
             Until(() => floomba.grabbing != null, 20);

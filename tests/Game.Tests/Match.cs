@@ -91,35 +91,46 @@ namespace Game.Tests
             Seconds(0.5f);
         }
 
-        /// <summary>
-        /// A workstation on free cells of the entrance, away from the items lying there: one needing an
-        /// outlet is built from its box by the player, the others are placed as the ship generator places one.
-        /// </summary>
+        /// <summary>A workstation built from its box by the player on free cells of the entrance, away from the items lying there.</summary>
         protected static T Build<T>(string workstation) where T : Constructable
         {
             var room = RoomManager.Instance.entranceRoom;
             var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
-            bool medium = prefab.constructionSize == ModuleSize.Medium;
-            var grid = ConstructionGrid.Instance;
             var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
-            var cell = room.floorCells.First(c => grid.GetGridState(prefab.constructionTier, c) != GridState.Occupied
-                && prefab.needPowerOutlet == room.outletsCells.Contains(c) && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c))
-                && (!medium || grid.GetGridState(ModuleTier.Middle, c + new Cell(1, 0)) == GridState.Empty)
+            var cell = room.floorCells.First(c => Free(room, prefab, c) && prefab.needPowerOutlet == room.outletsCells.Contains(c)
                 && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
-            T module;
-            if (prefab.needPowerOutlet)
-                module = PlaceBox<T>(workstation, cell);
-            else
-            {
-                var cells = medium ? new List<Cell> { cell, cell + new Cell(1, 0) } : new List<Cell> { cell };
-                var position = (ConstructionGrid.GridToWorld(cells[0]) + ConstructionGrid.GridToWorld(cells[cells.Count - 1])) / 2;
-                module = PhotonNetwork.Instantiate(workstation, position, Quaternion.identity).GetComponent<T>();
-                module.cellsToConstruct = cells;
-                module.Construct(module.transform.position, module.transform.rotation);
-            }
+            var module = PlaceBox<T>(workstation, cell);
             Assert.True(module.isConstructing);
             Until(() => !module.isConstructing, 30);
             return module;
+        }
+
+        /// <summary>The cell, and for a Medium module a cell beside it, is clean and free, with floor before them to stand on.</summary>
+        protected static bool Free(ShipRoom room, Constructable prefab, Cell cell)
+        {
+            return Clear(cell, prefab.constructionTier) && Sides(room, cell, prefab).Any();
+        }
+
+        static bool Clear(Cell cell, ModuleTier tier)
+        {
+            return ConstructionGrid.Instance.GetGridState(tier, cell) != GridState.Occupied && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(cell));
+        }
+
+        /// <summary>
+        /// The ways to face the cell from floor cells of the room before it, each with the cell that a Medium module
+        /// also takes, the next one across that way, which must be clear.
+        /// </summary>
+        static IEnumerable<(Vector3 forward, Cell other)> Sides(ShipRoom room, Cell cell, Constructable module)
+        {
+            bool medium = module != null && module.constructionSize == ModuleSize.Medium;
+            foreach (var d in new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) })
+            {
+                var back = new Cell(-d.x, -d.y);
+                var other = medium ? cell + new Cell(d.y, d.x) : cell;
+                if (room.floorCells.Contains(cell + back) && (!medium || room.floorCells.Contains(other) && room.floorCells.Contains(other + back)
+                    && Clear(other, module.constructionTier)))
+                    yield return (new Vector3(d.x, 0, d.y), other);
+            }
         }
 
         /// <summary>A construction box as the shop delivers it.</summary>
@@ -138,20 +149,18 @@ namespace Game.Tests
         {
             var box = Box(workstation, Player.transform.position);
             Grab(box);
-            Aim(cell);
+            Aim(cell, box.constructable);
             Press(0, "UseItem");
             return (T)box.constructable;
         }
 
-        /// <summary>Holds the box with the preview one step ahead on the cell.</summary>
-        protected static void Aim(Cell cell)
+        /// <summary>Holds the box with the preview one step ahead on the cell, a Medium module's between the cell and a clear one beside it.</summary>
+        protected static void Aim(Cell cell, Constructable module = null)
         {
             var room = RoomManager.Instance.GetRoomFromConstructableCell(cell) ?? RoomManager.Instance.entranceRoom;
-            var side = new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) }
-                .FirstOrDefault(d => room.floorCells.Contains(cell + new Cell((short)-d.x, (short)-d.y)));
-            var forward = side.Equals(default(Cell)) ? Vector3.forward : new Vector3(side.x, 0, side.y);
-            Player.transform.rotation = Quaternion.LookRotation(forward);
-            Player.transform.position = ConstructionGrid.GridToWorld(cell) - forward * 1.2f;
+            var side = Sides(room, cell, module).DefaultIfEmpty((forward: Vector3.forward, other: cell)).First();
+            Player.transform.rotation = Quaternion.LookRotation(side.forward);
+            Player.transform.position = (ConstructionGrid.GridToWorld(cell) + ConstructionGrid.GridToWorld(side.other)) / 2 - side.forward * 1.2f;
             Seconds(0.5f);
         }
 
