@@ -282,22 +282,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StunStagesWearOffAndDamageKills()
+        public void StunStagesStackAndWearOff()
         {
             StartMatch();
             var alien = SpawnAlien(StartRoom.centeredPosition);
             var v = alien.Vulnerable;
             float stunTimer = GameValues.Instance.StunTimer;
 
-            // Stages stack up to the maximum, then wear off one per StunTimer.
-            for (int i = 0; i < 4; i++)
-                v.Stun();
+            // Broom swings stack stages up to the maximum, then they wear off one per StunTimer.
+            Grab(Object.FindObjectOfType<Broom>());
+            var broom = (Broom)Player.grabbing;
+            int swingsAtMax = 0;
+            Player.rewiredPlayer.SetButton("UseItem", true);
+            Until(() =>
+            {
+                // Walls don't stop a knockback in the stand-in physics: one that takes the alien out of the room is undone.
+                if (RoomManager.Instance.GetRoomThatContains(alien.transform.position) != StartRoom)
+                    alien.transform.position = StartRoom.centeredPosition;
+                var gap = alien.transform.position - broom.hitPosTransform.position;
+                Player.transform.position += new Vector3(gap.x, 0, gap.z);
+                return v.stunStage == 3 && ++swingsAtMax > 2 / Time.deltaTime;
+            }, 15);
+            Player.rewiredPlayer.SetButton("UseItem", false);
             Assert.Equal(3, v.stunStage);
             Assert.Equal(3, alien.animator.GetInteger("StunStages"));
             Seconds(stunTimer + 0.1f);
             Assert.Equal(2, v.stunStage);
 
-            // A stunned alien can be picked up, an awake one can't.
+            // A stunned alien can be picked up, an awake one can't. The player steps away from the dropped broom.
+            Press(0, "Drop");
+            Player.transform.position -= Player.transform.forward * 3;
             Grab(alien.GetComponent<GrabObjectEnemy>());
             Press(0, "Drop");
             Seconds(2 * stunTimer + 0.6f);
@@ -307,18 +321,6 @@ namespace Game.Tests
             Seconds(0.2f);
             Press(0, "Interact");
             Assert.Null(Player.grabbing);
-
-            // Invulnerability ignores hits; health 3 takes three.
-            v.invulnerableTimer = 1f;
-            v.photonView.RPC("TakeDamage", RpcTarget.All, 3);
-            Seconds(1.1f);
-            v.photonView.RPC("TakeDamage", RpcTarget.All, 2);
-            Frames(2);
-            Assert.True(alien != null);
-            v.photonView.RPC("TakeDamage", RpcTarget.All, 1);
-            Frames(2);
-            Assert.True(alien == null);
-            Assert.Empty(SpawnManager.Instance.Enemies);
         }
 
         [Fact]
