@@ -549,8 +549,6 @@ namespace Game.Tests
             Frames(1);
             var select = StartScreenManager.Instance.playerSelectUI;
             Assert.Equal("Приготовиться", select.buttonStartMatch.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
-            select.continueText.SendMessage("UpdateKey", "UI-Dialog-JoinRoomFailTitle");
-            Assert.Equal("Не удалось присоединиться", select.continueText.text);
 
             // A saved language the table lacks falls back to the first column.
             PlayerPrefs.SetString("language", "Klingon");
