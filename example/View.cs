@@ -69,6 +69,14 @@ namespace Host
                         (pc.dead ? ", dead" : "") + (pc.isPassedOut ? ", passed out" : ""));
                     PrintWhere(pc);
                 }
+            // A Roomba: where it is, the dirt cells of its room, its energy and its base.
+            foreach (var r in UnityEngine.Object.FindObjectsOfType<Roomba>())
+            {
+                var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(r.transform.position, 0) : null;
+                Console.WriteLine("  roomba at " + Floor(r.transform.position) + (room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "") +
+                    ", energy " + r.CurrentEnergy + "/" + r.MaxEnergy + (r.IsRecharging ? ", recharging" : "") +
+                    (r.GetComponent<Animator>().GetBool("NoBattery") ? ", no battery" : "") + (r.homeBase != null ? ", base at " + Floor(r.homeBase.transform.position) : ""));
+            }
             Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
         }
 
@@ -82,7 +90,7 @@ namespace Host
                 pc.characterInReach != null ? "player " + Name(pc.characterInReach) : null }.Where(n => n != null);
             // The player's room as Character.GetCurrentRoom finds it, without keeping it.
             var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(pc.transform.position) ?? pc.lastRoom : null;
-            Console.WriteLine("    at " + Floor(pc.transform.position) + (room != null ? " in " + room.name : "") +
+            Console.WriteLine("    at " + Floor(pc.transform.position) + (room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "") +
                 ", holds " + (pc.grabbing != null ? Name(pc.grabbing) : "nothing") + ", in reach: " + (inReach.Any() ? string.Join(", ", inReach) : "nothing"));
             if (room == null)
                 return;
