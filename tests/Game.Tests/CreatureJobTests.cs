@@ -255,6 +255,9 @@ namespace Game.Tests
             Until(() => (floomba = Object.FindObjectOfType<Floomba>()) != null, 5);
             Until(() => floomba.grabbing != null, 20);
             Assert.Same(fruit, floomba.grabbing);
+            // With no table or fridge to store it in, it takes the fruit home.
+            Until(() => floomba.IsRecharging, 20);
+            Assert.Same(fruit, floomba.grabbing);
         }
 
         [Fact]
