@@ -77,6 +77,10 @@ namespace Host
                     ", energy " + r.CurrentEnergy + "/" + r.MaxEnergy + (r.IsRecharging ? ", recharging" : "") +
                     (r.GetComponent<Animator>().GetBool("NoBattery") ? ", no battery" : "") + (r.homeBase != null ? ", base at " + Floor(r.homeBase.transform.position) : ""));
             }
+            // A Floomba: where it is, what it holds, its energy, recharging, and its base.
+            foreach (var f in UnityEngine.Object.FindObjectsOfType<Floomba>())
+                Console.WriteLine("  floomba at " + Floor(f.transform.position) + ", holds " + (f.grabbing != null ? Name(f.grabbing) : "nothing") +
+                    ", energy " + f.CurrentEnergy + "/" + f.MaxEnergy + (f.IsRecharging ? ", recharging" : "") + (f.homeBase != null ? ", base at " + Floor(f.homeBase.transform.position) : ""));
             Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
         }
 
