@@ -171,8 +171,7 @@ namespace Game.Tests
             ConstructionBoxPet box = null;
             Until(() => (box = Object.FindObjectOfType<ConstructionBoxPet>()) != null && box.constructable != null, 40);
             Grab(box);
-            var cell = StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c) && Free(StartRoom, box.constructable, c));
-            Aim(cell, box.constructable);
+            Aim(BuildCell(StartRoom, box.constructable), box.constructable);
             Press(0, "UseItem");
             Vector3 spot = box.constructable.transform.position;
             Dog dog = null;
@@ -246,8 +245,7 @@ namespace Game.Tests
             Assert.True(roomba.CurrentEnergy > 0);
 
             // A Floomba built next to a horta with a grown fruit harvests it.
-            var hortaPrefab = Resources.Load<GameObject>("Workstation_Horta").GetComponent<Constructable>();
-            var horta = PlaceBox<ModuleHorta>("Workstation_Horta", StartRoom.floorCells.First(c => !StartRoom.outletsCells.Contains(c) && Free(StartRoom, hortaPrefab, c)));
+            var horta = Build<ModuleHorta>("Workstation_Horta", StartRoom);
             Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
             var fruit = horta.StoredItem;
             PlaceBox<ModuleFlobotics>("Workstation_Flobotics", StartRoom.outlets[1].gridPos);

@@ -91,22 +91,25 @@ namespace Game.Tests
             Seconds(0.5f);
         }
 
-        /// <summary>A workstation built from its box by the player on free cells of the entrance, away from the items lying there.</summary>
-        protected static T Build<T>(string workstation) where T : Constructable
+        /// <summary>A workstation built from its box by the player in the room (the entrance by default).</summary>
+        protected static T Build<T>(string workstation, ShipRoom room = null) where T : Constructable
         {
-            var room = RoomManager.Instance.entranceRoom;
-            var prefab = Resources.Load<GameObject>(workstation).GetComponent<Constructable>();
-            var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
-            var cell = room.floorCells.First(c => Free(room, prefab, c) && prefab.needPowerOutlet == room.outletsCells.Contains(c)
-                && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
-            var module = PlaceBox<T>(workstation, cell);
+            var module = PlaceBox<T>(workstation, BuildCell(room ?? RoomManager.Instance.entranceRoom, Resources.Load<GameObject>(workstation).GetComponent<Constructable>()));
             Assert.True(module.isConstructing);
             Until(() => !module.isConstructing, 30);
             return module;
         }
 
+        /// <summary>A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there.</summary>
+        protected static Cell BuildCell(ShipRoom room, Constructable prefab)
+        {
+            var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
+            return room.floorCells.First(c => Free(room, prefab, c) && prefab.needPowerOutlet == room.outletsCells.Contains(c)
+                && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
+        }
+
         /// <summary>The cell, and for a Medium module a cell beside it, is clean and free, with floor before them to stand on.</summary>
-        protected static bool Free(ShipRoom room, Constructable prefab, Cell cell)
+        static bool Free(ShipRoom room, Constructable prefab, Cell cell)
         {
             return Clear(cell, prefab.constructionTier) && Sides(room, cell, prefab).Any();
         }
