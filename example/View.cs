@@ -73,7 +73,7 @@ namespace Host
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Roomba>())
             {
                 var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(r.transform.position, 0) : null;
-                Console.WriteLine("  roomba at " + Floor(r.transform.position) + (room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "") +
+                Console.WriteLine("  roomba at " + Floor(r.transform.position) + InRoom(room) +
                     ", energy " + r.CurrentEnergy + "/" + r.MaxEnergy + (r.IsRecharging ? ", recharging" : "") +
                     (r.GetComponent<Animator>().GetBool("NoBattery") ? ", no battery" : "") + (r.homeBase != null ? ", base at " + Floor(r.homeBase.transform.position) : ""));
             }
@@ -94,7 +94,7 @@ namespace Host
                 pc.characterInReach != null ? "player " + Name(pc.characterInReach) : null }.Where(n => n != null);
             // The player's room as Character.GetCurrentRoom finds it, without keeping it.
             var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(pc.transform.position) ?? pc.lastRoom : null;
-            Console.WriteLine("    at " + Floor(pc.transform.position) + (room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "") +
+            Console.WriteLine("    at " + Floor(pc.transform.position) + InRoom(room) +
                 ", holds " + (pc.grabbing != null ? Name(pc.grabbing) : "nothing") + ", in reach: " + (inReach.Any() ? string.Join(", ", inReach) : "nothing"));
             if (room == null)
                 return;
@@ -121,6 +121,8 @@ namespace Host
             return " at " + Floor(t.position) + ", " + stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " +
                 stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
         }
+
+        static string InRoom(ShipRoom room) => room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "";
 
         static string Floor(Vector3 p) => "(" + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture) + ")";
 

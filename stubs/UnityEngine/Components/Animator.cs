@@ -255,26 +255,8 @@ namespace UnityEngine
             SendEvents(run.state.clip, before, run.time);
             if (run != playback || isDestroyed || !isActiveAndEnabled)
                 return;
-            AnimatorStateTransition taken = null;
-            foreach (AnimatorStateTransition t in m_Controller.anyStateTransitions)
-            {
-                if ((t.canTransitionToSelf || t.destination != run.state.name) && Holds(t))
-                {
-                    taken = t;
-                    break;
-                }
-            }
-            if (taken == null)
-            {
-                foreach (AnimatorStateTransition t in run.state.transitions)
-                {
-                    if (Holds(t))
-                    {
-                        taken = t;
-                        break;
-                    }
-                }
-            }
+            AnimatorStateTransition taken = Array.Find(m_Controller.anyStateTransitions, t => (t.canTransitionToSelf || t.destination != run.state.name) && Holds(t))
+                ?? Array.Find(run.state.transitions, Holds);
             if (taken == null)
             {
                 foreach (StateMachineBehaviour b in run.behaviours)
