@@ -94,10 +94,15 @@ namespace Host
                 pc.characterInReach != null ? "player " + Name(pc.characterInReach) : null }.Where(n => n != null);
             // The player's room as Character.GetCurrentRoom finds it, without keeping it.
             var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(pc.transform.position) ?? pc.lastRoom : null;
-            Console.WriteLine("    at " + Floor(pc.transform.position) + InRoom(room) +
+            Console.WriteLine("    at " + Floor(pc.transform.position) + InRoom(room) + ", facing " + Stick(pc.transform.forward) +
                 ", holds " + (pc.grabbing != null ? Name(pc.grabbing) : "nothing") + ", in reach: " + (inReach.Any() ? string.Join(", ", inReach) : "nothing"));
             if (room == null)
                 return;
+            // The room's dirty cells, nearest first, as right/up offsets from the player.
+            var dirt = room.DirtPositions().Select(c => PaintDirtManager.Instance.CellToWorldPosition(c) - pc.transform.position)
+                .OrderBy(d => d.sqrMagnitude).Select(d => Stick(d).Replace(" right ", "/").Replace(" up", ""));
+            if (dirt.Any())
+                Console.WriteLine("    dirty cells (right/up): " + string.Join(" ", dirt));
             // An item is in the room of the floor cell it lies on; what lies outside every room (the
             // porch before the entrance) is listed for every room.
             var items = UnityEngine.Object.FindObjectsOfType<GrabObject>()
@@ -115,11 +120,13 @@ namespace Host
             string.Join("; ", things.Where(t => t.rooms.Contains(room) || t.rooms.All(r => r == null))
                 .Select(t => Name(t.thing) + (t.thing is ModuleDoor door && door.IsOpened ? " (open)" : "") + (t.rooms.Contains(room) ? "" : " outside rooms") + Offset(pc, t.thing.transform)));
 
-        static string Offset(PlayerCharacter pc, Transform t)
+        static string Offset(PlayerCharacter pc, Transform t) => " at " + Floor(t.position) + ", " + Stick(t.position - pc.transform.position);
+
+        /// <summary>A floor direction as the stick moves along it: right is MoveHorizontal +1, up is MoveVertical +1.</summary>
+        static string Stick(Vector3 d)
         {
-            var stick = Quaternion.Inverse(Quaternion.Euler(0f, 45f, 0f)) * (t.position - pc.transform.position);
-            return " at " + Floor(t.position) + ", " + stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " +
-                stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
+            var stick = Quaternion.Inverse(Quaternion.Euler(0f, 45f, 0f)) * d;
+            return stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " + stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
         }
 
         static string InRoom(ShipRoom room) => room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "";
