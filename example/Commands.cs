@@ -12,7 +12,7 @@ namespace Host
     public static class Commands
     {
         public const string Help = "press <player> <action> | hold <player> <action> | release <player> <action> | " +
-            "axis <player> <action> <value> | key <KeyCode> | click <button name or label> | wait <seconds> | " +
+            "axis <player> <action> <value> | key <KeyCode> | click <button name or label> | type <input field> <text> | wait <seconds> | " +
             "pad <player> [Xbox|PlayStation] | steam <user> <friend>... | joinrequest <friend> <room|region|version|hash> | status | quit";
 
         /// <summary>Runs one command line; false when the host should stop.</summary>
@@ -43,8 +43,16 @@ namespace Host
                     Input.SetKey(key, false);
                     break;
                 case "click":
-                    if (!Click(rest))
+                    var button = FindButton(rest);
+                    if (button == null)
                         Console.WriteLine("no active button named '" + rest + "'");
+                    else if (!button.interactable)
+                        Console.WriteLine("  " + button.name + " is disabled; the click does nothing");
+                    Click(rest);
+                    break;
+                case "type":
+                    if (!Type(words[1], rest.Substring(words[1].Length).Trim()))
+                        Console.WriteLine("no active input field named '" + words[1] + "'");
                     break;
                 case "pad":
                     Console.WriteLine("  " + PlugInPad(words));
@@ -92,17 +100,32 @@ namespace Host
             return row["Controller"] + " plugged into player " + player.id;
         }
 
+        /// <summary>Types text into an active input field as a keyboard does: focusing selects what it holds, each
+        /// key replaces the selection or adds one character, and each change fires the field's value-changed event.</summary>
+        public static bool Type(string name, string text)
+        {
+            var field = UnityEngine.Object.FindObjectsOfType<InputField>()
+                .FirstOrDefault(f => string.Equals(f.gameObject.name, name, StringComparison.OrdinalIgnoreCase));
+            if (field == null)
+                return false;
+            for (int i = 1; i <= text.Length; i++)
+                field.text = text.Substring(0, i);
+            return true;
+        }
+
         /// <summary>What a mouse click on an active, interactable button does; found by its name or its label.</summary>
         public static bool Click(string name)
         {
-            var button = UnityEngine.Object.FindObjectsOfType<Button>()
-                .FirstOrDefault(b => string.Equals(b.gameObject.name, name, StringComparison.OrdinalIgnoreCase)) ??
-                UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>()
-                    .Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)));
+            var button = FindButton(name);
             if (button == null)
                 return false;
             button.OnPointerClick(null);
             return true;
         }
+
+        static Button FindButton(string name) =>
+            UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => string.Equals(b.gameObject.name, name, StringComparison.OrdinalIgnoreCase)) ??
+            UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>()
+                .Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)));
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
+using System.Reflection;
 using Photon.Pun;
 using Steamworks;
 using TMPro;
@@ -27,9 +28,13 @@ namespace Host
             if (ship != null && ship.loadingSteps > 0)
                 Changed(ref lastLoading, "ship loading: " + Math.Min(ship.loadingStage, ship.loadingSteps) + "/" + ship.loadingSteps);
             Changed(ref lastEnd, End());
-            foreach (var label in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+            // TextMeshPro labels, plain UI Text labels (the debug overlay's, the credits') and input fields.
+            var labels = UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => ((Component)t, t.text))
+                .Concat(UnityEngine.Object.FindObjectsOfType<Text>().Select(t => ((Component)t, t.text)))
+                .Concat(UnityEngine.Object.FindObjectsOfType<InputField>().Select(f => ((Component)f, f.text)));
+            foreach (var (label, shownText) in labels)
             {
-                string text = label.text ?? "";
+                string text = shownText ?? "";
                 if (text.Length == 0 || (shown.TryGetValue(label, out var old) && old == text))
                     continue;
                 shown[label] = text;
@@ -64,7 +69,7 @@ namespace Host
                 foreach (var pc in MultiplayerManager.instance.playerCharacters.Where(p => p != null))
                 {
                     var s = pc.playerStamina;
-                    Console.WriteLine("  player " + (pc.playerData != null ? pc.playerData.Nickname : pc.name) +
+                    Console.WriteLine("  player " + PlayerName(pc) +
                         (s != null ? ": hunger " + s.currentHunger + ", fatigue " + s.currentFatigue + ", dirt " + s.currentDirtiness : "") +
                         (pc.dead ? ", dead" : "") + (pc.isPassedOut ? ", passed out" : ""));
                     PrintWhere(pc);
@@ -81,6 +86,31 @@ namespace Host
             foreach (var f in UnityEngine.Object.FindObjectsOfType<Floomba>())
                 Console.WriteLine("  floomba at " + Floor(f.transform.position) + ", holds " + (f.grabbing != null ? Name(f.grabbing) : "nothing") +
                     ", energy " + f.CurrentEnergy + "/" + f.MaxEnergy + (f.IsRecharging ? ", recharging" : "") + (f.homeBase != null ? ", base at " + Floor(f.homeBase.transform.position) : ""));
+            // Pets, aliens and eggs, each with its offset from the nearest player.
+            foreach (var pet in UnityEngine.Object.FindObjectsOfType<Pet>())
+            {
+                var state = typeof(Pet).GetField("stateMachine", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pet) as SimpleStateMachine.Machine;
+                var dog = pet as Dog;
+                Console.WriteLine("  pet " + Name(pet) + Near(pet.transform) + ", energy " + pet.CurrentEnergy + "/" + pet.MaxEnergy +
+                    ", does " + (state?.currentState != null ? state.currentState.GetType().Name.Replace("DogState", "").Replace("PetState", "") : "nothing") +
+                    (pet.isResting ? ", resting" : "") + (pet.isEating && !pet.isDrinking ? ", eating" : "") + (pet.isDrinking ? ", drinking" : "") +
+                    (dog != null && dog.currentBuddy != null ? ", buddy " + PlayerName(dog.currentBuddy) : "") + (pet.target != null ? ", target " + Name(pet.target) : "") +
+                    (pet.homeBase != null ? ", bed at " + Floor(pet.homeBase.transform.position) : ""));
+            }
+            foreach (var alien in UnityEngine.Object.FindObjectsOfType<EnemyAI>())
+            {
+                var roach = alien as Cockroach;
+                var v = alien.Vulnerable;
+                bool hiding = roach != null && roach.hidingParticles != null && roach.hidingParticles.gameObject.activeSelf;
+                Console.WriteLine("  alien " + Name(alien) + Near(alien.transform) +
+                    (roach != null && roach.flying ? ", flying" : "") + (roach != null && roach.insideEgg ? ", inside egg" : "") +
+                    (v != null && v.isStunned ? ", stunned " + v.stunStage + "/" + v.maxStunStages : "") +
+                    (hiding ? ", hiding" + (alien.TargetModule != null ? " in " + Name(alien.TargetModule) : "") : alien.TargetModule != null ? ", after " + Name(alien.TargetModule) : "") +
+                    (alien.scared > 0 ? ", scared" : "") + (alien.taunted ? ", taunted" : "") + (alien.inactive ? ", inactive" : ""));
+            }
+            foreach (var egg in UnityEngine.Object.FindObjectsOfType<Egg>())
+                Console.WriteLine("  egg " + Name(egg) + Near(egg.transform) + ", next stage in " + egg.spawnTimer.ToString("0.0", CultureInfo.InvariantCulture) + " s" + (egg is EggCockroachFlying flyer && flyer.roach != null ? ", holds " + Name(flyer.roach) : "") +
+                    (egg.door != null ? ", on " + Name(egg.door) : ""));
             Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
         }
 
@@ -120,6 +150,16 @@ namespace Host
             string.Join("; ", things.Where(t => t.rooms.Contains(room) || t.rooms.All(r => r == null))
                 .Select(t => Name(t.thing) + (t.thing is ModuleDoor door && door.IsOpened ? " (open)" : "") + (t.rooms.Contains(room) ? "" : " outside rooms") + Offset(pc, t.thing.transform)));
 
+        /// <summary>Where a thing is, its room, and its offset from the nearest player.</summary>
+        static string Near(Transform t)
+        {
+            var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(t.position, 0) : null;
+            var pc = MultiplayerManager.instance != null ? MultiplayerManager.instance.playerCharacters.Where(p => p != null)
+                .OrderBy(p => (p.transform.position - t.position).sqrMagnitude).FirstOrDefault() : null;
+            return " at " + Floor(t.position) + (room != null ? " in " + room.name : "") +
+                (pc != null ? ", " + Stick(t.position - pc.transform.position) + " of " + PlayerName(pc) : "");
+        }
+
         static string Offset(PlayerCharacter pc, Transform t) => " at " + Floor(t.position) + ", " + Stick(t.position - pc.transform.position);
 
         /// <summary>A floor direction as the stick moves along it: right is MoveHorizontal +1, up is MoveVertical +1.</summary>
@@ -132,6 +172,8 @@ namespace Host
         static string InRoom(ShipRoom room) => room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "";
 
         static string Floor(Vector3 p) => "(" + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture) + ")";
+
+        static string PlayerName(PlayerCharacter pc) => pc.playerData != null ? pc.playerData.Nickname : pc.name;
 
         static string Name(Component c) => c.name.Replace("(Clone)", "");
 
