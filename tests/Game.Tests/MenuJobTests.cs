@@ -118,6 +118,11 @@ namespace Game.Tests
             Assert.Empty(errors);
             Assert.True(MainMenu.Instance.gameObject.activeSelf);
             Assert.Equal(NetworkStatus.Disconnected, select.networkStatus);
+
+            // A second visit: the joined player's slot keeps the name the screen gives it.
+            Assert.True(Click("Start"));
+            Frames(1);
+            Assert.Equal(select.players.Single().Nickname, select.playerUIs[0].confirmLabel.text);
         }
 
         [Fact]
@@ -337,8 +342,8 @@ namespace Game.Tests
             using (var receiver = new Receiver(new Dictionary<string, string>()))
             {
                 report.reportUrl = receiver.Url + "bugreport";
-                report.emailInput.text = "player@example.com";
-                report.bugDescriptionInput.text = "The door stays shut.";
+                Assert.True(Host.Commands.Type("Email", "player@example.com"));
+                Assert.True(Host.Commands.Type("BugDescription", "The door stays shut."));
                 Frames(1);
                 Assert.True(Click("Send"));
                 UntilAnswered(() => report.sentContainer.activeSelf, 10);
