@@ -169,7 +169,15 @@ namespace Host
             return stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " + stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
         }
 
-        static string InRoom(ShipRoom room) => room != null ? " in " + room.name + " (dirt cells " + room.DirtPositions().Count + ")" : "";
+        // A room dirty enough for eggs is "dirty"; swept clean after that, its floor shines.
+        static string InRoom(ShipRoom room)
+        {
+            if (room == null)
+                return "";
+            int dirt = room.DirtPositions().Count;
+            bool shines = dirt == 0 && room.floorParent.GetComponent<MeshRenderer>().material.GetFloat("_ShineProgress") > 0f;
+            return " in " + room.name + " (dirt cells " + dirt + (room.IsDirty ? ", dirty" : "") + (shines ? ", shines" : "") + ")";
+        }
 
         static string Floor(Vector3 p) => "(" + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture) + ")";
 
