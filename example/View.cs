@@ -109,8 +109,8 @@ namespace Host
                     (alien.scared > 0 ? ", scared" : "") + (alien.taunted ? ", taunted" : "") + (alien.inactive ? ", inactive" : ""));
             }
             foreach (var egg in UnityEngine.Object.FindObjectsOfType<Egg>())
-                Console.WriteLine("  egg " + Name(egg) + Near(egg.transform) + ", next stage in " + egg.spawnTimer.ToString("0.0", CultureInfo.InvariantCulture) + " s" + (egg is EggCockroachFlying flyer && flyer.roach != null ? ", holds " + Name(flyer.roach) : "") +
-                    (egg.door != null ? ", on " + Name(egg.door) : ""));
+                Console.WriteLine("  egg " + Name(egg) + Near(egg.transform) + ", next stage in " + Num(egg.spawnTimer) + " s" +
+                    (egg is EggCockroachFlying flyer && flyer.roach != null ? ", holds " + Name(flyer.roach) : "") + (egg.door != null ? ", on " + Name(egg.door) : ""));
             Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
         }
 
@@ -130,7 +130,7 @@ namespace Host
                 return;
             // The room's dirty cells, nearest first, as right/up offsets from the player.
             var dirt = room.DirtPositions().Select(c => PaintDirtManager.Instance.CellToWorldPosition(c) - pc.transform.position)
-                .OrderBy(d => d.sqrMagnitude).Select(d => Stick(d).Replace(" right ", "/").Replace(" up", ""));
+                .OrderBy(d => d.sqrMagnitude).Select(d => ToStick(d)).Select(d => Num(d.x) + "/" + Num(d.z));
             if (dirt.Any())
                 Console.WriteLine("    dirty cells (right/up): " + string.Join(" ", dirt));
             // An item is in the room of the floor cell it lies on; what lies outside every room (the
@@ -165,9 +165,13 @@ namespace Host
         /// <summary>A floor direction as the stick moves along it: right is MoveHorizontal +1, up is MoveVertical +1.</summary>
         static string Stick(Vector3 d)
         {
-            var stick = Quaternion.Inverse(Quaternion.Euler(0f, 45f, 0f)) * d;
-            return stick.x.ToString("0.0", CultureInfo.InvariantCulture) + " right " + stick.z.ToString("0.0", CultureInfo.InvariantCulture) + " up";
+            var stick = ToStick(d);
+            return Num(stick.x) + " right " + Num(stick.z) + " up";
         }
+
+        static Vector3 ToStick(Vector3 d) => Quaternion.Inverse(Quaternion.Euler(0f, 45f, 0f)) * d;
+
+        static string Num(float f) => f.ToString("0.0", CultureInfo.InvariantCulture);
 
         // A room dirty enough for eggs is "dirty"; swept clean after that, its floor shines.
         static string InRoom(ShipRoom room)
@@ -179,7 +183,7 @@ namespace Host
             return " in " + room.name + " (dirt cells " + dirt + (room.IsDirty ? ", dirty" : "") + (shines ? ", shines" : "") + ")";
         }
 
-        static string Floor(Vector3 p) => "(" + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture) + ")";
+        static string Floor(Vector3 p) => "(" + Num(p.x) + ", " + Num(p.z) + ")";
 
         static string PlayerName(PlayerCharacter pc) => pc.playerData != null ? pc.playerData.Nickname : pc.name;
 
