@@ -90,8 +90,6 @@ namespace Game.Tests
             Press(0, "Drop");
             Until(() => !alien.Vulnerable.isStunned, 3 * GameValues.Instance.StunTimer + 1);
 
-            // The knockback took it through the wall (the stand-in physics has no collision response): back in the room.
-            alien.transform.position = room.centeredPosition;
             // SpawnManager mutates a crawler into a flyer through its egg.
             alien.Evolve();
             Seconds(0.5f);
@@ -297,9 +295,6 @@ namespace Game.Tests
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() =>
             {
-                // Walls don't stop a knockback in the stand-in physics: one that takes the alien out of the room is undone.
-                if (RoomManager.Instance.GetRoomThatContains(alien.transform.position) != StartRoom)
-                    alien.transform.position = StartRoom.centeredPosition;
                 var gap = alien.transform.position - broom.hitPosTransform.position;
                 Player.transform.position += new Vector3(gap.x, 0, gap.z);
                 return v.stunStage == 3 && ++swingsAtMax > 2 / Time.deltaTime;
@@ -310,10 +305,19 @@ namespace Game.Tests
             Seconds(stunTimer + 0.1f);
             Assert.Equal(2, v.stunStage);
 
-            // A stunned alien can be picked up, an awake one can't. The player steps away from the dropped broom.
+            // The knockbacks leave it on the floor of its room, a few metres from where it was first hit.
+            Assert.Same(StartRoom, RoomManager.Instance.GetRoomThatContains(alien.transform.position));
+            Assert.True(Mathf.Abs(alien.transform.position.y) < 0.1f);
+            Assert.True(Vector3.Distance(alien.transform.position, StartRoom.centeredPosition) < 5);
+
+            // A stunned alien can be picked up, an awake one can't. The player drops the broom, steps up to the alien,
+            // and carries it away from the broom.
             Press(0, "Drop");
+            Player.transform.position = alien.transform.position - Player.transform.forward;
+            Seconds(0.2f);
+            Press(0, "Interact");
+            Assert.Same(alien.GetComponent<GrabObjectEnemy>(), Player.grabbing);
             Player.transform.position -= Player.transform.forward * 3;
-            Grab(alien.GetComponent<GrabObjectEnemy>());
             Press(0, "Drop");
             Seconds(2 * stunTimer + 0.6f);
             Assert.False(v.isStunned);

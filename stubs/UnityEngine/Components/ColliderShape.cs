@@ -67,6 +67,18 @@ namespace UnityEngine
             return s;
         }
 
+        // The shape moved by the offset.
+        public ColliderShape Moved(Vector3 offset)
+        {
+            ColliderShape s = this;
+            s.center += offset;
+            s.a += offset;
+            s.b += offset;
+            s.min += offset;
+            s.max += offset;
+            return s;
+        }
+
         // Whether a sphere around the point reaches the box around the shape.
         public bool Near(Vector3 point, float reach)
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine physics (Physics, RaycastHit, QueryTriggerInteraction): each physics step moves the
-// bodies (velocity, drag, gravity until they rest on a solid collider), finds the overlapping collider pairs and
+// bodies (velocity, drag, gravity until they rest on a solid collider, walls stop them), finds the overlapping collider pairs and
 // sends their trigger and collision messages; rays hit collider shapes; overlaps and sphere casts by distance;
 // no other collision response; not the real engine.
 using System.Collections.Generic;
@@ -174,10 +174,10 @@ namespace UnityEngine
         internal static void Simulate()
         {
             Rigidbody.all.RemoveAll(body => body.isDestroyed || body.go == null || body.go.dormant);
-            Move();
             var owners = new Dictionary<Collider, Rigidbody>(ReferenceEqualityComparer.Instance);
             foreach (Rigidbody body in Rigidbody.all)
                 Own(body.go.transformRef, body, owners);
+            Move(owners);
 
             // The enabled colliders of the active hierarchy, placed again when a transform up their
             // hierarchy has changed; those of bodies and the others apart.
@@ -292,9 +292,9 @@ namespace UnityEngine
         }
 
         // A non-kinematic body moves by its velocity, slowed by its drag; under gravity it falls while none
-        // of its solid colliders touched another solid one in the last step. A body an enabled NavMeshAgent
-        // walks stays where the agent puts it. There is no other collision response.
-        static void Move()
+        // of its solid colliders touched another solid one in the last step; a wall stops it (Blocked). A body
+        // an enabled NavMeshAgent walks stays where the agent puts it. There is no other collision response.
+        static void Move(Dictionary<Collider, Rigidbody> owners)
         {
             var supported = new HashSet<Rigidbody>();
             foreach (Contact contact in contacts.Values)
@@ -327,10 +327,72 @@ namespace UnityEngine
                     v.y = 0f;
                 if ((frozen & RigidbodyConstraints.FreezePositionZ) != 0)
                     v.z = 0f;
+                if (v.x != 0f || v.z != 0f)
+                    v = Blocked(body, v, dt, owners);
                 body.velocity = v;
                 if (v.sqrMagnitude > 0f)
                     body.transform.position += v * dt;
             }
+        }
+
+        // How far over a body's position the top of a solid collider may lie for the body to slide over it as floor.
+        const float StepHeight = 0.3f;
+
+        // The velocity without its x or z part where that step would take one of the body's solid colliders deeper
+        // into a solid collider with no Rigidbody that rises above a step over the body (a wall, a door, a module):
+        // such a collider stops the body, as Unity's walls do; the floor it rests on does not.
+        static Vector3 Blocked(Rigidbody body, Vector3 v, float dt, Dictionary<Collider, Rigidbody> owners)
+        {
+            var own = new List<ColliderShape>();
+            Vector3 min = Vector3.one * float.PositiveInfinity, max = Vector3.one * float.NegativeInfinity;
+            foreach (var pair in owners)
+            {
+                Collider c = pair.Key;
+                if (!ReferenceEquals(pair.Value, body) || c.isTrigger || !c.enabled || !c.gameObject.activeInHierarchy)
+                    continue;
+                ColliderShape shape = c.Shape();
+                own.Add(shape);
+                min = Vector3.Min(min, shape.min);
+                max = Vector3.Max(max, shape.max);
+            }
+            Vector3 step = new Vector3(v.x, 0f, v.z) * dt;
+            min -= Abs(step);
+            max += Abs(step);
+            float floor = body.transform.position.y + StepHeight;
+            foreach (Collider other in Collider.all)
+            {
+                if (other.isTrigger || !other.enabled || other.frameAt < 0 || other.isDestroyed || other.go == null || other.go.dormant || owners.ContainsKey(other))
+                    continue;
+                Vector3 p = other.frame.position;
+                float r = other.reach;
+                if (p.x + r < min.x || p.x - r > max.x || p.z + r < min.z || p.z - r > max.z || p.y + r < min.y || p.y - r > max.y)
+                    continue;
+                if (!other.gameObject.activeInHierarchy)
+                    continue;
+                ColliderShape wall = other.Shape(other.frame);
+                if (wall.max.y <= floor)
+                    continue;
+                foreach (ColliderShape shape in own)
+                {
+                    if (v.x != 0f && Deeper(shape, wall, new Vector3(step.x, 0f, 0f)))
+                        v.x = 0f;
+                    if (v.z != 0f && Deeper(shape, wall, new Vector3(0f, 0f, step.z)))
+                        v.z = 0f;
+                }
+            }
+            return v;
+        }
+
+        // Whether the shape moved by the step overlaps the wall and comes nearer to its centre.
+        static bool Deeper(in ColliderShape shape, in ColliderShape wall, Vector3 step)
+        {
+            return (shape.center + step - wall.center).sqrMagnitude < (shape.center - wall.center).sqrMagnitude
+                && ColliderShape.Overlap(shape.Moved(step), wall);
+        }
+
+        static Vector3 Abs(Vector3 v)
+        {
+            return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z));
         }
 
         // The colliders under the body, down to where another body begins.
