@@ -54,6 +54,16 @@ namespace Game.Tests
             Frames(2);
         }
 
+        /// <summary>The player carries the entrance's battery into its core.</summary>
+        protected static void PowerEntrance()
+        {
+            // The core holds its wires dark for the first 2 s of the match.
+            Seconds(2);
+            var core = RoomManager.Instance.entranceRoom.roomCore;
+            Store(Object.FindObjectOfType<Battery>(), core);
+            Assert.True(core.isOn);
+        }
+
         /// <summary>A bucket, filled as a faucet fills it, picked up by the player.</summary>
         protected static Bucket GrabFullBucket()
         {

@@ -54,6 +54,27 @@ namespace Game.Tests
             Assert.Same(item, Player(pad).grabbing);
         }
 
+        /// <summary>
+        /// Player 1, 1.6 m ahead of player 0, is in its reach and walks on; player 0 picks up the item lying on the floor
+        /// ahead of it, puts it down and steps back.
+        /// </summary>
+        static void ReachesAhead(GrabObject item)
+        {
+            float floor = Player(1).transform.position.y;
+            Vector3 forward = Player(0).transform.forward, ahead = Player(0).transform.position + forward * 1.6f;
+            Player(1).transform.position = new Vector3(ahead.x, floor, ahead.z);
+            Seconds(0.2f);
+            Assert.Same(Player(1), Player(0).characterInReach);
+            Player(1).transform.position += forward * 3;
+            ahead = Player(0).transform.position + forward;
+            item.transform.position = new Vector3(ahead.x, floor, ahead.z);
+            Seconds(0.2f);
+            Press(0, "Interact");
+            Assert.Same(item, Player(0).grabbing);
+            Press(0, "Drop");
+            Player(0).transform.position -= forward * 2;
+        }
+
         static void ClickDialog(int button)
         {
             Object.FindObjectOfType<DialogWindow>().buttonParent.GetChild(button).GetComponent<Button>().OnPointerClick(null);
@@ -295,7 +316,11 @@ namespace Game.Tests
         public void DieAndBeRevived()
         {
             StartMatch(1);
+            PowerEntrance();
             var recycler = Build<ModuleRecycler>("Workstation_Recycler");
+            var cleaner = Build<ModuleCleaner>("Workstation_Cleaner");
+            var battery = Spawn("GrabObject_Battery", Vector3.zero);
+            ReachesAhead(battery);
 
             Player(0).playerStamina.UpdateDirt(100);
             Seconds(1);
@@ -313,6 +338,19 @@ namespace Game.Tests
             Assert.Equal(10, Player(0).playerStamina.currentDirtiness);
             Frames(2);
             Assert.True(body == null);
+            Until(() => recycler.WhoIsUsing == null, 10);
+            ReachesAhead(battery);
+
+            // Dead again, the shower washes the body until the player comes back.
+            Player(0).playerStamina.UpdateDirt(100);
+            Seconds(1);
+            body = Player(0).playerDeadObject;
+            Grab(1, body);
+            Reach(1, cleaner);
+            Press(1, "Interact");
+            Until(() => !Player(0).dead && !cleaner.IsProcessing, 60);
+            Assert.True(body == null);
+            ReachesAhead(battery);
         }
 
         [Fact]

@@ -36,15 +36,6 @@ namespace Game.Tests
             Seconds(1);
         }
 
-        /// <summary>The player carries the entrance's battery into its core.</summary>
-        static void PowerEntrance()
-        {
-            // The core holds its wires dark for the first 2 s of the match.
-            Seconds(2);
-            Store(Object.FindObjectOfType<Battery>(), Entrance.roomCore);
-            Assert.True(Entrance.roomCore.isOn);
-        }
-
         /// <summary>Waits for the horta's next fruit and picks it up.</summary>
         static Fruit Harvest(ModuleHorta horta)
         {
