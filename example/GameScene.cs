@@ -135,8 +135,8 @@ namespace Host
             generator.maxRoomCells = 36;
             // A room without "shipSize" is the tutorial's: the main menu's Tutorial entry opens one.
             generator.sizeForDebugging = "MINI";
-            // A fixed tutorial layout (three rooms) that the tutorial steps fit: its alien spot (114, 0, 110) lies in the third room.
-            generator.tutorialSeed = 13;
+            // A fixed tutorial layout (three rooms) that the tutorial steps fit: its alien spot (114, 0, 110) lies on a floor cell amid the third room's floor.
+            generator.tutorialSeed = 56;
 
             var ship = Make<PhotonView>("Spaceship", generator.transform).gameObject.AddComponent<Spaceship>();
             generator.spaceship = ship;
