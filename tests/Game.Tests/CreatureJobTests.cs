@@ -135,32 +135,44 @@ namespace Game.Tests
             }
             RangedWeapon blaster = null;
             Until(() => (blaster = Object.FindObjectOfType<RangedWeapon>()) != null, 15);
-            var alien = SpawnAlien(StartRoom.centeredPosition);
             Grab(blaster);
-            // The player stands 2.5 m from the alien, facing it down a diagonal; three hits of the blaster kill it.
-            Player.transform.rotation = Quaternion.LookRotation(new Vector3(-1, 0, -1));
-            Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
-            Frames(2);
-            // The player keeps facing the walking alien from 2.5 m.
-            void Aim() => Player.transform.position = alien.transform.position - Player.transform.forward * 2.5f;
+            // An alien in the open, walking from the far side of the room to the core: the player backs away 2.5 m ahead
+            // of it, facing it; three shots kill it.
+            Vector3 far = StartRoom.floorCells.Select(ConstructionGrid.GridToWorld).OrderBy(p => Vector3.Distance(p, core.transform.position)).Last();
+            Vector3 way = (core.transform.position - far).normalized;
+            var alien = SpawnAlien(far);
+            Player.transform.rotation = Quaternion.LookRotation(-way);
+            void Retreat() => Player.transform.position = alien.transform.position + way * 2.5f;
+            Retreat();
             Player.rewiredPlayer.SetButton("UseItem", true);
-            Until(() => { if (alien != null) Aim(); return alien == null; }, 5);
+            Until(() => { if (alien != null) Retreat(); return alien == null; }, 3 / blaster.fireRate);
+            Player.rewiredPlayer.SetButton("UseItem", false);
+
+            // Another hides by the core, 1 m short of it, behind the core's activation trigger from the player 3 m to the
+            // side of that spot, facing it: the shots kill it there before it takes the battery.
+            alien = SpawnAlien(far);
+            Assert.Same(core, alien.TargetModule);
+            Vector3 side = Vector3.Cross(Vector3.up, way);
+            if (Vector3.Dot(side, StartRoom.centeredPosition - core.transform.position) < 0)
+                side = -side;
+            Player.transform.rotation = Quaternion.LookRotation(-side);
+            Player.transform.position = core.transform.position - way + side * 3;
+            Until(() => Vector3.Distance(alien.transform.position, core.transform.position) < 1.5f, 10);
+            Player.rewiredPlayer.SetButton("UseItem", true);
+            Until(() => alien == null, 3 / blaster.fireRate);
             Player.rewiredPlayer.SetButton("UseItem", false);
             Frames(2);
 
-            // The thrown bomb explodes next to another one.
+            // The bomb thrown by the player facing another one 3 m ahead: its explosion reaches the alien where it has walked.
             var bomb = PhotonNetwork.Instantiate("GrabObject_Bomb", Vector3.zero, Quaternion.identity).GetComponent<ThrowWeapon>();
-            alien = SpawnAlien(StartRoom.centeredPosition);
             Press(0, "Drop");
-            // The player steps away from the blaster dropped at its feet.
-            Player.transform.position += Player.transform.right * 2;
+            alien = SpawnAlien(far);
+            Player.transform.rotation = Quaternion.LookRotation(-way);
+            Player.transform.position = far + way * 3;
             Grab(bomb);
-            Player.rewiredPlayer.SetButton("UseItem", true);
-            Until(() => Player.grabbing == null, 3);
-            Player.rewiredPlayer.SetButton("UseItem", false);
-            alien.transform.position = bomb.transform.position;
-            Seconds(bomb.explodeIn + 0.2f);
-            Assert.True(bomb == null);
+            Press(0, "UseItem");
+            Assert.Null(Player.grabbing);
+            Until(() => bomb == null, bomb.explodeIn + 0.2f);
             Assert.True(alien == null);
         }
 
