@@ -34,8 +34,9 @@ namespace Host
                     Pad(words).SetButton(words[2], false);
                     break;
                 case "axis":
+                    // No frame passes, as a stick sets both axes at once: a diagonal is never read one axis first.
                     Pad(words).SetAxis(words[2], Program.ParseFloat(words[3]));
-                    break;
+                    return true;
                 case "key":
                     var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                     Input.SetKey(key, true);
