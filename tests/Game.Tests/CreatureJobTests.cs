@@ -72,10 +72,14 @@ namespace Game.Tests
 
             // A player with a broom close by scares it away at flee speed.
             Grab(Object.FindObjectOfType<Broom>());
-            Player.transform.position = alien.transform.position + new Vector3(2, 0, 0);
+            Player.transform.position = alien.transform.position + (room.centeredPosition - alien.transform.position).normalized * 2;
             Until(() => alien.scared == 1, 0.5f);
             Until(() => Vector3.Distance(alien.transform.position, Player.transform.position) > 3, 5);
             Assert.Equal(alien.alienFleeSpeed, alien.Agent.speed);
+            // It flees over the ship's floor, never through a wall.
+            bool OnFloor() => Physics.RaycastAll(new Ray(alien.transform.position + Vector3.up, Vector3.down), 2).Any(hit => hit.collider.name.StartsWith("Floor"));
+            Until(() => !OnFloor() || !alien.Agent.hasPath, 3);
+            Assert.True(OnFloor(), alien.transform.position.ToString());
 
             // The player catches up and swings the broom at it until it is stunned.
             var broom = (Broom)Player.grabbing;

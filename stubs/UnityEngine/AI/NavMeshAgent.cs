@@ -1,4 +1,7 @@
-// Stand-in for UnityEngine.AI.NavMeshAgent: moves its transform straight toward the destination at its speed each frame; no navmesh; not the real engine.
+// Stand-in for UnityEngine.AI.NavMeshAgent: moves its transform at its speed each frame along the corners of its path (NavMesh.Corners:
+// straight to the destination, or around what the baked navmesh leaves out); not the real engine.
+using System.Collections.Generic;
+
 namespace UnityEngine.AI
 {
     public sealed class NavMeshAgent : Behaviour
@@ -11,6 +14,7 @@ namespace UnityEngine.AI
         [SerializeField] private bool m_UpdateRotation = true;
 
         private Vector3 m_Destination;
+        private readonly List<Vector3> m_Corners = new List<Vector3>();
         private Vector3 m_Velocity;
         private float m_RemainingDistance;
         private bool m_HasPath;
@@ -98,7 +102,9 @@ namespace UnityEngine.AI
                 return false;
             m_Destination = target;
             m_HasPath = true;
-            m_RemainingDistance = Remaining(Vector3.Distance(transform.position, target));
+            m_Corners.Clear();
+            m_Corners.AddRange(NavMesh.Corners(transform.position, target));
+            m_RemainingDistance = Remaining(PathLength());
             NavMeshAgentDriver.Ensure();
             return true;
         }
@@ -106,6 +112,7 @@ namespace UnityEngine.AI
         public void ResetPath()
         {
             m_HasPath = false;
+            m_Corners.Clear();
             m_Velocity = Vector3.zero;
             m_RemainingDistance = 0f;
         }
@@ -117,7 +124,7 @@ namespace UnityEngine.AI
             return true;
         }
 
-        // Nothing blocks a straight line when there is no navmesh: the ray reaches the target.
+        // The ray is not traced over the navmesh: nothing blocks it, it reaches the target.
         public bool Raycast(Vector3 targetPosition, out NavMeshHit hit)
         {
             hit = new NavMeshHit();
@@ -125,6 +132,19 @@ namespace UnityEngine.AI
             hit.distance = Vector3.Distance(transform.position, targetPosition);
             hit.hit = false;
             return false;
+        }
+
+        // How far the agent still has to walk along its corners.
+        private float PathLength()
+        {
+            float length = 0f;
+            Vector3 from = transform.position;
+            foreach (Vector3 corner in m_Corners)
+            {
+                length += Vector3.Distance(from, corner);
+                from = corner;
+            }
+            return length;
         }
 
         private const float ArriveTolerance = 1e-3f;
@@ -148,8 +168,7 @@ namespace UnityEngine.AI
             if (!m_HasPath)
                 return;
 
-            Vector3 offset = m_Destination - transform.position;
-            float distance = offset.magnitude;
+            float distance = PathLength();
             if (m_IsStopped || deltaTime <= 0f)
             {
                 m_Velocity = Vector3.zero;
@@ -166,16 +185,29 @@ namespace UnityEngine.AI
                 m_RemainingDistance = Remaining(distance);
                 if (distance <= ArriveTolerance)
                 {
-                    transform.position = m_Destination;
+                    transform.position = m_Corners[m_Corners.Count - 1];
                     m_RemainingDistance = 0f;
                     m_HasPath = false;
                 }
                 return;
             }
 
-            Vector3 dir = offset / distance;
-            // The last step lands on the destination itself, as Unity's agent reaches its path end.
-            transform.position = travel >= distance ? m_Destination : transform.position + dir * travel;
+            // The step passes the corners it reaches; the last step lands on the path's end itself, as Unity's agent reaches it.
+            Vector3 dir = Vector3.zero;
+            for (float left = travel; ; m_Corners.RemoveAt(0))
+            {
+                Vector3 offset = m_Corners[0] - transform.position;
+                float d = offset.magnitude;
+                if (d > 0f)
+                    dir = offset / d;
+                if (left < d || m_Corners.Count == 1)
+                {
+                    transform.position = left >= d ? m_Corners[0] : transform.position + dir * left;
+                    break;
+                }
+                transform.position = m_Corners[0];
+                left -= d;
+            }
             m_Velocity = dir * (travel / deltaTime);
             m_RemainingDistance = Remaining(distance - travel);
 
