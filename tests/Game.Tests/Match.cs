@@ -118,7 +118,7 @@ namespace Game.Tests
                 && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f));
         }
 
-        /// <summary>The cell, and for a Medium module a cell beside it, is clean and free, with floor before them to stand on.</summary>
+        /// <summary>The cell, and for a Medium or Large module a cell beside it (and for a Large one the two beyond), is clean and free, with floor before them to stand on.</summary>
         static bool Free(ShipRoom room, Constructable prefab, Cell cell)
         {
             return Clear(cell, prefab.constructionTier) && Sides(room, cell, prefab).Any();
@@ -130,18 +130,19 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The ways to face the cell from floor cells of the room before it, each with the cell that a Medium module
-        /// also takes, the next one across that way, which must be clear.
+        /// The ways to face the cell from floor cells of the room before it, each with the cell that a Medium or Large
+        /// module also takes, the next one across that way, which must be clear, as must the two beyond them that a Large one takes.
         /// </summary>
         static IEnumerable<(Vector3 forward, Cell other)> Sides(ShipRoom room, Cell cell, Constructable module)
         {
-            bool medium = module != null && module.constructionSize == ModuleSize.Medium;
+            bool large = module != null && module.constructionSize == ModuleSize.Large;
+            bool medium = large || module != null && module.constructionSize == ModuleSize.Medium;
             foreach (var d in new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) })
             {
                 var back = new Cell(-d.x, -d.y);
                 var other = medium ? cell + new Cell(d.y, d.x) : cell;
                 if (room.floorCells.Contains(cell + back) && (!medium || room.floorCells.Contains(other) && room.floorCells.Contains(other + back)
-                    && Clear(other, module.constructionTier)))
+                    && Clear(other, module.constructionTier)) && (!large || new[] { cell + d, other + d }.All(c => room.floorCells.Contains(c) && Clear(c, module.constructionTier))))
                     yield return (new Vector3(d.x, 0, d.y), other);
             }
         }
@@ -167,13 +168,18 @@ namespace Game.Tests
             return (T)box.constructable;
         }
 
-        /// <summary>Holds the box with the preview one step ahead on the cell, a Medium module's between the cell and a clear one beside it.</summary>
+        /// <summary>
+        /// Holds the box with the preview one step ahead on the cell, a Medium module's between the cell and a clear one beside it,
+        /// a Large one's amid them and the two beyond.
+        /// </summary>
         protected static void Aim(Cell cell, Constructable module = null)
         {
             var room = RoomManager.Instance.GetRoomFromConstructableCell(cell) ?? RoomManager.Instance.entranceRoom;
             var side = Sides(room, cell, module).DefaultIfEmpty((forward: Vector3.forward, other: cell)).First();
+            bool large = module != null && module.constructionSize == ModuleSize.Large;
             Player.transform.rotation = Quaternion.LookRotation(side.forward);
-            Player.transform.position = (ConstructionGrid.GridToWorld(cell) + ConstructionGrid.GridToWorld(side.other)) / 2 - side.forward * 1.2f;
+            Player.transform.position = (ConstructionGrid.GridToWorld(cell) + ConstructionGrid.GridToWorld(side.other)) / 2
+                + side.forward * ((large ? ConstructionGrid.cellsize / 2 : 0) - 1.2f);
             Seconds(0.5f);
         }
 

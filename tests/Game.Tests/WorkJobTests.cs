@@ -379,20 +379,34 @@ namespace Game.Tests
             PowerEntrance();
             var stats = Player.playerStamina;
 
+            // Lying or sitting on the furniture rests the player, until Interact gets it up.
+            void Rest(Module module)
+            {
+                stats.UpdateFatigue(60);
+                int fatigue = stats.currentFatigue;
+                Reach(module);
+                Press(0, "Interact");
+                Assert.Same(Player, module.WhoIsUsing);
+                Seconds(3);
+                Assert.True(stats.currentFatigue < fatigue);
+                Press(0, "Interact");
+                Seconds(1);
+                Assert.Null(module.WhoIsUsing);
+            }
+
+            // A bed rests the player lying on it, who gets up onto the floor and picks up what lies ahead.
+            float floor = Player.transform.position.y;
+            Rest(Build<ModuleBed>("Workstation_Bed"));
+            Assert.Equal(floor, Player.transform.position.y, 2);
+            Grab(Object.FindObjectOfType<Broom>());
+            Press(0, "Drop");
+            Player.transform.position -= Player.transform.forward * 3;
+
             // A couch raises the fatigue cap and rests the player sitting on it.
             int bonus = LoopManager.Instance.bonusMaxFatigue;
             var couch = Build<ModuleCouch>("Workstation_Couch");
             Assert.True(LoopManager.Instance.bonusMaxFatigue > bonus);
-            stats.UpdateFatigue(60);
-            int fatigue = stats.currentFatigue;
-            Reach(couch);
-            Press(0, "Interact");
-            Assert.Same(Player, couch.WhoIsUsing);
-            Seconds(3);
-            Assert.True(stats.currentFatigue < fatigue);
-            Press(0, "Interact");
-            Seconds(1);
-            Assert.Null(couch.WhoIsUsing);
+            Rest(couch);
 
             // The shower washes the dirt off until the player is clean.
             var cleaner = Build<ModuleCleaner>("Workstation_Cleaner");
