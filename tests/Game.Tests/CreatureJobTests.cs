@@ -78,7 +78,7 @@ namespace Game.Tests
             Assert.Equal(alien.alienFleeSpeed, alien.Agent.speed);
             // It flees over the ship's floor, never through a wall.
             bool OnFloor() => Physics.RaycastAll(new Ray(alien.transform.position + Vector3.up, Vector3.down), 2).Any(hit => hit.collider.name.StartsWith("Floor"));
-            Until(() => !OnFloor() || !alien.Agent.hasPath, 3);
+            Until(() => !OnFloor() || alien.Agent.remainingDistance <= alien.Agent.stoppingDistance, 3);
             Assert.True(OnFloor(), alien.transform.position.ToString());
 
             // The player catches up and swings the broom at it until it is stunned.
