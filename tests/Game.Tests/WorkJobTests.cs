@@ -299,10 +299,16 @@ namespace Game.Tests
         public void TVSales()
         {
             StartMatch();
-            var tv = Build<ModuleTV>("Workstation_TV");
-            Assert.Empty(ShopManager.Instance.itemsInSale);
             PowerEntrance();
+            Assert.Empty(ShopManager.Instance.itemsInSale);
+            // Built on an outlet already powered, it runs without a recipe and logs nothing.
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            var tv = Build<ModuleTV>("Workstation_TV");
             Frames(2);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
             Assert.True(tv.isPowered);
             var sale = Assert.Single(ShopManager.Instance.itemsInSale);
 
