@@ -377,14 +377,41 @@ namespace Game.Tests
             }
             Until(() => mixer.StoredItem is Battery, 30);
 
-            // The fridge keeps food fresh while food left on the floor spoils into trash.
+            // The fridge takes two foods and gives them back: storing leaves its window open on one, and Interact
+            // takes that one, else opens the window first. The table holds both.
+            var table = Build<ModuleTable>("Workstation_Table");
             var kept = Harvest(horta);
             Reach(fridge);
             Press(0, "Interact");
-            Assert.Same(fridge, kept.whatIsStoring);
+            var second = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Store(second, fridge);
+            Assert.Equal(new GrabObject[] { kept, second }, fridge.storedItems);
+            for (int i = 0; i < 2; i++)
+            {
+                Reach(fridge);
+                if (!fridge.IsHUDActive)
+                {
+                    Press(0, "Interact");
+                    Seconds(0.5f);
+                }
+                Press(0, "Interact");
+                Assert.Contains(Player.grabbing, new GrabObject[] { kept, second });
+                Reach(table);
+                Press(0, "Interact");
+                Seconds(0.5f);
+            }
+            Assert.Empty(fridge.storedItems);
+            Assert.All(new GrabObject[] { kept, second }, food => Assert.Same(table, food.whatIsStoring));
+
+            // The fridge keeps food fresh while food left on the floor spoils into trash.
+            Press(0, "Interact");
+            var fresh = Player.grabbing;
+            Reach(fridge);
+            Press(0, "Interact");
+            Assert.Same(fridge, fresh.whatIsStoring);
             Until(() => floorFruit == null, floorFruit.shelfLife);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
-            Assert.True(kept != null);
+            Assert.True(fresh != null);
         }
 
         [Fact]
