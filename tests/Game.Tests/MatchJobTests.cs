@@ -186,8 +186,13 @@ namespace Game.Tests
         public void MoveGrabDropGivePingInspect()
         {
             StartMatch(1);
-            // On the porch: the broom comes first by priority, though the battery was in reach first.
+            // On the porch: Info at a workstation's box lying in reach names the workstation.
             Vector3 ahead = Player(0).transform.position + Player(0).transform.forward;
+            Box("Workstation_Portraits", ahead);
+            Press(0, "Info");
+            Assert.Contains(Object.FindObjectsOfType<InfoUIItem>(), item => item.title.text == "Portraits");
+
+            // The broom comes first by priority, though the battery and the box were in reach first.
             var battery = Spawn("GrabObject_Battery", ahead);
             Seconds(0.2f);
             var broom = Spawn("GrabObject_Broom", ahead);
