@@ -79,7 +79,7 @@ namespace Game.Tests
         /// The player stands at the distance from the module, facing it: in front of it, else at a side where no
         /// other module's trigger reaches the 1 m around the point 0.8 m ahead of the player, which it grabs from.
         /// </summary>
-        static void Face(Module module, float distance)
+        protected static void Face(Module module, float distance)
         {
             var triggers = Object.FindObjectsOfType<ActivationTrigger>().Where(t => t.constructable != module)
                 .Select(t => t.GetComponent<Collider>().bounds).ToList();

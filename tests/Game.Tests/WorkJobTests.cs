@@ -50,7 +50,7 @@ namespace Game.Tests
         {
             Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
             var fruit = (Fruit)horta.StoredItem;
-            Reach(horta);
+            Face(horta, 1.5f);
             Press(0, "Interact");
             Assert.Same(fruit, Player.grabbing);
             Assert.True(horta.IsProcessing);
@@ -365,13 +365,15 @@ namespace Game.Tests
             // Hunger may also have risen by one stats tick meanwhile.
             int eaten = hunger - 3 - GameValues.Instance.FruitHungerRecovery;
             Assert.InRange(Player.playerStamina.currentHunger, eaten, eaten + 2 * (int)GameValues.Instance.HungerIncreasePerCheck);
+            // The hunger added is taken back, so the player does not pass out before the end.
+            Player.playerStamina.UpdateHunger(-50);
 
             // The mixer blends three fruits into a battery.
             var mixer = Build<ModuleMixer>("Workstation_Mixer");
             for (int i = 0; i < GameValues.Instance.MixerFruitsNeeded; i++)
             {
                 Grab(PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>());
-                Reach(mixer);
+                Face(mixer, 1.5f);
                 Press(0, "Interact");
                 Assert.Null(Player.grabbing);
             }
@@ -381,14 +383,14 @@ namespace Game.Tests
             // takes that one, else opens the window first. The table holds both.
             var table = Build<ModuleTable>("Workstation_Table");
             var kept = Harvest(horta);
-            Reach(fridge);
+            Face(fridge, 1.5f);
             Press(0, "Interact");
             var second = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
             Store(second, fridge);
             Assert.Equal(new GrabObject[] { kept, second }, fridge.storedItems);
             for (int i = 0; i < 2; i++)
             {
-                Reach(fridge);
+                Face(fridge, 1.5f);
                 if (!fridge.IsHUDActive)
                 {
                     Press(0, "Interact");
@@ -396,7 +398,7 @@ namespace Game.Tests
                 }
                 Press(0, "Interact");
                 Assert.Contains(Player.grabbing, new GrabObject[] { kept, second });
-                Reach(table);
+                Face(table, 1.5f);
                 Press(0, "Interact");
                 Seconds(0.5f);
             }
@@ -404,10 +406,8 @@ namespace Game.Tests
             Assert.All(new GrabObject[] { kept, second }, food => Assert.Same(table, food.whatIsStoring));
 
             // The fridge keeps food fresh while food left on the floor spoils into trash.
-            Press(0, "Interact");
-            var fresh = Player.grabbing;
-            Reach(fridge);
-            Press(0, "Interact");
+            var fresh = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Store(fresh, fridge);
             Assert.Same(fridge, fresh.whatIsStoring);
             Until(() => floorFruit == null, floorFruit.shelfLife);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
