@@ -41,7 +41,7 @@ namespace Game.Tests
         {
             Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
             var fruit = (Fruit)horta.StoredItem;
-            Reach(horta);
+            Face(horta, 1.5f);
             Press(0, "Interact");
             Assert.Same(fruit, Player.grabbing);
             Assert.True(horta.IsProcessing);
@@ -290,10 +290,16 @@ namespace Game.Tests
         public void TVSales()
         {
             StartMatch();
-            var tv = Build<ModuleTV>("Workstation_TV");
-            Assert.Empty(ShopManager.Instance.itemsInSale);
             PowerEntrance();
+            Assert.Empty(ShopManager.Instance.itemsInSale);
+            // Built on an outlet already powered, it runs without a recipe and logs nothing.
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            var tv = Build<ModuleTV>("Workstation_TV");
             Frames(2);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
             Assert.True(tv.isPowered);
             var sale = Assert.Single(ShopManager.Instance.itemsInSale);
 
@@ -350,26 +356,53 @@ namespace Game.Tests
             // Hunger may also have risen by one stats tick meanwhile.
             int eaten = hunger - 3 - GameValues.Instance.FruitHungerRecovery;
             Assert.InRange(Player.playerStamina.currentHunger, eaten, eaten + 2 * (int)GameValues.Instance.HungerIncreasePerCheck);
+            // The hunger added is taken back, so the player does not pass out before the end.
+            Player.playerStamina.UpdateHunger(-50);
 
             // The mixer blends three fruits into a battery.
             var mixer = Build<ModuleMixer>("Workstation_Mixer");
             for (int i = 0; i < GameValues.Instance.MixerFruitsNeeded; i++)
             {
                 Grab(PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>());
-                Reach(mixer);
+                Face(mixer, 1.5f);
                 Press(0, "Interact");
                 Assert.Null(Player.grabbing);
             }
             Until(() => mixer.StoredItem is Battery, 30);
 
-            // The fridge keeps food fresh while food left on the floor spoils into trash.
+            // The fridge takes two foods and gives them back: storing leaves its window open on one, and Interact
+            // takes that one, else opens the window first. The table holds both.
+            var table = Build<ModuleTable>("Workstation_Table");
             var kept = Harvest(horta);
-            Reach(fridge);
+            Face(fridge, 1.5f);
             Press(0, "Interact");
-            Assert.Same(fridge, kept.whatIsStoring);
+            var second = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Store(second, fridge);
+            Assert.Equal(new GrabObject[] { kept, second }, fridge.storedItems);
+            for (int i = 0; i < 2; i++)
+            {
+                Face(fridge, 1.5f);
+                if (!fridge.IsHUDActive)
+                {
+                    Press(0, "Interact");
+                    Seconds(0.5f);
+                }
+                Press(0, "Interact");
+                Assert.Contains(Player.grabbing, new GrabObject[] { kept, second });
+                Face(table, 1.5f);
+                Press(0, "Interact");
+                Seconds(0.5f);
+            }
+            Assert.Empty(fridge.storedItems);
+            Assert.All(new GrabObject[] { kept, second }, food => Assert.Same(table, food.whatIsStoring));
+
+            // The fridge keeps food fresh while food left on the floor spoils into trash.
+            var fresh = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Store(fresh, fridge);
+            Assert.Same(fridge, fresh.whatIsStoring);
             Until(() => floorFruit == null, floorFruit.shelfLife);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
-            Assert.True(kept != null);
+            Assert.True(fresh != null);
         }
 
         [Fact]
