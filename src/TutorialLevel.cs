@@ -528,7 +528,9 @@ public class TutorialLevel : MonoBehaviour
             return;
         // Uses text 18, which comes out of order compared with neighbouring steps.
         AnimateText(18);
-        InstantiatePingAt(FindObjectOfType<ModuleCouch>().transform);
+        // The couch packed in Deconstruct is inactive until built again from its box, so it is
+        // pinged by its reference rather than searched for.
+        InstantiatePingAt(Spaceship.Instance.tutorialSofa.transform);
         waitingFor.Add(TutorialObjectives.Rest);
     }
 
