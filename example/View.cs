@@ -126,6 +126,10 @@ namespace Host
             var room = RoomManager.SingletonInScene != null ? RoomManager.Instance.GetRoomThatContains(pc.transform.position) ?? pc.lastRoom : null;
             Console.WriteLine("    at " + Floor(pc.transform.position) + InRoom(room) + ", facing " + Stick(pc.transform.forward) +
                 ", holds " + (pc.grabbing != null ? Name(pc.grabbing) : "nothing") + ", in reach: " + (inReach.Any() ? string.Join(", ", inReach) : "nothing"));
+            // A held box's workstation as the grid under it shows it: green where it can be built.
+            var grid = UnityEngine.Object.FindObjectsOfType<GridHUD>().FirstOrDefault(h => h.whoIsConstructing == pc && h.constructable != null);
+            if (grid != null)
+                Console.WriteLine("    placing " + Name(grid.constructable) + Offset(pc, grid.constructable.transform) + (grid.canBuild ? ", can be built" : ", can't be built there"));
             if (room == null)
                 return;
             // The room's dirty cells, nearest first, as right/up offsets from the player.
