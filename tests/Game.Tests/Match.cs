@@ -74,6 +74,29 @@ namespace Game.Tests
             return bucket;
         }
 
+        /// <summary>The player, facing the target with a bucket in hand, throws it from 2 m.</summary>
+        protected static void Throw(Vector3 target)
+        {
+            Player.transform.position = target - Player.transform.forward * 2;
+            Frames(30);
+            Press(0, "UseItem");
+            Seconds(1);
+        }
+
+        /// <summary>With the broom in hand the player holds Use and steps from stain to stain of the room; each swing sweeps.</summary>
+        protected static void Sweep(ShipRoom room)
+        {
+            ReInput.players.GetPlayer(0).SetButton("UseItem", true);
+            Until(() =>
+            {
+                var dirt = room.DirtWorldPosition();
+                if (dirt.Count > 0)
+                    Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
+                return dirt.Count == 0;
+            }, 120);
+            ReInput.players.GetPlayer(0).SetButton("UseItem", false);
+        }
+
         /// <summary>The player throws a full bucket at the module, puts it down and steps back.</summary>
         protected static void Wash(Module module)
         {

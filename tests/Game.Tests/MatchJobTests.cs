@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Photon.Pun;
 using Rewired;
 using SelvoVik.OutOfSpace.UI;
@@ -73,6 +74,14 @@ namespace Game.Tests
             Assert.Same(item, Player(0).grabbing);
             Press(0, "Drop");
             Player(0).transform.position -= forward * 2;
+        }
+
+        /// <summary>The broom, first in reach of all, is left at the entrance's core, out of the way.</summary>
+        static void LeaveBroom()
+        {
+            Seconds(1);
+            Reach(0, RoomManager.Instance.entranceRoom.roomCore);
+            Press(0, "Drop");
         }
 
         static void ClickDialog(int button)
@@ -181,9 +190,11 @@ namespace Game.Tests
             Assert.True(Spaceship.Instance.IsTutorialLevel);
             Assert.True(Showing<TutorialLevel>());
             var label = UIManager.Instance.GetUI<TutorialLevel>().label;
-            Until(() => label.text.StartsWith("Ring, ring!"), 3);
+            // Each step's text shows, as it is read (without its colour tags), once the objective before it is met.
+            void Next(string text, float seconds = 3) => Until(() => Regex.Replace(label.text, "<.*?>", "").StartsWith(text), seconds);
+            Next("Ring, ring!");
             Press(0, "Submit");
-            Until(() => label.text.StartsWith("Hello, dear!"), 3);
+            Next("Hello, dear!");
             Seconds(3);
             Assert.StartsWith("Hello, dear!", label.text);
 
@@ -192,15 +203,136 @@ namespace Game.Tests
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
             Until(() => door.IsOpened, 10);
             ReInput.players.GetPlayer(0).SetButton("Interact", false);
-            Until(() => label.text.StartsWith("The rooms have no power"), 3);
+            Next("The rooms have no power");
 
-            var core = RoomManager.Instance.entranceRoom.roomCore;
+            var rooms = RoomManager.Instance.Rooms;
             Seconds(1);
             Grab(0, Spaceship.Instance.batteryFirstRoom);
-            Reach(0, core);
+            Reach(0, rooms[0].roomCore);
             Press(0, "Interact");
-            Until(() => core.isOn, 3);
-            Until(() => label.text.StartsWith("Open the"), 3);
+            Until(() => rooms[0].roomCore.isOn, 3);
+            Next("Open the recycler box");
+
+            var box = (ConstructionBox)Spaceship.Instance.recyclerBoxFirstRoom;
+            Grab(0, box);
+            Aim(BuildCell(rooms[0], box.constructable), box.constructable);
+            Press(0, "UseItem");
+            Next("That door is filthy!");
+
+            // The faucet's bucket is thrown at the door and goes back into the faucet, which fills it.
+            var faucet = Object.FindObjectOfType<ModuleFaucet>();
+            Reach(0, faucet);
+            Press(0, "Interact");
+            Throw(rooms[0].spaceshipDoors.Find(d => d != rooms[0].entranceDoor).transform.position);
+            Next("Grab the broom");
+            Reach(0, faucet);
+            Press(0, "Interact");
+
+            var broom = Spaceship.Instance.broomInTutorial;
+            Grab(0, broom);
+            Sweep(rooms[1]);
+            LeaveBroom();
+            // The second room's battery step has no text of its own.
+            Grab(0, Spaceship.Instance.batterySecondRoom);
+            Reach(0, rooms[1].roomCore);
+            Press(0, "Interact");
+            Next("That old couch");
+
+            var couch = Spaceship.Instance.tutorialSofa;
+            Reach(0, couch);
+            ReInput.players.GetPlayer(0).SetButton("Drop", true);
+            Next("Build the garden", GameValues.Instance.DefaultDeconstructionTime + 3);
+            ReInput.players.GetPlayer(0).SetButton("Drop", false);
+
+            box = (ConstructionBox)Spaceship.Instance.hortaBoxSecondRoom;
+            Grab(0, box);
+            Aim(BuildCell(rooms[1], box.constructable), box.constructable);
+            Press(0, "UseItem");
+            Next("Hungry?");
+
+            var horta = (ModuleHorta)box.constructable;
+            Until(() => horta.StoredItem is Fruit, GameValues.Instance.HortaProcessTime * 2);
+            Reach(0, horta);
+            Press(0, "Interact");
+            Seconds(0.5f);
+            Press(0, "UseItem");
+            Next("Another dirty door!", GameValues.Instance.FruitEatTime + 3);
+
+            Reach(0, faucet);
+            Press(0, "Interact");
+            Throw(rooms[2].spaceshipDoors[0].transform.position);
+            Next("An alien!");
+            Reach(0, faucet);
+            Press(0, "Interact");
+
+            // The broom swings at the alien until it is stunned for the longest.
+            var alien = Object.FindObjectOfType<Cockroach>();
+            Grab(0, broom);
+            Player(0).rewiredPlayer.SetButton("UseItem", true);
+            Until(() =>
+            {
+                Player(0).transform.position += alien.transform.position - broom.hitPosTransform.position;
+                return alien.Vulnerable.stunStage == alien.Vulnerable.maxStunStages;
+            }, 5);
+            Player(0).rewiredPlayer.SetButton("UseItem", false);
+            Next("Put the stunned alien");
+
+            LeaveBroom();
+            Grab(0, alien.GetComponent<GrabObject>());
+            Reach(0, Object.FindObjectOfType<ModuleRecycler>());
+            Press(0, "Interact");
+            Next("Now clean up the last room");
+
+            Grab(0, broom);
+            Sweep(rooms[2]);
+            LeaveBroom();
+            Next("Tired?");
+
+            // The couch, packed before, is built again from its box to rest on; Drop gets up.
+            box = Object.FindObjectsOfType<ConstructionBox>().Single(b => b.constructable == couch);
+            Grab(0, box);
+            Aim(BuildCell(rooms[1], couch), couch);
+            Press(0, "UseItem");
+            Until(() => !couch.isConstructing, 30);
+            Reach(0, couch);
+            Press(0, "Interact");
+            Next("Press [B] at the shop");
+            Press(0, "Drop");
+
+            Press(0, "Shop");
+            Next("Buy a battery");
+            // The battery is the fourth of the shop's objects; Drop closes the shop.
+            for (int i = 0; i < 3; i++)
+                Press(0, "NavigateRight");
+            Press(0, "Interact");
+            Next("Your order arrives");
+            Press(0, "Drop");
+            var purchase = ShopManager.Instance.shopPurchases.Single();
+            Assert.Equal("Object-Battery", purchase.itemID);
+            Next("Power every room's", purchase.time + 3);
+
+            // The delivered battery powers the last room: the tutorial is won and closes.
+            Seconds(2);
+            Grab(0, Object.FindObjectsOfType<Battery>().Single(b => !b.IsBeingStored));
+            Reach(0, rooms[2].roomCore);
+            Press(0, "Interact");
+            Until(() => !Showing<TutorialLevel>(), 3);
+            Until(() => Showing<VictoryUI>(), 3);
+            // Any key continues, through the achievements that progressed, back to the main menu.
+            for (int i = 0; i < 10 && SceneManager.GetActiveScene().name != Host.Scenes.MainMenu; i++)
+            {
+                Seconds(1.5f);
+                Key(KeyCode.Return);
+            }
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.MainMenu, 10);
+
+            // Saved as achieved: a new session's compendium shows the "Moving in" card with its award.
+            EngineLoop.Reset();
+            Application.SetPersistentDataPath(DataPath);
+            Load(Host.Scenes.MainMenu);
+            Assert.True(Host.Commands.Click("Compendium"));
+            Frames(1);
+            Assert.True(Object.FindObjectsOfType<AchievementUIItem>().Single(c => c.title.text == "Moving in").awardFrame.activeSelf);
         }
 
         [Fact]

@@ -27,15 +27,6 @@ namespace Game.Tests
                 && !PaintDirtManager.Instance.IsDirty(ConstructionGrid.GridToWorld(c)));
         }
 
-        /// <summary>The player, facing the target with a bucket in hand, throws it from 2 m.</summary>
-        static void Throw(Vector3 target)
-        {
-            Player.transform.position = target - Player.transform.forward * 2;
-            Frames(30);
-            Press(0, "UseItem");
-            Seconds(1);
-        }
-
         /// <summary>Waits for the horta's next fruit and picks it up.</summary>
         static Fruit Harvest(ModuleHorta horta)
         {
@@ -59,16 +50,7 @@ namespace Game.Tests
             Seconds(0.6f);
             Assert.True(room.IsDirty);
 
-            // The player holds Use and steps from stain to stain; each swing of the broom sweeps.
-            ReInput.players.GetPlayer(0).SetButton("UseItem", true);
-            Until(() =>
-            {
-                var dirt = room.DirtWorldPosition();
-                if (dirt.Count > 0)
-                    Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
-                return dirt.Count == 0;
-            }, 120);
-            ReInput.players.GetPlayer(0).SetButton("UseItem", false);
+            Sweep(room);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
             Seconds(1.5f);
             Assert.False(room.IsDirty);
