@@ -33,27 +33,30 @@ namespace Host
                 .Concat(UnityEngine.Object.FindObjectsOfType<Text>().Select(t => ((Component)t, t.text)))
                 .Concat(UnityEngine.Object.FindObjectsOfType<InputField>().Select(f => ((Component)f, f.text)));
             foreach (var (label, shownText) in labels)
-            {
-                string text = shownText ?? "";
-                if (text.Length == 0 || (shown.TryGetValue(label, out var old) && old == text))
-                    continue;
-                shown[label] = text;
-                Console.WriteLine("  text " + Path(label.transform) + ": " + text.Replace("\n", " / "));
-            }
+                if (!string.IsNullOrEmpty(shownText))
+                    Shown(label, "text", shownText.Replace("\n", " / "));
             foreach (var glyph in UnityEngine.Object.FindObjectsOfType<ControllerGlyph>())
             {
                 var sprite = glyph.GetComponent<Image>().sprite;
-                string now = (sprite != null ? sprite.name : "none") +
-                    (glyph.keyboardKeyText != null && !string.IsNullOrEmpty(glyph.keyboardKeyText.text) ? " key " + glyph.keyboardKeyText.text : "");
-                if (shown.TryGetValue(glyph, out var old) && old == now)
-                    continue;
-                shown[glyph] = now;
-                Console.WriteLine("  glyph " + Path(glyph.transform) + ": " + now);
+                Shown(glyph, "glyph", (sprite != null ? sprite.name : "none") +
+                    (glyph.keyboardKeyText != null && !string.IsNullOrEmpty(glyph.keyboardKeyText.text) ? " key " + glyph.keyboardKeyText.text : ""));
             }
+            // An achievement card (compendium, progress screen) shows its award framed once achieved, a lock while locked.
+            foreach (var card in UnityEngine.Object.FindObjectsOfType<AchievementUIItem>())
+                Shown(card, "card", card.title.text + (card.awardFrame.activeSelf ? ": achieved" : card.lockedImage.activeSelf ? ": locked" : ": not achieved"));
             for (; invitesShown < LocalSteam.Invites.Count; invitesShown++)
                 Console.WriteLine("  steam: invited " + LocalSteam.Invites[invitesShown].Key + " with " + LocalSteam.Invites[invitesShown].Value);
             if (invitesShown > LocalSteam.Invites.Count)
                 invitesShown = LocalSteam.Invites.Count;
+        }
+
+        /// <summary>Prints what the object shows, when it changed since it was last printed.</summary>
+        void Shown(Component thing, string kind, string now)
+        {
+            if (shown.TryGetValue(thing, out var old) && old == now)
+                return;
+            shown[thing] = now;
+            Console.WriteLine("  " + kind + " " + Path(thing.transform) + ": " + now);
         }
 
         public void PrintStatus()
