@@ -47,9 +47,12 @@ namespace Host
                     var button = FindButton(rest);
                     if (button == null)
                         Console.WriteLine("no active button named '" + rest + "'");
-                    else if (!button.interactable)
-                        Console.WriteLine("  " + button.name + " is disabled; the click does nothing");
-                    Click(rest);
+                    else
+                    {
+                        if (!button.interactable)
+                            Console.WriteLine("  " + button.name + " is disabled; the click does nothing");
+                        button.OnPointerClick(null);
+                    }
                     break;
                 case "type":
                     if (!Type(words[1], rest.Substring(words[1].Length).Trim()))

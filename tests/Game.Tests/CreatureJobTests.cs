@@ -82,14 +82,7 @@ namespace Game.Tests
             Assert.True(OnFloor(), alien.transform.position.ToString());
 
             // The player catches up and swings the broom at it until it is stunned.
-            var broom = (Broom)Player.grabbing;
-            Player.rewiredPlayer.SetButton("UseItem", true);
-            Until(() =>
-            {
-                Player.transform.position += alien.transform.position - broom.hitPosTransform.position;
-                return alien.Vulnerable.isStunned;
-            }, 5);
-            Player.rewiredPlayer.SetButton("UseItem", false);
+            SwingAt(alien, () => alien.Vulnerable.isStunned);
             Frames(1);
             Press(0, "Drop");
             Until(() => !alien.Vulnerable.isStunned, 3 * GameValues.Instance.StunTimer + 1);

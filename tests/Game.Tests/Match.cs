@@ -97,6 +97,19 @@ namespace Game.Tests
             ReInput.players.GetPlayer(0).SetButton("UseItem", false);
         }
 
+        /// <summary>The player holds Use with the broom in hand, its head kept on the alien, until the condition holds.</summary>
+        protected static void SwingAt(EnemyAI alien, Func<bool> done)
+        {
+            var broom = (Broom)Player.grabbing;
+            Player.rewiredPlayer.SetButton("UseItem", true);
+            Until(() =>
+            {
+                Player.transform.position += alien.transform.position - broom.hitPosTransform.position;
+                return done();
+            }, 5);
+            Player.rewiredPlayer.SetButton("UseItem", false);
+        }
+
         /// <summary>The player throws a full bucket at the module, puts it down and steps back.</summary>
         protected static void Wash(Module module)
         {

@@ -268,13 +268,7 @@ namespace Game.Tests
             // The broom swings at the alien until it is stunned for the longest.
             var alien = Object.FindObjectOfType<Cockroach>();
             Grab(0, broom);
-            Player(0).rewiredPlayer.SetButton("UseItem", true);
-            Until(() =>
-            {
-                Player(0).transform.position += alien.transform.position - broom.hitPosTransform.position;
-                return alien.Vulnerable.stunStage == alien.Vulnerable.maxStunStages;
-            }, 5);
-            Player(0).rewiredPlayer.SetButton("UseItem", false);
+            SwingAt(alien, () => alien.Vulnerable.stunStage == alien.Vulnerable.maxStunStages);
             Next("Put the stunned alien");
 
             LeaveBroom();

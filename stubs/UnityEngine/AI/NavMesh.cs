@@ -211,7 +211,7 @@ namespace UnityEngine.AI
                 if (along >= 0f && along <= 1f && inside > -0.01f && inside < AgentRadius)
                     q += inward * (AgentRadius - inside);
             }
-            return Triangles().Exists(t => Over(t, q, out _)) ? q : p;
+            return OnNavMesh(q) ? q : p;
         }
 
         // Whether the line from one point to the other stays over the triangles, looked at from above.
@@ -220,11 +220,16 @@ namespace UnityEngine.AI
             int steps = Mathf.CeilToInt(Vector2.Distance(new Vector2(from.x, from.z), new Vector2(to.x, to.z)) / StepLength);
             for (int i = 0; i <= steps; i++)
             {
-                Vector3 p = steps == 0 ? from : Vector3.Lerp(from, to, (float)i / steps);
-                if (!grid.TryGetValue((Cell(p.x), Cell(p.z)), out var cell) || !cell.Exists(t => Over(t, p, out _)))
+                if (!OnNavMesh(steps == 0 ? from : Vector3.Lerp(from, to, (float)i / steps)))
                     return false;
             }
             return true;
+        }
+
+        // Whether a triangle lies under the point, looked at from above.
+        static bool OnNavMesh(Vector3 p)
+        {
+            return grid.TryGetValue((Cell(p.x), Cell(p.z)), out var cell) && cell.Exists(t => Over(t, p, out _));
         }
 
         // Whether p lies over the triangle, looked at from above, and the height of the triangle there.
