@@ -80,6 +80,14 @@ namespace Game.Tests
             Press(0, "Interact");
             Assert.Same(bucket, faucet.StoredItem);
             Assert.True(bucket.IsFull);
+
+            // Floor dirt 2 m ahead of a player facing down (MoveVertical -1) is washed off too.
+            GrabFullBucket();
+            Player.transform.rotation = Quaternion.Euler(0, 225, 0);
+            var room = Entrance;
+            var dirt = room.DirtWorldPosition().First(d => RoomManager.Instance.GetRoomThatContains(d - Player.transform.forward * 2, 0) == room);
+            Throw(dirt);
+            Assert.DoesNotContain(dirt, room.DirtWorldPosition());
         }
 
         [Fact]
