@@ -33,7 +33,9 @@ namespace Host
 
             BuildCamera();
 
-            var eventSystem = Make<EventSystem>("EventSystem", null);
+            // The match's event system stays on: the game opens dialogs outside the pause screen too.
+            Make<EventSystem>("EventSystem", null).gameObject.AddComponent<StandaloneInputModule>();
+            var eventSystem = Make<EventSystem>("PauseEventSystem", null);
             eventSystem.gameObject.AddComponent<StandaloneInputModule>();
 
             Make<RoomManager>("RoomManager", null);

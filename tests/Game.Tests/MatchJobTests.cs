@@ -4,6 +4,7 @@ using Photon.Pun;
 using Rewired;
 using SelvoVik.OutOfSpace.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -327,6 +328,24 @@ namespace Game.Tests
             Assert.True(Host.Commands.Click("Compendium"));
             Frames(1);
             Assert.True(Object.FindObjectsOfType<AchievementUIItem>().Single(c => c.title.text == "Moving in").awardFrame.activeSelf);
+        }
+
+        [Fact]
+        public void TutorialFailed()
+        {
+            // The tutorial's one player answers the phone and passes out: everyone is down.
+            Load(Host.Scenes.MainMenu);
+            Assert.True(Host.Commands.Click("Tutorial"));
+            Until(() => LoopManager.SingletonInScene != null && UIManager.Instance.GetUI<TutorialLevel>().label.text.StartsWith("Ring"), 60);
+            Press(0, "Submit");
+            bool over = false;
+            LoopManager.Instance.OnGameOver += () => over = true;
+            Player(0).playerStamina.UpdateHunger(1000);
+
+            // The failure dialog opens during the match with its first button (Yes) selected, and the game-over handlers run.
+            Until(() => over, 5);
+            var yes = Object.FindObjectOfType<DialogWindow>().buttonParent.GetChild(0).gameObject;
+            Assert.Same(yes, EventSystem.current.currentSelectedGameObject);
         }
 
         [Fact]

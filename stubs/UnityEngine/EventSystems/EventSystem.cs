@@ -14,7 +14,8 @@ namespace UnityEngine.EventSystems
             {
                 if (m_Current != null)
                     return m_Current;
-                for (int i = systems.Count - 1; i >= 0; i--)
+                // As in Unity, the first enabled one of several stays current.
+                for (int i = 0; i < systems.Count; i++)
                 {
                     if (systems[i] != null)
                         return systems[i];
