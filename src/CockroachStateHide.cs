@@ -58,7 +58,7 @@ public class CockroachStateHide : StateMachineBehaviour
         if (timer >= hideTime)
         {
             // Check if the module has a battery
-            if (enemy.TargetModule.hasStoredItem && enemy.TargetModule.StoredItem.ObjectId.Contains("Battery"))
+            if (enemy.TargetModule.StoredItem != null && enemy.TargetModule.StoredItem.ObjectId.Contains("Battery"))
                 enemy.Evolve();
 
             // Destroy whats inside

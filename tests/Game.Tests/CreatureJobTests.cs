@@ -62,13 +62,27 @@ namespace Game.Tests
         {
             StartMatch();
             ShipRoom room = StartRoom;
+            var table = Build<ModuleTable>("Workstation_Table", room);
+            var fruit = PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>();
+            Store(fruit, table);
             var alien = SpawnAlien(room.centeredPosition);
             Assert.NotNull(alien.TargetModule);
             var module = alien.TargetModule;
 
-            // It walks to its target module, hides there and infests it.
+            // It walks to its target module, hides there and infests it; then it hides in the table, which loses its fruit.
             Until(() => module.IsDirty, 60);
             Assert.True(Vector3.Distance(alien.transform.position, module.transform.position) < 1.5f);
+            Until(() => table.IsDirty, 60);
+            Assert.True(fruit == null);
+
+            // Its room opening sends it out; with every door shut the escape keeps its old destination, which may lie off the
+            // ship ((0, 0, 0) for an alien that has found no module yet), here 40 m beyond the room's far wall: it walks to the
+            // navmesh point nearest that and stops in a room.
+            Assert.DoesNotContain(alien.lastRoom.spaceshipDoors, door => door.IsOpened);
+            alien.TargetModulePosition = room.centeredPosition + Vector3.forward * 40;
+            Until(() => { RoomManager.Instance.RoomOpened(alien.lastRoom); return alien.Agent.speed == 4; }, 1);
+            Until(() => alien.Agent.speed != 4 || alien.Agent.remainingDistance <= alien.Agent.stoppingDistance, 60);
+            Assert.True(OnFloor() && RoomManager.Instance.GetRoomThatContains(alien.transform.position) != null, alien.transform.position.ToString());
 
             // A player with a broom close by scares it away at flee speed.
             Grab(Object.FindObjectOfType<Broom>());
@@ -95,7 +109,7 @@ namespace Game.Tests
             Until(() => alien.flying && alien.gameObject.activeSelf, 20);
 
             // The flyer chases the player and spits goo on the floor ahead of it.
-            Player.transform.position = room.centeredPosition;
+            Player.transform.position = alien.lastRoom.centeredPosition;
             var spit = alien.spitObj.GetComponent<ParticleSystem>();
             Until(() => spit.isPlaying, 10);
             Cell spot = PaintDirtManager.Instance.WorldToDirtGridPos(alien.transform.position + alien.transform.forward);

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AI.NavMesh and NavMeshHit: the navmesh is the walkable triangles NavMeshSurface.BuildNavMesh baked; a point
 // samples to the nearest point on them, and while nothing is baked every point counts as on it; a path (NavMeshAgent) runs straight
-// where the line stays over the triangles and else through the edges two triangles share, with no agent radius or areas; not the real engine.
+// where the line stays over the triangles and else through the edges two triangles share, and ends at the reachable point of them nearest to
+// its destination; no agent radius or areas; not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -63,15 +64,15 @@ namespace UnityEngine.AI
             return true;
         }
 
-        // The corners an agent at from walks to reach to, the last one the end of its path: to itself, or, when no
-        // triangle joins to that of to, the nearest point it can reach.
+        // The corners an agent at from walks to reach to, the last one the end of its path: to itself where it lies on the
+        // navmesh, else the navmesh point nearest to it, or, when no triangle joins to that of to, the nearest point it can reach.
         internal static List<Vector3> Corners(Vector3 from, Vector3 to)
         {
             var corners = new List<Vector3> { to };
             if (Triangles().Count == 0 || Clear(from, to))
                 return corners;
             Triangle start = Nearest(from, out _);
-            Triangle end = Nearest(to, out _);
+            Triangle end = Nearest(to, out Vector3 near);
             var cost = new Dictionary<Triangle, float> { [start] = 0f };
             var entry = new Dictionary<Triangle, Vector3> { [start] = from };
             var previous = new Dictionary<Triangle, Triangle>();
@@ -98,7 +99,7 @@ namespace UnityEngine.AI
                         open.Add(n);
                 }
             }
-            Vector3 last = to;
+            Vector3 last = OnNavMesh(to) ? to : Inset(near);
             if (!cost.ContainsKey(end))
             {
                 float best = float.PositiveInfinity;
