@@ -82,7 +82,7 @@ namespace Game.Tests
             alien.TargetModulePosition = room.centeredPosition + Vector3.forward * 40;
             Until(() => { RoomManager.Instance.RoomOpened(alien.lastRoom); return alien.Agent.speed == 4; }, 1);
             Until(() => alien.Agent.speed != 4 || alien.Agent.remainingDistance <= alien.Agent.stoppingDistance, 60);
-            Assert.True(OnFloor() && RoomManager.Instance.GetRoomThatContains(alien.transform.position) != null, alien.transform.position.ToString());
+            Assert.True(OnFloor() && RoomManager.Instance.GetRoomThatContains(alien.transform.position, 0) != null, alien.transform.position.ToString());
 
             // A player with a broom close by scares it away at flee speed.
             Grab(Object.FindObjectOfType<Broom>());
