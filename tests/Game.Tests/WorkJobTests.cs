@@ -233,7 +233,17 @@ namespace Game.Tests
             Throw(door.transform.position);
             Assert.Empty(door.eggs);
             Assert.False(room.inactive);
+            // Carried to the closed door, the bucket drops at the player's feet as the door opens, and is picked up again.
+            var bucket = Player.grabbing;
+            Reach(door);
+            Press(0, "Interact");
+            Assert.True(door.IsOpened);
+            Assert.True(Vector3.Distance(bucket.transform.position, Player.transform.position) < 1);
+            Seconds(1);
+            Press(0, "Interact");
+            Assert.Same(bucket, Player.grabbing);
             Press(0, "Drop");
+            Until(() => !door.IsOpened, 30);
             Reach(door);
             // Held for less than the door's hold time (a longer hold closes it again), it stays open.
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
