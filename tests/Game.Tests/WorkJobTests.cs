@@ -229,21 +229,11 @@ namespace Game.Tests
             // and eggs off the door wakes the room.
             var side = RoomManager.Instance.GetRoomThatContains(door.transform.position + door.transform.right * 2) == room ? 1f : -1f;
             Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
-            GrabFullBucket();
+            var bucket = GrabFullBucket();
             Throw(door.transform.position);
             Assert.Empty(door.eggs);
             Assert.False(room.inactive);
-            // Carried to the closed door, the bucket drops at the player's feet as the door opens, and is picked up again.
-            var bucket = Player.grabbing;
-            Reach(door);
-            Press(0, "Interact");
-            Assert.True(door.IsOpened);
-            Assert.True(Vector3.Distance(bucket.transform.position, Player.transform.position) < 1);
-            Seconds(1);
-            Press(0, "Interact");
-            Assert.Same(bucket, Player.grabbing);
             Press(0, "Drop");
-            Until(() => !door.IsOpened, 30);
             Reach(door);
             // Held for less than the door's hold time (a longer hold closes it again), it stays open.
             ReInput.players.GetPlayer(0).SetButton("Interact", true);
@@ -256,6 +246,17 @@ namespace Game.Tests
             // The door closes on its own; with nobody inside, the fog comes back.
             Until(() => !door.IsOpened, 30);
             Until(() => room.fogofWar.fogofWarActive, 5);
+
+            // Carried to the closed door, the bucket drops at the player's feet as the door opens, and is picked up again.
+            Player.transform.rotation = Quaternion.LookRotation(door.transform.right * side);
+            Grab(bucket);
+            Reach(door);
+            Press(0, "Interact");
+            Assert.True(door.IsOpened);
+            Assert.True(Vector3.Distance(bucket.transform.position, Player.transform.position) < 1);
+            Seconds(1);
+            Press(0, "Interact");
+            Assert.Same(bucket, Player.grabbing);
         }
 
         [Fact]
