@@ -55,6 +55,18 @@ namespace Game.Tests
             Until(() => tube.GetFloat("_Spit") > 0, 30);
 
             Until(() => Object.FindObjectsOfType<EggCockroachSpawn>().Any(e => e.door != null), 80);
+            // A door egg's alien hatches on the floor of the room on the egg's side of the door (+x for the Pos slots) and walks.
+            var egg = Object.FindObjectsOfType<EggCockroachSpawn>().First(e => e.door != null);
+            var door = egg.door;
+            float side = door.eggPositionPos.Contains(egg.slotOnDoor) ? 1 : -1;
+            EnemyAI alien = null;
+            egg.OnEggDestroyed += (e, enemy) => alien = enemy;
+            Until(() => alien != null, 30);
+            var hatched = alien.transform.position;
+            Assert.Contains(RoomManager.Instance.GetRoomThatContains(hatched, 0), door.ConnectedRooms);
+            Assert.True(side * door.transform.InverseTransformPoint(hatched).x > 0);
+            Assert.InRange(hatched.y, 0f, 1f);
+            Until(() => Vector3.Distance(alien.transform.position, hatched) > 1, 10);
         }
 
         [Fact]
