@@ -115,10 +115,21 @@ namespace Game.Tests
             var purchase = ShopManager.Instance.shopPurchases.Last();
             Assert.Equal("Object-Broom", purchase.itemID);
             Assert.Equal(credits - purchase.pricePaid, LoopManager.Instance.Credits);
+            Press(0, "Shop");
 
-            Seconds(purchase.time + 3);
+            // A box lies where the portal opens; the broom falls past it to the floor, where the player picks it up
+            // (the match's own broom, which would come first, put behind the player).
+            Until(() => purchase.instantiatePos != Vector3.zero, purchase.time + 2);
+            Box("Workstation_Recycler", purchase.instantiatePos);
+            Seconds(6);
             var delivered = Object.FindObjectsOfType<Broom>().Except(before).Single();
             Assert.True(Vector3.Distance(delivered.transform.position, ShopManager.Instance.deliveryTransform.position) < 2);
+            var spot = delivered.transform.position - Player.transform.forward * 0.8f;
+            Player.transform.position = new Vector3(spot.x, Player.transform.position.y, spot.z);
+            before.OfType<Broom>().Single().transform.position = Player.transform.position - Player.transform.forward * 2;
+            Seconds(0.2f);
+            Press(0, "Interact");
+            Assert.Same(delivered, Player.grabbing);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine physics (Physics, RaycastHit, QueryTriggerInteraction): each physics step moves the
-// bodies (velocity, drag, gravity until they rest on a solid collider, walls stop them), finds the overlapping collider pairs and
+// bodies (velocity, drag, gravity until they rest on a solid collider no loose body moves, walls stop them), finds the overlapping collider pairs and
 // sends their trigger and collision messages; rays hit collider shapes; overlaps and sphere casts by distance;
 // no other collision response; not the real engine.
 using System.Collections.Generic;
@@ -292,8 +292,9 @@ namespace UnityEngine
         }
 
         // A non-kinematic body moves by its velocity, slowed by its drag; under gravity it falls while none
-        // of its solid colliders touched another solid one in the last step; a wall stops it (Blocked). A body
-        // an enabled NavMeshAgent walks stays where the agent puts it. There is no other collision response.
+        // of its solid colliders touched, in the last step, a solid one that no non-kinematic body moves (the
+        // floor, furniture, modules; not another loose item, which it falls past); a wall stops it (Blocked). A
+        // body an enabled NavMeshAgent walks stays where the agent puts it. There is no other collision response.
         static void Move(Dictionary<Collider, Rigidbody> owners)
         {
             var supported = new HashSet<Rigidbody>();
@@ -301,9 +302,9 @@ namespace UnityEngine
             {
                 if (contact.trigger)
                     continue;
-                if (contact.firstBody is object)
+                if (contact.firstBody is object && (contact.secondBody is null || contact.secondBody.isKinematic))
                     supported.Add(contact.firstBody);
-                if (contact.secondBody is object)
+                if (contact.secondBody is object && (contact.firstBody is null || contact.firstBody.isKinematic))
                     supported.Add(contact.secondBody);
             }
             float dt = Time.fixedDeltaTime;
