@@ -201,6 +201,17 @@ namespace Game.Tests
             Until(() => !dog.isResting, 60);
             Assert.True(dog.CurrentEnergy >= dog.MaxEnergy * 0.5f);
 
+            // A fruit put in its bowl brings it there to eat it.
+            var meal = PhotonNetwork.Instantiate("GrabObject_Fruit", Vector3.zero, Quaternion.identity).GetComponent<Fruit>();
+            Frames(1);
+            Store(meal, dog.homeBase);
+            Assert.Same(meal, dog.homeBase.StoredItem);
+            Until(() => dog.isEating, 10);
+            Assert.True(Vector3.Distance(dog.transform.position, dog.homeBase.storeTransform.position) <= 0.7f);
+            int peckish = dog.CurrentEnergy;
+            Until(() => meal == null, 10);
+            Assert.True(dog.CurrentEnergy > peckish);
+
             // Below 80 % it leaves the bed for a fruit on the floor near by and eats it up.
             Vector3 floor = Vector3.MoveTowards(dog.transform.position, Player.transform.position, 1.5f);
             var fruit = PhotonNetwork.Instantiate("GrabObject_Fruit", new Vector3(floor.x, 0, floor.z), Quaternion.identity).GetComponent<Fruit>();
