@@ -193,7 +193,7 @@ public class Bucket : GrabObject, IPunObservable
 		FillBucket(false);
 		AudioManager.PlayOneShot(useSFX, transform.position);
 
-		whoIsGrabbing.playerStamina.UpdateFatigue((int)GameValues.Instance.BucketFatigueCost, false, false);
+		whoIsGrabbing.playerStamina?.UpdateFatigue((int)GameValues.Instance.BucketFatigueCost, false, false);
 	}
 
 	private void ThrowWater()

@@ -274,6 +274,16 @@ namespace Game.Tests
             // With no table or fridge to store it in, it takes the fruit home.
             Until(() => floomba.IsRecharging, 20);
             Assert.Same(fruit, floomba.grabbing);
+            // Given a table, it stores the fruit there; once the horta needs water it waters it with the bucket filled at
+            // the faucet and lets go of the bucket.
+            var table = Build<ModuleTable>("Workstation_Table", StartRoom);
+            Until(() => fruit.whatIsStoring == table, 60);
+            Until(() => horta.NeedsWater, 90);
+            Until(() => floomba.grabbing is Bucket, 60);
+            var bucket = (Bucket)floomba.grabbing;
+            Until(() => !horta.NeedsWater, 60);
+            Until(() => !bucket.isBeingGrabbed, 5);
+            Assert.False(bucket.IsFull);
         }
 
         [Fact]
