@@ -227,6 +227,17 @@ namespace Game.Tests
             Until(() => !dog.isResting, 60);
             Assert.True(dog.CurrentEnergy >= dog.MaxEnergy * 0.5f);
 
+            // A fruit put in its bowl brings it there to eat it.
+            var meal = PhotonNetwork.Instantiate("GrabObject_Fruit", Vector3.zero, Quaternion.identity).GetComponent<Fruit>();
+            Frames(1);
+            Store(meal, dog.homeBase);
+            Assert.Same(meal, dog.homeBase.StoredItem);
+            Until(() => dog.isEating, 10);
+            Assert.True(Vector3.Distance(dog.transform.position, dog.homeBase.storeTransform.position) <= 0.7f);
+            int peckish = dog.CurrentEnergy;
+            Until(() => meal == null, 10);
+            Assert.True(dog.CurrentEnergy > peckish);
+
             // Below 80 % it leaves the bed for a fruit on the floor near by and eats it up.
             Vector3 floor = Vector3.MoveTowards(dog.transform.position, Player.transform.position, 1.5f);
             var fruit = PhotonNetwork.Instantiate("GrabObject_Fruit", new Vector3(floor.x, 0, floor.z), Quaternion.identity).GetComponent<Fruit>();
@@ -289,6 +300,16 @@ namespace Game.Tests
             // With no table or fridge to store it in, it takes the fruit home.
             Until(() => floomba.IsRecharging, 20);
             Assert.Same(fruit, floomba.grabbing);
+            // Given a table, it stores the fruit there; once the horta needs water it waters it with the bucket filled at
+            // the faucet and lets go of the bucket.
+            var table = Build<ModuleTable>("Workstation_Table", StartRoom);
+            Until(() => fruit.whatIsStoring == table, 60);
+            Until(() => horta.NeedsWater, 90);
+            Until(() => floomba.grabbing is Bucket, 60);
+            var bucket = (Bucket)floomba.grabbing;
+            Until(() => !horta.NeedsWater, 60);
+            Until(() => !bucket.isBeingGrabbed, 5);
+            Assert.False(bucket.IsFull);
         }
 
         [Fact]
