@@ -37,6 +37,7 @@ namespace UnityEngine.AI
         static List<Triangle> triangles;
         static Dictionary<(int, int), List<Triangle>> grid;
         static List<(Vector3 a, Vector3 b, Vector3 inward)> outline;
+        static Dictionary<(int, int, int), Vector3> welded;
 
         internal static void Add(List<Vector3> corners)
         {
@@ -139,6 +140,7 @@ namespace UnityEngine.AI
             triangles = new List<Triangle>();
             grid = new Dictionary<(int, int), List<Triangle>>();
             outline = new List<(Vector3, Vector3, Vector3)>();
+            welded = new Dictionary<(int, int, int), Vector3>();
             var edges = new Dictionary<((int, int, int), (int, int, int)), List<Triangle>>();
             foreach (List<Vector3> corners in baked)
             {
@@ -189,9 +191,21 @@ namespace UnityEngine.AI
             return Mathf.FloorToInt(v / CellSize);
         }
 
+        // A corner's key in centimetres; a corner within a millimetre of one already keyed (across a rounding boundary) takes its key,
+        // so tiles that meet share their edges.
         static (int, int, int) Key(Vector3 p)
         {
-            return (Mathf.RoundToInt(p.x * 100f), Mathf.RoundToInt(p.y * 100f), Mathf.RoundToInt(p.z * 100f));
+            var key = (Mathf.RoundToInt(p.x * 100f), Mathf.RoundToInt(p.y * 100f), Mathf.RoundToInt(p.z * 100f));
+            for (int x = -1; x <= 1; x++)
+                for (int y = -1; y <= 1; y++)
+                    for (int z = -1; z <= 1; z++)
+                    {
+                        var near = (key.Item1 + x, key.Item2 + y, key.Item3 + z);
+                        if (welded.TryGetValue(near, out Vector3 q) && Vector3.Distance(p, q) < 0.001f)
+                            return near;
+                    }
+            welded.TryAdd(key, p);
+            return key;
         }
 
         static Vector3 Point((int, int, int) key)
