@@ -100,7 +100,8 @@ namespace Host
                     (dog != null && dog.currentBuddy != null ? ", buddy " + PlayerName(dog.currentBuddy) : "") + (pet.target != null ? ", target " + Name(pet.target) : "") +
                     (pet.homeBase != null ? ", bed at " + Floor(pet.homeBase.transform.position) : ""));
             }
-            foreach (var alien in UnityEngine.Object.FindObjectsOfType<EnemyAI>())
+            var aliens = UnityEngine.Object.FindObjectsOfType<EnemyAI>();
+            foreach (var alien in aliens)
             {
                 var roach = alien as Cockroach;
                 var v = alien.Vulnerable;
@@ -114,7 +115,7 @@ namespace Host
             foreach (var egg in UnityEngine.Object.FindObjectsOfType<Egg>())
                 Console.WriteLine("  egg " + Name(egg) + Near(egg.transform) + ", next stage in " + Num(egg.spawnTimer) + " s" +
                     (egg is EggCockroachFlying flyer && flyer.roach != null ? ", holds " + Name(flyer.roach) : "") + (egg.door != null ? ", on " + Name(egg.door) : ""));
-            Console.WriteLine("  enemies " + UnityEngine.Object.FindObjectsOfType<EnemyAI>().Length + End());
+            Console.WriteLine("  enemies " + aliens.Length + End());
         }
 
         /// <summary>Where a player stands, what it holds and has in reach, and what its room holds, with the

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.AI.NavMesh and NavMeshHit: the navmesh is the walkable triangles NavMeshSurface.BuildNavMesh baked; a point
 // samples to the nearest point on them, and while nothing is baked every point counts as on it; a path (NavMeshAgent) runs straight
 // where the line stays over the triangles and else through the edges two triangles share, and ends at the reachable point of them nearest to
-// its destination; no agent radius or areas; not the real engine.
+// its destination; the agent radius only keeps sampled points, and a path end moved onto the navmesh, off its outer edges; no areas; not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -158,7 +158,8 @@ namespace UnityEngine.AI
                         }
                     foreach (var (p, q) in new[] { (t.a, t.b), (t.b, t.c), (t.c, t.a) })
                     {
-                        var key = Key(p).CompareTo(Key(q)) < 0 ? (Key(p), Key(q)) : (Key(q), Key(p));
+                        var (kp, kq) = (Key(p), Key(q));
+                        var key = kp.CompareTo(kq) < 0 ? (kp, kq) : (kq, kp);
                         if (!edges.TryGetValue(key, out var shared))
                             edges[key] = shared = new List<Triangle>();
                         foreach (Triangle other in shared)
