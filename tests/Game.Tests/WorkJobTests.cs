@@ -235,6 +235,12 @@ namespace Game.Tests
         public void DoorsRoomSleepAndFog()
         {
             StartMatch();
+            // From the porch, Info at the closed entrance door shows its name, not its key.
+            Player.transform.rotation = Quaternion.LookRotation(-PlayerSpawner.Instance.transform.forward);
+            Reach(Entrance.entranceDoor);
+            Press(0, "Info");
+            Assert.Contains(Object.FindObjectsOfType<InfoUIItem>(), item => item.title.text == "Door");
+
             // A door between two rooms with cores and with no other module beside it, the entrance's where it has one.
             var modules = Object.FindObjectsOfType<Constructable>().Where(m => !(m is ModuleDoor)).ToList();
             var door = Object.FindObjectsOfType<ModuleDoor>().Where(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.All(r => r.roomCore != null)
