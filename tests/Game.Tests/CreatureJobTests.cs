@@ -281,12 +281,14 @@ namespace Game.Tests
             Assert.NotEmpty(StartRoom.DirtWorldPosition());
             Until(() => StartRoom.DirtWorldPosition().Count == 0, 30);
 
-            // Out of energy, it drives back to its station; docked there, it recharges.
+            // Out of energy far from its station, it drives back to it; docked there, it recharges, and it stays until
+            // it is full though stains wait in its room.
+            StartRoom.RandomizeDirt(2);
+            roomba.navMeshAgent.Warp(StartRoom.floorPos.OrderBy(p => Vector3.Distance(p, robotics.transform.position)).Last());
             roomba.CurrentEnergy = 0;
-            Until(() => Vector3.Distance(roomba.transform.position, robotics.transform.position) < 0.5f, 30);
-            Seconds(3);
-            Assert.True(roomba.IsRecharging);
-            Assert.True(roomba.CurrentEnergy > 0);
+            Until(() => roomba.CurrentEnergy == roomba.MaxEnergy || roomba.CurrentEnergy > 0 && !roomba.IsRecharging, 40);
+            Assert.Equal(roomba.MaxEnergy, roomba.CurrentEnergy);
+            Assert.True(Vector3.Distance(roomba.transform.position, robotics.transform.position) < 0.5f);
 
             // A Floomba built next to a horta with a grown fruit harvests it.
             var horta = Build<ModuleHorta>("Workstation_Horta", StartRoom);
