@@ -84,14 +84,12 @@ namespace Game.Tests
         }
 
         /// <summary>With the broom in hand the player holds Use and steps from stain to stain of the room; each swing sweeps.</summary>
-        protected static void Sweep(ShipRoom room) => Sweep(room.DirtWorldPosition);
-
-        static void Sweep(Func<List<Vector3>> stains)
+        protected static void Sweep(ShipRoom room)
         {
             ReInput.players.GetPlayer(0).SetButton("UseItem", true);
             Until(() =>
             {
-                var dirt = stains();
+                var dirt = room.DirtWorldPosition();
                 if (dirt.Count > 0)
                     Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
                 return dirt.Count == 0;
@@ -150,24 +148,23 @@ namespace Game.Tests
 
         /// <summary>
         /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there;
-        /// where each such cell of a Small one is dirty, the grid builds on none, so the player sweeps one clean with the broom.
+        /// where each such cell is dirty, the grid builds on none, so the player first sweeps the room with the broom.
         /// </summary>
         protected static Cell BuildCell(ShipRoom room, Constructable prefab)
         {
             var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
             var cells = room.floorCells.Where(c => prefab.needPowerOutlet == room.outletsCells.Contains(c)
                 && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f)).ToList();
-            if (cells.Any(c => Free(room, prefab, c)) || prefab.constructionSize != ModuleSize.Small)
-                return cells.First(c => Free(room, prefab, c));
-            var cell = cells.First(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied && Sides(room, c, prefab).Any());
-            var spot = ConstructionGrid.GridToWorld(cell);
-            Grab(Object.FindObjectOfType<Broom>());
-            Sweep(() => PaintDirtManager.Instance.IsDirty(spot) ? new List<Vector3> { spot } : new List<Vector3>());
-            Player.transform.position -= Player.transform.forward * 3;
-            Seconds(1);
-            Press(0, "Drop");
-            Player.transform.position += Player.transform.forward * 3;
-            return cell;
+            if (!cells.Any(c => Free(room, prefab, c)))
+            {
+                Grab(Object.FindObjectOfType<Broom>());
+                Sweep(room);
+                Player.transform.position -= Player.transform.forward * 3;
+                Seconds(1);
+                Press(0, "Drop");
+                Player.transform.position += Player.transform.forward * 3;
+            }
+            return cells.First(c => Free(room, prefab, c));
         }
 
         /// <summary>The cell, and for a Medium or Large module a cell beside it (and for a Large one the two beyond), is clean and free, with floor before them to stand on.</summary>
