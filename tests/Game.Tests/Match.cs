@@ -148,7 +148,8 @@ namespace Game.Tests
 
         /// <summary>
         /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there;
-        /// where each such cell is dirty, the grid builds on none, so the player first sweeps the room with the broom.
+        /// where each such cell is dirty, the grid builds on none, so the player first sweeps the room with the broom, putting down
+        /// what it holds meanwhile.
         /// </summary>
         protected static Cell BuildCell(ShipRoom room, Constructable prefab)
         {
@@ -157,12 +158,17 @@ namespace Game.Tests
                 && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f)).ToList();
             if (!cells.Any(c => Free(room, prefab, c)))
             {
+                var held = Player.grabbing;
+                if (held != null)
+                    Press(0, "Drop");
                 Grab(Object.FindObjectOfType<Broom>());
                 Sweep(room);
                 Player.transform.position -= Player.transform.forward * 3;
                 Seconds(1);
                 Press(0, "Drop");
                 Player.transform.position += Player.transform.forward * 3;
+                if (held != null)
+                    Grab(held);
             }
             return cells.First(c => Free(room, prefab, c));
         }
