@@ -472,6 +472,9 @@ namespace Game.Tests
             var battery = Spawn("GrabObject_Battery", Vector3.zero);
             ReachesAhead(battery);
 
+            // ReachesAhead may leave player 0 off the floor's edge, where its body would fall; it goes down on a free cell.
+            var plant = Resources.Load<GameObject>("Workstation_Plant").GetComponent<Constructable>();
+            Player(0).transform.position = ConstructionGrid.GridToWorld(BuildCell(RoomManager.Instance.entranceRoom, plant));
             Player(0).playerStamina.UpdateDirt(100);
             Seconds(1);
             Assert.True(Player(0).dead);
@@ -492,6 +495,7 @@ namespace Game.Tests
             ReachesAhead(battery);
 
             // Dead again, the shower washes the body until the player comes back.
+            Player(0).transform.position = ConstructionGrid.GridToWorld(BuildCell(RoomManager.Instance.entranceRoom, plant));
             Player(0).playerStamina.UpdateDirt(100);
             Seconds(1);
             body = Player(0).playerDeadObject;
