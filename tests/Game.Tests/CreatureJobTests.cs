@@ -201,9 +201,7 @@ namespace Game.Tests
         public void PetDog()
         {
             StartMatch();
-            // Eggs in dirty rooms hatch from the match's first minute on, and an alien that soils a core ejects its battery;
-            // none is let spawn in this long match, as the tutorial lets none.
-            SpawnManager.Instance.gameObject.SetActive(false);
+            NoAlienEggs();
             ConstructionBoxPet box = null;
             Until(() => (box = Object.FindObjectOfType<ConstructionBoxPet>()) != null && box.constructable != null, 40);
             Grab(box);
@@ -267,9 +265,7 @@ namespace Game.Tests
         public void CleaningRobots()
         {
             StartMatch();
-            // Eggs in dirty rooms hatch from the match's first minute on, and an alien that soils a core ejects its battery;
-            // none is let spawn in this long match, as the tutorial lets none.
-            SpawnManager.Instance.gameObject.SetActive(false);
+            NoAlienEggs();
             // A battery in the start room's core powers the outlets the stations are built on.
             var core = ModuleManager.Instance.Modules.First(m => m is ModuleEnergyCore && m.currentRoom == StartRoom);
             var battery = PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", core.transform.position, Quaternion.identity);

@@ -24,6 +24,12 @@ namespace Game.Tests
             Until(() => LoopManager.SingletonInScene != null && LoopManager.Instance.matchTime > 0, 120);
         }
 
+        /// <summary>
+        /// The SpawnManager is switched off, as the tutorial does, for a match that runs past its first minute: from then on eggs
+        /// hatch in dirty rooms, and an alien hiding in a module destroys what is stored there, such as a core's battery.
+        /// </summary>
+        protected static void NoAlienEggs() => SpawnManager.Instance.gameObject.SetActive(false);
+
         /// <summary>Presses a Rewired action for one frame, as a pad would.</summary>
         protected static void Press(int player, string action)
         {

@@ -474,8 +474,12 @@ namespace Game.Tests
 
             // ReachesAhead may leave player 0 off the floor's edge, where its body would fall; it goes down on a free cell.
             var plant = Resources.Load<GameObject>("Workstation_Plant").GetComponent<Constructable>();
-            Player(0).transform.position = ConstructionGrid.GridToWorld(BuildCell(RoomManager.Instance.entranceRoom, plant));
-            Player(0).playerStamina.UpdateDirt(100);
+            void Die()
+            {
+                Player(0).transform.position = ConstructionGrid.GridToWorld(BuildCell(RoomManager.Instance.entranceRoom, plant));
+                Player(0).playerStamina.UpdateDirt(100);
+            }
+            Die();
             Seconds(1);
             Assert.True(Player(0).dead);
             Assert.False(Player(0).gameObject.activeSelf);
@@ -495,8 +499,7 @@ namespace Game.Tests
             ReachesAhead(battery);
 
             // Dead again, the shower washes the body until the player comes back.
-            Player(0).transform.position = ConstructionGrid.GridToWorld(BuildCell(RoomManager.Instance.entranceRoom, plant));
-            Player(0).playerStamina.UpdateDirt(100);
+            Die();
             Seconds(1);
             body = Player(0).playerDeadObject;
             Grab(1, body);

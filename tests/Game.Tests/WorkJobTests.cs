@@ -358,9 +358,7 @@ namespace Game.Tests
         public void GrowCookBlendStoreAndEatFood()
         {
             StartMatch();
-            // Eggs in dirty rooms hatch from the match's first minute on, and an alien that soils a core ejects its battery;
-            // none is let spawn in this long match, as the tutorial lets none.
-            SpawnManager.Instance.gameObject.SetActive(false);
+            NoAlienEggs();
             var floorFruit = Object.FindObjectOfType<Fruit>();
             PowerEntrance();
             var fridge = Build<ModuleRefrigerator>("Workstation_Refrigerator");
