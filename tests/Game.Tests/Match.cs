@@ -153,30 +153,47 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there;
-        /// where each such cell is dirty, the grid builds on none, so the player first sweeps the room with the broom, putting down
-        /// what it holds meanwhile.
+        /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there.
+        /// The grid builds on no dirty cell, so where each such cell is dirty the player first sweeps the room with the broom;
+        /// where items lie by each, such as the trash bags that sweeping leaves, it carries those by a free cell to the room's
+        /// far end. It puts down what it holds meanwhile and takes it up again on that cell.
         /// </summary>
         protected static Cell BuildCell(ShipRoom room, Constructable prefab)
         {
-            var items = Object.FindObjectsOfType<GrabObject>().Where(i => !i.IsNotOnTheFloor);
-            var cells = room.floorCells.Where(c => prefab.needPowerOutlet == room.outletsCells.Contains(c)
-                && items.All(i => Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) > 2.5f)).ToList();
-            if (!cells.Any(c => Free(room, prefab, c)))
+            var cells = room.floorCells.Where(c => prefab.needPowerOutlet == room.outletsCells.Contains(c)).ToList();
+            List<GrabObject> Near(Cell c) => Object.FindObjectsOfType<GrabObject>()
+                .Where(i => !i.IsNotOnTheFloor && Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) <= 2.5f).ToList();
+            bool Fits(Cell c) => Free(room, prefab, c) && Near(c).Count == 0;
+            if (!cells.Any(Fits))
             {
                 var held = Player.grabbing;
                 if (held != null)
                     Press(0, "Drop");
-                Grab(Object.FindObjectOfType<Broom>());
-                Sweep(room);
-                Player.transform.position -= Player.transform.forward * 3;
-                Seconds(1);
-                Press(0, "Drop");
-                Player.transform.position += Player.transform.forward * 3;
+                if (!cells.Any(c => Free(room, prefab, c)))
+                {
+                    Grab(Object.FindObjectOfType<Broom>());
+                    Sweep(room);
+                }
+                var cell = cells.First(c => Free(room, prefab, c));
+                var far = room.floorCells.Where(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied)
+                    .Select(ConstructionGrid.GridToWorld).OrderBy(p => Vector3.Distance(p, ConstructionGrid.GridToWorld(cell))).Last();
+                for (int n = 0; n < 20 && (Player.grabbing != null || Near(cell).Any(i => i != held)); n++)
+                {
+                    if (Player.grabbing == null)
+                    {
+                        Player.transform.position = Near(cell).First(i => i != held).transform.position - Player.transform.forward;
+                        Seconds(0.2f);
+                        Press(0, "Interact");
+                    }
+                    Player.transform.position = far - Player.transform.forward;
+                    Seconds(0.5f);
+                    Press(0, "Drop");
+                }
+                Player.transform.position = ConstructionGrid.GridToWorld(cell);
                 if (held != null)
                     Grab(held);
             }
-            return cells.First(c => Free(room, prefab, c));
+            return cells.First(Fits);
         }
 
         /// <summary>The cell, and for a Medium or Large module a cell beside it (and for a Large one the two beyond), is clean and free, with floor before them to stand on.</summary>
@@ -196,6 +213,8 @@ namespace Game.Tests
         /// </summary>
         static IEnumerable<(Vector3 forward, Cell other)> Sides(ShipRoom room, Cell cell, Constructable module)
         {
+            // The outlets are kept for the modules that need one.
+            bool Spare(Cell c) => Clear(c, module.constructionTier) && !room.outletsCells.Contains(c);
             bool large = module != null && module.constructionSize == ModuleSize.Large;
             bool medium = large || module != null && module.constructionSize == ModuleSize.Medium;
             foreach (var d in new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) })
@@ -203,7 +222,7 @@ namespace Game.Tests
                 var back = new Cell(-d.x, -d.y);
                 var other = medium ? cell + new Cell(d.y, d.x) : cell;
                 if (room.floorCells.Contains(cell + back) && (!medium || room.floorCells.Contains(other) && room.floorCells.Contains(other + back)
-                    && Clear(other, module.constructionTier)) && (!large || new[] { cell + d, other + d }.All(c => room.floorCells.Contains(c) && Clear(c, module.constructionTier))))
+                    && Spare(other)) && (!large || new[] { cell + d, other + d }.All(c => room.floorCells.Contains(c) && Spare(c))))
                     yield return (new Vector3(d.x, 0, d.y), other);
             }
         }
