@@ -81,10 +81,12 @@ namespace Game.Tests
             Assert.Same(bucket, faucet.StoredItem);
             Assert.True(bucket.IsFull);
 
-            // Floor dirt 2 m ahead of a player facing down (MoveVertical -1) is washed off too.
+            // Floor dirt 2 m ahead of a player facing down (MoveVertical -1) is washed off too. The ship stains the entrance only
+            // by its door, where the stains may fall past the door or the core's wash take them, so the floor is stained as a room is.
+            var room = Entrance;
+            room.RandomizeDirt(room.floorCells.Count);
             GrabFullBucket();
             Player.transform.rotation = Quaternion.Euler(0, 225, 0);
-            var room = Entrance;
             var dirt = room.DirtWorldPosition().First(d => RoomManager.Instance.GetRoomThatContains(d - Player.transform.forward * 2, 0) == room);
             Throw(dirt);
             Assert.DoesNotContain(dirt, room.DirtWorldPosition());
