@@ -89,16 +89,22 @@ namespace Game.Tests
             Seconds(1);
         }
 
-        /// <summary>With the broom in hand the player holds Use and steps from stain to stain of the room; each swing sweeps.</summary>
-        protected static void Sweep(ShipRoom room)
+        /// <summary>
+        /// With the broom in hand the player holds Use and steps from stain to stain of the room, those nearest the cells first
+        /// where cells are given, until none is left or it is done; each swing sweeps.
+        /// </summary>
+        protected static void Sweep(ShipRoom room, List<Cell> near = null, Func<bool> done = null)
         {
             ReInput.players.GetPlayer(0).SetButton("UseItem", true);
             Until(() =>
             {
                 var dirt = room.DirtWorldPosition();
-                if (dirt.Count > 0)
-                    Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
-                return dirt.Count == 0;
+                if (near != null)
+                    dirt = dirt.OrderBy(p => near.Min(c => Vector3.Distance(p, ConstructionGrid.GridToWorld(c)))).ToList();
+                if (dirt.Count == 0 || done != null && done())
+                    return true;
+                Player.transform.position = dirt[0] - Player.transform.forward * 0.5f;
+                return false;
             }, 120);
             ReInput.players.GetPlayer(0).SetButton("UseItem", false);
         }
@@ -154,7 +160,7 @@ namespace Game.Tests
 
         /// <summary>
         /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there.
-        /// The grid builds on no dirty cell, so where each such cell is dirty the player first sweeps the room with the broom;
+        /// The grid builds on no dirty cell, so where each such cell is dirty the player first sweeps the stains by them with the broom;
         /// where items lie by each, such as the trash bags that sweeping leaves, it carries those by a free cell to the room's
         /// far end. It puts down what it holds meanwhile and takes it up again on that cell.
         /// </summary>
@@ -171,8 +177,10 @@ namespace Game.Tests
                     Press(0, "Drop");
                 if (!cells.Any(c => Free(room, prefab, c)))
                 {
+                    // Only the stains by the cells are swept: over a stain the player gets dirty, and it faints before a soiled room is clean.
                     Grab(Object.FindObjectOfType<Broom>());
-                    Sweep(room);
+                    Sweep(room, cells.Where(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied).ToList(),
+                        () => cells.Any(c => Free(room, prefab, c)));
                 }
                 var cell = cells.First(c => Free(room, prefab, c));
                 var far = room.floorCells.Where(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied)

@@ -311,12 +311,23 @@ namespace Game.Tests
         {
             StartMatch();
             PowerEntrance();
+            // The TV hangs on a wall. Where the entrance's outlets all lie off its walls (the generator's second pass, 2 in 300 ships),
+            // it goes to a room with an outlet by a wall, whose core also gets a battery.
+            var room = RoomManager.Instance.Rooms.OrderBy(r => r != Entrance)
+                .First(r => r.outletsCells.Any(c => ConstructionGrid.Instance.GetGridState(ModuleTier.Wall, c) != GridState.Occupied));
+            if (room != Entrance)
+            {
+                if (room.roomCore.IsDirty)
+                    Wash(room.roomCore);
+                Store(PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", Player.transform.position, Quaternion.identity).GetComponent<Battery>(), room.roomCore);
+                Assert.True(room.roomCore.isOn);
+            }
             Assert.Empty(ShopManager.Instance.itemsInSale);
             // Built on an outlet already powered, it runs without a recipe and logs nothing.
             var errors = new List<string>();
             Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
             Application.logMessageReceived += onLog;
-            var tv = Build<ModuleTV>("Workstation_TV");
+            var tv = Build<ModuleTV>("Workstation_TV", room);
             Frames(2);
             Application.logMessageReceived -= onLog;
             Assert.Empty(errors);
