@@ -70,6 +70,14 @@ namespace Game.Tests
             Assert.True(core.isOn);
         }
 
+        /// <summary>The player washes the core if it is dirty and stores a new battery in it.</summary>
+        protected static void Power(ModuleEnergyCore core)
+        {
+            if (core.IsDirty)
+                Wash(core);
+            Store(PhotonNetwork.Instantiate("GrabObject_Battery", core.transform.position, Quaternion.identity).GetComponent<GrabObject>(), core);
+        }
+
         /// <summary>A bucket, filled as a faucet fills it, picked up by the player.</summary>
         protected static Bucket GrabFullBucket()
         {
@@ -170,6 +178,7 @@ namespace Game.Tests
             List<GrabObject> Near(Cell c) => Object.FindObjectsOfType<GrabObject>()
                 .Where(i => !i.IsNotOnTheFloor && Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) <= 2.5f).ToList();
             bool Fits(Cell c) => Free(room, prefab, c) && Near(c).Count == 0;
+            bool Open(Cell c) => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied;
             if (!cells.Any(Fits))
             {
                 var held = Player.grabbing;
@@ -179,12 +188,11 @@ namespace Game.Tests
                 {
                     // Only the stains by the cells are swept: over a stain the player gets dirty, and it faints before a soiled room is clean.
                     Grab(Object.FindObjectOfType<Broom>());
-                    Sweep(room, cells.Where(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied).ToList(),
-                        () => cells.Any(c => Free(room, prefab, c)));
+                    Sweep(room, cells.Where(Open).ToList(), () => cells.Any(c => Free(room, prefab, c)));
                 }
                 var cell = cells.First(c => Free(room, prefab, c));
-                var far = room.floorCells.Where(c => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied)
-                    .Select(ConstructionGrid.GridToWorld).OrderBy(p => Vector3.Distance(p, ConstructionGrid.GridToWorld(cell))).Last();
+                var far = room.floorCells.Where(Open).Select(ConstructionGrid.GridToWorld)
+                    .OrderBy(p => Vector3.Distance(p, ConstructionGrid.GridToWorld(cell))).Last();
                 for (int n = 0; n < 20 && (Player.grabbing != null || Near(cell).Any(i => i != held)); n++)
                 {
                     if (Player.grabbing == null)

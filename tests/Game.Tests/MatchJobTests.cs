@@ -130,9 +130,7 @@ namespace Game.Tests
             foreach (var core in cores)
             {
                 Assert.False(Showing<VictoryUI>());
-                if (core.IsDirty)
-                    Wash(core);
-                Store(Spawn("GrabObject_Battery", core.transform.position), core);
+                Power(core);
             }
             Until(() => Showing<VictoryUI>(), 5);
             Assert.All(cores, c => Assert.True(c.isOn));

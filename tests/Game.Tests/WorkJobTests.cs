@@ -317,9 +317,7 @@ namespace Game.Tests
                 .First(r => r.outletsCells.Any(c => ConstructionGrid.Instance.GetGridState(ModuleTier.Wall, c) != GridState.Occupied));
             if (room != Entrance)
             {
-                if (room.roomCore.IsDirty)
-                    Wash(room.roomCore);
-                Store(PhotonNetwork.InstantiateSceneObject("GrabObject_Battery", Player.transform.position, Quaternion.identity).GetComponent<Battery>(), room.roomCore);
+                Power(room.roomCore);
                 Assert.True(room.roomCore.isOn);
             }
             Assert.Empty(ShopManager.Instance.itemsInSale);
