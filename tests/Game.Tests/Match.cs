@@ -75,8 +75,11 @@ namespace Game.Tests
         {
             if (core.IsDirty)
                 Wash(core);
-            Store(PhotonNetwork.Instantiate("GrabObject_Battery", core.transform.position, Quaternion.identity).GetComponent<GrabObject>(), core);
+            Store(Spawn("GrabObject_Battery", core.transform.position), core);
         }
+
+        protected static GrabObject Spawn(string prefab, Vector3 position) =>
+            PhotonNetwork.Instantiate(prefab, position, Quaternion.identity).GetComponent<GrabObject>();
 
         /// <summary>A bucket, filled as a faucet fills it, picked up by the player.</summary>
         protected static Bucket GrabFullBucket()

@@ -36,9 +36,6 @@ namespace Game.Tests
         static string Layout() => string.Join(";", Spaceship.Instance.generator.roomNodes.Select(n =>
             $"{n.rect.x},{n.rect.y},{n.rect.width},{n.rect.height},{n.styleType},{n.isSpaceshipEntrance},{n.doors.Count},{n.outletsPos.Count}"));
 
-        static GrabObject Spawn(string prefab, Vector3 position) =>
-            PhotonNetwork.Instantiate(prefab, position, Quaternion.identity).GetComponent<GrabObject>();
-
         /// <summary>Walks up to the module, facing it.</summary>
         static void Reach(int pad, Module module)
         {
