@@ -243,12 +243,13 @@ namespace Game.Tests
             Press(0, "Info");
             Assert.Contains(Object.FindObjectsOfType<InfoUIItem>(), item => item.title.text == "Door");
 
-            // A door between two rooms with cores and with no other module beside it, the entrance's where it has one.
+            // A door into a room with a core, other than the entrance, with no other module beside it, the entrance's where it has
+            // one. The other side may be a corridor: some ships join their rooms only through one.
             var modules = Object.FindObjectsOfType<Constructable>().Where(m => !(m is ModuleDoor)).ToList();
-            var door = Object.FindObjectsOfType<ModuleDoor>().Where(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.All(r => r.roomCore != null)
+            var door = Object.FindObjectsOfType<ModuleDoor>().Where(d => d.ConnectedRooms.Length == 2 && d.ConnectedRooms.Any(r => r != Entrance && r.roomCore != null)
                     && modules.All(m => Vector3.Distance(m.transform.position, d.transform.position) > 3))
                 .OrderBy(d => !d.ConnectedRooms.Contains(Entrance)).First();
-            var room = door.ConnectedRooms.Last(r => r != Entrance);
+            var room = door.ConnectedRooms.Last(r => r != Entrance && r.roomCore != null);
             Until(() => room.fogofWar.fogofWarActive, 5);
             Until(() => room.inactive, GameValues.Instance.RoomDeactivateTime + 5);
 
