@@ -160,27 +160,35 @@ namespace Game.Tests
             Seconds(0.5f);
         }
 
-        /// <summary>A workstation built from its box by the player in the room (the entrance by default).</summary>
+        /// <summary>
+        /// A workstation built from its box by the player in the room, by default the entrance, or where that has no space left for it
+        /// off the outlets, the roomiest other room with no roomba, whose cleaning leaves trash bags about that the player would pick up.
+        /// </summary>
         protected static T Build<T>(string workstation, ShipRoom room = null) where T : Constructable
         {
-            var module = PlaceBox<T>(workstation, BuildCell(room ?? RoomManager.Instance.entranceRoom, Resources.Load<GameObject>(workstation).GetComponent<Constructable>()));
+            var entrance = RoomManager.Instance.entranceRoom;
+            var roombaRooms = Object.FindObjectsOfType<Roomba>().Select(r => RoomManager.Instance.GetRoomThatContains(r.transform.position)).ToList();
+            var elsewhere = room == null ? RoomManager.Instance.Rooms.Where(r => r != entrance && !roombaRooms.Contains(r)).OrderBy(r => r.floorCells.Count).Last() : null;
+            var module = PlaceBox<T>(workstation, BuildCell(room ?? entrance, Resources.Load<GameObject>(workstation).GetComponent<Constructable>(), elsewhere));
             Assert.True(module.isConstructing);
             Until(() => !module.isConstructing, 30);
             return module;
         }
 
         /// <summary>
-        /// A free cell of the room for the workstation, on an outlet only if it needs one, away from the items lying there.
+        /// A free cell of the room for the workstation, on an outlet only if it needs one, the other cells of a Medium or Large one
+        /// off the outlets where the room leaves space, away from the items lying there.
         /// The grid builds on no dirty cell, so where each such cell is dirty the player first sweeps the stains by them with the broom;
         /// where items lie by each, such as the trash bags that sweeping leaves, it carries those by a free cell to the room's
         /// far end. It puts down what it holds meanwhile and takes it up again on that cell.
         /// </summary>
-        protected static Cell BuildCell(ShipRoom room, Constructable prefab)
+        protected static Cell BuildCell(ShipRoom room, Constructable prefab, ShipRoom elsewhere = null)
         {
             var cells = room.floorCells.Where(c => prefab.needPowerOutlet == room.outletsCells.Contains(c)).ToList();
             List<GrabObject> Near(Cell c) => Object.FindObjectsOfType<GrabObject>()
                 .Where(i => !i.IsNotOnTheFloor && Vector3.Distance(i.transform.position, ConstructionGrid.GridToWorld(c)) <= 2.5f).ToList();
-            bool Fits(Cell c) => Free(room, prefab, c) && Near(c).Count == 0;
+            bool onOutlets = false;
+            bool Fits(Cell c) => Free(room, prefab, c, onOutlets) && Near(c).Count == 0;
             bool Open(Cell c) => ConstructionGrid.Instance.GetGridState(prefab.constructionTier, c) != GridState.Occupied;
             if (!cells.Any(Fits))
             {
@@ -193,9 +201,24 @@ namespace Game.Tests
                     Grab(Object.FindObjectOfType<Broom>());
                     Sweep(room, cells.Where(Open).ToList(), () => cells.Any(c => Free(room, prefab, c)));
                 }
-                var cell = cells.First(c => Free(room, prefab, c));
-                var far = room.floorCells.Where(Open).Select(ConstructionGrid.GridToWorld)
-                    .OrderBy(p => Vector3.Distance(p, ConstructionGrid.GridToWorld(cell))).Last();
+                // Where no cell leaves the outlets spare, as in a small entrance after a few modules, the module goes elsewhere
+                // if given, else takes an outlet.
+                onOutlets = !cells.Any(c => Free(room, prefab, c));
+                if (onOutlets && elsewhere != null)
+                {
+                    // The broom's last swing ends before it can be put down.
+                    Seconds(0.5f);
+                    if (Player.grabbing != null)
+                        Press(0, "Drop");
+                    Player.transform.position -= Player.transform.forward * 3;
+                    if (held != null)
+                        Grab(held);
+                    return BuildCell(elsewhere, prefab);
+                }
+                var cell = cells.First(c => Free(room, prefab, c, onOutlets));
+                // The farthest free cell, or where none lies out of reach, as in a small full room, the farthest cell.
+                float Off(Cell c) => Vector3.Distance(ConstructionGrid.GridToWorld(c), ConstructionGrid.GridToWorld(cell));
+                var far = ConstructionGrid.GridToWorld(room.floorCells.OrderBy(c => Open(c) && Off(c) > 3).ThenBy(Off).Last());
                 for (int n = 0; n < 20 && (Player.grabbing != null || Near(cell).Any(i => i != held)); n++)
                 {
                     if (Player.grabbing == null)
@@ -216,9 +239,9 @@ namespace Game.Tests
         }
 
         /// <summary>The cell, and for a Medium or Large module a cell beside it (and for a Large one the two beyond), is clean and free, with floor before them to stand on.</summary>
-        static bool Free(ShipRoom room, Constructable prefab, Cell cell)
+        static bool Free(ShipRoom room, Constructable prefab, Cell cell, bool onOutlets = false)
         {
-            return Clear(cell, prefab.constructionTier) && Sides(room, cell, prefab).Any();
+            return Clear(cell, prefab.constructionTier) && Sides(room, cell, prefab, onOutlets).Any();
         }
 
         static bool Clear(Cell cell, ModuleTier tier)
@@ -230,10 +253,10 @@ namespace Game.Tests
         /// The ways to face the cell from floor cells of the room before it, each with the cell that a Medium or Large
         /// module also takes, the next one across that way, which must be clear, as must the two beyond them that a Large one takes.
         /// </summary>
-        static IEnumerable<(Vector3 forward, Cell other)> Sides(ShipRoom room, Cell cell, Constructable module)
+        static IEnumerable<(Vector3 forward, Cell other)> Sides(ShipRoom room, Cell cell, Constructable module, bool onOutlets = false)
         {
-            // The outlets are kept for the modules that need one.
-            bool Spare(Cell c) => Clear(c, module.constructionTier) && !room.outletsCells.Contains(c);
+            // The outlets are kept for the modules that need one, unless told otherwise.
+            bool Spare(Cell c) => Clear(c, module.constructionTier) && (onOutlets || !room.outletsCells.Contains(c));
             bool large = module != null && module.constructionSize == ModuleSize.Large;
             bool medium = large || module != null && module.constructionSize == ModuleSize.Medium;
             foreach (var d in new[] { new Cell(0, 1), new Cell(1, 0), new Cell(0, -1), new Cell(-1, 0) })
@@ -274,7 +297,7 @@ namespace Game.Tests
         protected static void Aim(Cell cell, Constructable module = null)
         {
             var room = RoomManager.Instance.GetRoomFromConstructableCell(cell) ?? RoomManager.Instance.entranceRoom;
-            var side = Sides(room, cell, module).DefaultIfEmpty((forward: Vector3.forward, other: cell)).First();
+            var side = Sides(room, cell, module).Concat(Sides(room, cell, module, true)).DefaultIfEmpty((forward: Vector3.forward, other: cell)).First();
             bool large = module != null && module.constructionSize == ModuleSize.Large;
             Player.transform.rotation = Quaternion.LookRotation(side.forward);
             Player.transform.position = (ConstructionGrid.GridToWorld(cell) + ConstructionGrid.GridToWorld(side.other)) / 2
