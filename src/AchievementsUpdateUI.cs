@@ -97,6 +97,7 @@ public class AchievementsUpdateUI : MonoBehaviour {
             // main menu.
             if(idx + 1 >= achievementUIItems.Count) {
                 pressStartLabel.SetActive(true);
+                yield return 1;
                 while(true) {
                     if(LeftPressed() && idx > 0) {
                         AudioManager.PlayUISound(UISound.RewardSwipe);
