@@ -132,6 +132,8 @@ public static class AudioManager
             // 3D attributes come from the main camera once, at start. Camera.main must exist.
             var camera = Camera.main.gameObject;
             CurrentMusic.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(camera));
+            foreach (var musicParameter in MusicParameters)
+                CurrentMusic.setParameterValue(musicParameter.Key, musicParameter.Value);
 			CurrentMusic.start();
 		}
     }
@@ -345,6 +347,7 @@ public static class AudioManager
             foreach (var runningEvent in RunningEvents)
             {
                 runningEvent.Value.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+                runningEvent.Value.release();
             }
             RunningEvents.Clear();
         }
@@ -354,6 +357,7 @@ public static class AudioManager
             if (RunningEvents[eventId].isValid())
             {
                 RunningEvents[eventId].stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+                RunningEvents[eventId].release();
                 RunningEvents.Remove(eventId);
             }
         }
