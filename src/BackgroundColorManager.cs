@@ -38,8 +38,8 @@ public class BackgroundColorManager : MonoBehaviour
         {
             ColorGenerator(), ColorGenerator()
         };
-        // RarityRandom returns 3 for any value above zero and 1 only when the value is exactly
-        // zero, so the third branch nearly always runs.
+        // RarityRandom returns 1 for values below 0.6, 2 up to 0.95 and 3 above that, so the
+        // first branch runs most often.
         int rarity = RarityRandom();
 
         //Shiny debri
@@ -235,7 +235,7 @@ public class BackgroundColorManager : MonoBehaviour
         int random = 0;
         float rand = UnityEngine.Random.value;
 
-        if (rand > 0f)
+        if (rand > 0.95f)
         {
             random = 3;
         }
