@@ -602,9 +602,16 @@ public class Character : MonoBehaviourPun, IPunObservable
 
             // The loop ends only when hunger drops below HungerMax, for example after
             // RecoverFromHunger takes 10 off. Fatigue drains at the same rate as in ForceSleep.
+            float hungerTimer = 0;
             while (playerStamina != null && playerStamina.currentHunger >= GameValues.Instance.HungerMax)
             {
-                playerStamina.UpdateFatigue((playerStamina.currentFatigue - Mathf.RoundToInt((Time.deltaTime / GameValues.Instance.ForceSleepDuration) * playerStamina.GetMaxFatigue()) ), true, false);
+                hungerTimer += Time.deltaTime;
+                int drain = Mathf.RoundToInt((hungerTimer / GameValues.Instance.ForceSleepDuration) * playerStamina.GetMaxFatigue());
+                if (drain > 0)
+                {
+                    hungerTimer = 0;
+                    playerStamina.UpdateFatigue((playerStamina.currentFatigue - drain), true, false);
+                }
                 yield return 1;
             }
             this.photonView.RPC("StopBlinkingStat", RpcTarget.AllViaServer, new object[] { });
