@@ -11,6 +11,7 @@ public class CockroachStateIdle : StateMachineBehaviour
     [SerializeField][ShowIf("overrideDefaultTimer", true)] float timer;
     [SerializeField][Range(0, 100)] int chanceToTarget;
     EnemyAI enemy;
+    float timeLeft;
 
     override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
@@ -20,8 +21,9 @@ public class CockroachStateIdle : StateMachineBehaviour
             return;
 
         // Without the override the wait is 10% to 50% of the patrol wait value.
+        timeLeft = timer;
         if (!overrideDefaultTimer)
-            timer = GameValues.Instance.PatrolWaitTimer * Random.Range(0.1f, 0.5f);
+            timeLeft = GameValues.Instance.PatrolWaitTimer * Random.Range(0.1f, 0.5f);
 
         // With chanceToTarget at 0 this never happens, and at 100 it always does.
         if (Random.Range(0, 100) < chanceToTarget)
@@ -33,9 +35,9 @@ public class CockroachStateIdle : StateMachineBehaviour
         if (!enemy || !enemy.photonView.IsMine) // If enemy has been destroyed stop the update!
             return;
 
-        timer -= Time.deltaTime;
+        timeLeft -= Time.deltaTime;
 
-        if (timer <= 0)
+        if (timeLeft <= 0)
             animator.SetTrigger("Move");
     }
 }
