@@ -686,10 +686,9 @@ public class Constructable : MonoBehaviourPun, IPunInstantiateMagicCallback, IPu
 		isDeconstructing = true;
         SetHologramShader(true);
 
-        // The duration is always DefaultDeconstructionTime, while progress divides by
-        // deconstructionTime. For a Module the two can differ, so progress need not start at 1 or
-        // reach 0.
-        deconstructionLeanTweenID = LeanTween.value(gameObject, deconstructionTime, 0, GameValues.Instance.DefaultDeconstructionTime)
+        // The value counts down from deconstructionTime to 0 over deconstructionTime, so progress
+        // runs from 1 to 0.
+        deconstructionLeanTweenID = LeanTween.value(gameObject, deconstructionTime, 0, deconstructionTime)
 				.setOnUpdate((float value) =>
 				{
                     SetConstructionProgression(value / deconstructionTime);
