@@ -28,9 +28,14 @@ public class ControllerActionLabel : MonoBehaviour {
             }
         }
 
+        if (playerOfAbove == null)
+            return;
+
         var templateElementID = -1;
 
         // Only the controller's first template is used.
+        if (controllerHolding.Templates.Count == 0)
+            return;
         var template = controllerHolding.Templates[0];
         var controllerTemplate = controllerHolding.GetTemplate(template.typeGuid);
 
