@@ -78,7 +78,8 @@ public class ControllerGlyph : MonoBehaviour {
         GetComponent<Image>().sprite = settings.GetGlyph(p, controller, actionName);
 
         if(controller.type == ControllerType.Keyboard || controller.type == ControllerType.Mouse) {
-            keyboardKeyText.text = p.controllers.maps.GetFirstElementMapWithAction(ControllerType.Keyboard, actionName, true).elementIdentifierName;
+            var keyMap = p.controllers.maps.GetFirstElementMapWithAction(ControllerType.Keyboard, actionName, true);
+            keyboardKeyText.text = keyMap != null ? keyMap.elementIdentifierName : string.Empty;
             if(keyNames.ContainsKey(keyboardKeyText.text)) {
                 keyboardKeyText.text = keyNames[keyboardKeyText.text];
             }
