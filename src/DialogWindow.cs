@@ -29,6 +29,7 @@ public class DialogWindow : MonoBehaviour
 
     GameObject lastSelectedUIObject;
     List<DialogButton> buttons;
+    bool closing;
 
     //This function instantiates a new DialogWindow and then returns it.
     public static DialogWindow Open(string title, string text, List<DialogButton> dialogButtons)
@@ -127,7 +128,7 @@ public class DialogWindow : MonoBehaviour
 
     public void Update()
     {
-        if (CancelPressed())
+        if (!closing && CancelPressed())
         {
             // Cancel runs the first default back button's callback, then closes; if there is no
             // default button it only closes.
@@ -161,6 +162,8 @@ public class DialogWindow : MonoBehaviour
 
     public void Close()
     {
+        if (closing) return;
+        closing = true;
         //Resume the UI object that was last selected before this window opened.
         if(lastSelectedUIObject != null)
         {
