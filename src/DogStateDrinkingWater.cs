@@ -29,7 +29,7 @@ public class DogStateDrinkingWater : State
 
         // Once a second, if the agent has stopped, the path to the bucket is set again in case the
         // bucket moved.
-        if (timer <= 0f && dog.navMeshAgent.enabled) { if (dog.AgentArrived)
+        if (timer <= 0f && dog.navMeshAgent.enabled && dog.bucketNearby) { if (dog.AgentArrived)
         { dog.navMeshAgent.SetDestination(dog.bucketNearby.transform.position); timer = 1f; } }
 
         // Stops if the bucket is gone, held by a player, or stored anywhere other than a pets
@@ -37,6 +37,7 @@ public class DogStateDrinkingWater : State
         if (dog.bucketNearby == null || dog.bucketNearby.isBeingGrabbed || (dog.bucketNearby.IsBeingStored && !(dog.bucketNearby.whatIsStoring is ModulePets)))
         {
             FinishDrinking();
+            return;
         }
 
         if (dog.isDrinking)
