@@ -29,7 +29,7 @@ public class DogStateEatFoodOnTheFloor : State
 
         // Once a second, if the agent has stopped, the path to the food is set again in case it
         // moved.
-        if (timer <= 0f && dog.navMeshAgent.enabled) { if (dog.AgentArrived)
+        if (timer <= 0f && dog.navMeshAgent.enabled && dog.foodNearby) { if (dog.AgentArrived)
         { dog.navMeshAgent.SetDestination(dog.foodNearby.transform.position); timer = 1f; } }
 
         // Stops if the food is gone, held by a player, or stored anywhere other than a pets
@@ -37,6 +37,7 @@ public class DogStateEatFoodOnTheFloor : State
         if (dog.foodNearby == null || dog.foodNearby.isBeingGrabbed || (dog.foodNearby.IsBeingStored && !(dog.foodNearby.whatIsStoring is ModulePets)))
         {
             FinishEating();
+            return;
         }
 
         if (dog.isEating)
@@ -58,7 +59,7 @@ public class DogStateEatFoodOnTheFloor : State
 
         dog.isResting = false;
         dog.charAnimator.SetBool("Rest", false);
-        // No null check here; this line runs after FinishEating even when foodNearby is null.
+        // No null check here; a missing food has already returned above.
         if (dog.navMeshAgent.enabled == true) dog.navMeshAgent.SetDestination(dog.foodNearby.transform.position);
 
         if (dog.AgentArrived && !dog.charAnimator.GetBool("Eat"))
