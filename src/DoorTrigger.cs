@@ -1,13 +1,15 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Remembers only the latest player to enter.
+/// Remembers the latest player to enter who is still inside.
 /// </summary>
 public class DoorTrigger : MonoBehaviour
 {
     [SerializeField] private Transform playerInteractPosition;
 
     private Character nearbyPlayer;
+    private readonly List<Character> playersInside = new List<Character>();
 
     public Transform PlayerInteractPosition { get { return playerInteractPosition; } }
     public Character NearbyPlayer { get { return nearbyPlayer; } }
@@ -19,7 +21,9 @@ public class DoorTrigger : MonoBehaviour
             var player = other.GetComponent<Character>();
 
             // A second player entering replaces the first. If that player leaves first,
-            // nearbyPlayer becomes null while the first is still inside.
+            // the most recent player still inside takes over.
+            if (player && !playersInside.Contains(player))
+                playersInside.Add(player);
             nearbyPlayer = player;
         }
     }
@@ -31,8 +35,10 @@ public class DoorTrigger : MonoBehaviour
             var player = other.GetComponent<Character>();
 
             // Unity's bool test also treats a destroyed Character as absent.
+            playersInside.Remove(player);
+            playersInside.RemoveAll(p => !p);
             if (nearbyPlayer && nearbyPlayer == player)
-                nearbyPlayer = null;
+                nearbyPlayer = playersInside.Count > 0 ? playersInside[playersInside.Count - 1] : null;
         }
     }
 }
