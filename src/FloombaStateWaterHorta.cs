@@ -79,6 +79,11 @@ public class FloombaStateWaterHorta : StateMachineBehaviour
 					{
 						bucket.photonView.RPC("Grab", RpcTarget.AllViaServer, floomba.photonView.ViewID);
 						floomba.charAnimator.SetBool("isGrabbing", true);
+						float grabWait = 2f;
+						while (floomba.grabbing != bucket && !bucket.isBeingGrabbed && (grabWait -= Time.deltaTime) > 0f)
+						{
+							yield return 1;
+						}
 					}
 				}
 
@@ -101,8 +106,8 @@ public class FloombaStateWaterHorta : StateMachineBehaviour
 						floomba.charAnimator.SetBool("isGrabbing", false);
 
 						// Waits without a timeout, so this only ends once the faucet fills the
-						// bucket.
-						while (!bucket.IsFull)
+						// bucket, loses power or no longer holds it.
+						while (!bucket.IsFull && faucet.isPowered && faucet.StoredItem == bucket)
 						{
 							yield return 1;
 						}
