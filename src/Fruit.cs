@@ -68,12 +68,13 @@ public class Fruit : GrabObject
 
 		hasEaten = true;
 		PlayerStats player = c.GetComponent<PlayerStats>();
+		int baseRecovery = hungerRecovery;
 		if (hungerRecovery != 0)
 		{
 			if (c.doubleNextFood)
 			{
-				// Doubles the field itself, so on a multi-charge fruit every later charge also
-				// gets the doubled amount.
+				// Doubles the field for this charge only; it is restored once the recovery has
+				// been applied.
 				hungerRecovery *= 2;
 			}
 			c.doubleNextFood = false;
@@ -126,6 +127,7 @@ public class Fruit : GrabObject
 				}
 			}
 		}
+		hungerRecovery = baseRecovery;
 		charges--;
 		if (c.photonView.IsMine)
 			c.charAnimator.SetBool("Eating", false);
