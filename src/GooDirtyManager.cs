@@ -22,6 +22,8 @@ public class GooDirtyManager : MonoBehaviour
 
     bool dirtUpdate;
 
+    int gooTweenId = -1;
+
     IEnumerator Start()
     {
         // Searches from the parent with includeInactive, so disabled sibling meshes are collected
@@ -42,11 +44,10 @@ public class GooDirtyManager : MonoBehaviour
             materialList.Add(item.material);
             item.material.EnableKeyword("_Dirtiness");
         }
-        // The first reset to level 0 goes out after the first frame, through the network like any
-        // other change.
+        // The first reset to level 0 runs after the first frame, on this client only.
         yield return new WaitForEndOfFrame();
 
-        ChangeDirt(0);
+        ChangeDirtRPC(0);
 
     }
     void Update()
@@ -136,13 +137,14 @@ public class GooDirtyManager : MonoBehaviour
     /// </summary>
     IEnumerator MoveGooTexture(float from, float to, float duration)
     {
+        if (gooTweenId >= 0) LeanTween.cancel(gooTweenId);
         DirtUpdate(true);
-        LeanTween.value(from, to, duration).setEaseInOutSine().setOnUpdate((float obj) =>
+        gooTweenId = LeanTween.value(from, to, duration).setEaseInOutSine().setOnUpdate((float obj) =>
         {
             gooTextureValue = obj;
         }).setOnComplete(()=> {
             DirtUpdate(false);
-        });
+        }).id;
 
         return null;
     }
