@@ -412,8 +412,8 @@ public class GrabObject : MonoBehaviourPun, IPunObservable
 
     public void DetachFromPlayer()
     {
-        PhotonTransformView pView = GetComponent<PhotonTransformView>();
-        if(pView != null)
+        PhotonTransformView[] transformViews = GetComponentsInChildren<PhotonTransformView>();
+        foreach (PhotonTransformView pView in transformViews)
         {
             pView.enabled = true;
         }
@@ -551,9 +551,9 @@ public class GrabObject : MonoBehaviourPun, IPunObservable
             {
                 return;
             }
-            // This runs on every client that sees the collision, so each one may spawn its own
+            // This runs on every client that sees the collision, so only the owner spawns the
             // dirt.
-            PhotonNetwork.Instantiate("ExplosionDirt-Micro", transform.position, Quaternion.identity);
+            if (photonView.IsMine) PhotonNetwork.Instantiate("ExplosionDirt-Micro", transform.position, Quaternion.identity);
         }
     }
 
