@@ -280,7 +280,7 @@ public class InitializeInputSettings : MonoBehaviour
             }
 
             // Cursor is showed on game when Keyboard/Mouse is used, else hide it
-            if (lastController.type == ControllerType.Keyboard || lastController.type == ControllerType.Mouse)
+            if (lastController == null || lastController.type == ControllerType.Keyboard || lastController.type == ControllerType.Mouse)
             {
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = true;
@@ -301,7 +301,7 @@ public class InitializeInputSettings : MonoBehaviour
         }
         else
         {
-            if (lastController.type != ControllerType.Keyboard && lastController.type != ControllerType.Mouse)
+            if (lastController != null && lastController.type != ControllerType.Keyboard && lastController.type != ControllerType.Mouse)
             {
                 Cursor.lockState = CursorLockMode.Locked;
                 Cursor.visible = false;
