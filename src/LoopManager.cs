@@ -729,6 +729,9 @@ public class LoopManager : Singleton<LoopManager>, IPunObservable, IConnectionCa
     {
         foreach (var player in MultiplayerManager.instance.playerCharacters)
         {
+            if (player == null)
+                continue;
+
             // A null owner also matches, so characters left without an owner release grabs and
             // cancel module use too.
             if (player.photonView.Owner == otherPlayer || player.photonView.Owner == null)
