@@ -94,6 +94,10 @@ public class ModuleBed : Module
 
     public override void OnCancelProcessing(GrabObject input)
     {
+        if (efficiencyFX != null)
+        {
+            Destroy(efficiencyFX);
+        }
         if (whoIsUsing)
         {
             WaitForEndAnimation();
