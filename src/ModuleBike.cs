@@ -31,6 +31,8 @@ public class ModuleBike : Module
     private int loopSound;
 
     private CurrencyUI currencyUI;
+
+    private Coroutine animationRoutine;
     /// <summary>
     /// The floating number is created in the next FixedUpdate rather than inside the processing
     /// tick.
@@ -60,8 +62,11 @@ public class ModuleBike : Module
 
         // Stops any pending end routine so a quick restart cannot run start and end steps out of
         // order.
-        StopAllCoroutines();
-        StartCoroutine(WaitForStartAnimation());
+        if (animationRoutine != null)
+        {
+            StopCoroutine(animationRoutine);
+        }
+        animationRoutine = StartCoroutine(WaitForStartAnimation());
     }
 
     public override void OnProcessing(float timer)
@@ -95,8 +100,11 @@ public class ModuleBike : Module
         {
             Destroy(efficiencyFX);
         }
-        StopAllCoroutines();
-        StartCoroutine(WaitForEndAnimation());
+        if (animationRoutine != null)
+        {
+            StopCoroutine(animationRoutine);
+        }
+        animationRoutine = StartCoroutine(WaitForEndAnimation());
     }
 
     public override void OnCancelProcessing(GrabObject input)
@@ -105,8 +113,11 @@ public class ModuleBike : Module
 
         if (whoIsUsing != null)
         {
-            StopAllCoroutines();
-            StartCoroutine(WaitForEndAnimation());
+            if (animationRoutine != null)
+            {
+                StopCoroutine(animationRoutine);
+            }
+            animationRoutine = StartCoroutine(WaitForEndAnimation());
         }
     }
 
