@@ -192,6 +192,7 @@ public class ModuleCleaner : Module
 
     public override void OnCancelProcessing(GrabObject input)
     {
+        AudioManager.StopLoop(showerSoundId);
         if (hasStoredItem)
         {
             ExpurgeStoredItems();
