@@ -17,6 +17,7 @@ public class ModuleEnergyCore : Module
     private bool firstPowerOn;
 
     private bool setOnColor;
+    private bool forcedOff;
 
     /// <summary>
     /// The first instantiation data item is the name of the room object, which must exist in the
@@ -69,6 +70,7 @@ public class ModuleEnergyCore : Module
         // During the first two seconds of the match, the emission and wires are forced off.
         if (LoopManager.Instance.matchTime < 2)
         {
+            forcedOff = true;
             foreach (Renderer renderer in renderers)
             {
                 renderer.material.SetColor("_EmissionColor", new Color(1, 1, 1, 1));
@@ -77,6 +79,19 @@ public class ModuleEnergyCore : Module
             foreach (PowerWire wire in powerWires)
             {
                 wire.SetState(false);
+            }
+        }
+        else if (forcedOff)
+        {
+            // Once the forced-off window ends, the wires and "on" color follow the current state again.
+            forcedOff = false;
+            setOnColor = false;
+            if (isOn)
+            {
+                foreach (PowerWire wire in powerWires)
+                {
+                    wire.SetState(true);
+                }
             }
         }
 
