@@ -9,6 +9,7 @@ public class ModuleFaucet : Module
     [SerializeField] [FMODUnity.EventRef] [Sirenix.OdinInspector.FoldoutGroup("Audio", 1)] string loopSFX;
     [SerializeField] [FMODUnity.EventRef] [Sirenix.OdinInspector.FoldoutGroup("Audio", 1)] string endFX;
     int loopSFXId;
+    Coroutine loopRoutine;
 
     public bool porchSink = true;
 
@@ -71,7 +72,7 @@ public class ModuleFaucet : Module
         }
         else
         {
-            StartCoroutine(PlayLoop());
+            loopRoutine = StartCoroutine(PlayLoop());
         }
     }
 
@@ -89,6 +90,8 @@ public class ModuleFaucet : Module
     public override void OnCancelProcessing(GrabObject input)
     {
         Debug.Log("OnCancelProcessing ModuleFaucet");
+        if (loopRoutine != null) StopCoroutine(loopRoutine);
+        AudioManager.StopLoop(loopSFXId);
         ExpurgeStoredItems();
     }
 
@@ -113,6 +116,8 @@ public class ModuleFaucet : Module
         {
             isProcessing = false;
             animator.SetInteger("Stages", 0);
+            if (loopRoutine != null) StopCoroutine(loopRoutine);
+            AudioManager.StopLoop(loopSFXId);
 
             // Drop the "-Full" marker from the id, then eject the bucket.
             if (storedItem)
