@@ -113,6 +113,11 @@ public class ModuleLamp : Module
             {
                 enemy.taunted = false;
                 enemy.tauntedBy = null;
+                if (enemy != null)
+                {
+                    enemy.alienBuffSpeed = 0;
+                    enemy.Agent.speed = enemy.alienMoveSpeed;
+                }
             }
             enemiesEffects.Clear();
             aliensAffected.Clear();
