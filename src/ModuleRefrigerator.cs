@@ -27,10 +27,10 @@ public class ModuleRefrigerator : Module
 
     public override bool hasStoredItem => storedItems.Count > 0;
     /// <summary>
-    /// Uses &lt;= rather than &lt;, so the list can reach capacity + 1 before storing is refused;
-    /// with a capacity of 4, a fifth item is still accepted.
+    /// Uses &lt; so storing is refused once the list holds capacity items;
+    /// with a capacity of 4, a fifth item is not accepted.
     /// </summary>
-    public override bool canStoreItem => storedItems.Count <= GameValues.Instance.RefrigeratorCapacity && isPowered;
+    public override bool canStoreItem => storedItems.Count < GameValues.Instance.RefrigeratorCapacity && isPowered;
 
     protected override void Start()
     {
@@ -218,7 +218,7 @@ public class ModuleRefrigerator : Module
     /// </summary>
     public override void DestroyStoredItems()
     {
-        if (hasStoredItem && photonView.IsMine)
+        if (hasStoredItem)
         {
             storedItem = null;
 
@@ -229,7 +229,8 @@ public class ModuleRefrigerator : Module
                 if (item.GetComponent<Cockroach>() == null)
                 {
                     storedItems.RemoveAt(i);
-                    PhotonNetwork.Destroy(item.photonView);
+                    if (photonView.IsMine)
+                        PhotonNetwork.Destroy(item.photonView);
                 }
             }
         }
@@ -331,7 +332,12 @@ public class ModuleRefrigerator : Module
 
     public override void OnModuleReached(Character player, bool enter)
     {
-        if (!isPowered) return;
+        if (!isPowered)
+        {
+            if (!enter)
+                charactersReached.Remove(player.photonView.ViewID);
+            return;
+        }
         if (enter)
         {
             if (!charactersReached.Contains(player.photonView.ViewID))
