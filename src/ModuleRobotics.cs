@@ -42,14 +42,14 @@ public class ModuleRobotics : Module
     }
 
     /// <summary>
-    /// Any Roomba inside the trigger counts as docked. The attach sound plays only when the state
+    /// Only this module's roomba inside the trigger counts as docked. The attach sound plays only when the state
     /// changes from not near to near.
     /// </summary>
     private void OnTriggerStay(Collider other)
     {
         Roomba roomba = other.GetComponent<Roomba>();
 
-        if (roomba != null)
+        if (roomba != null && roomba == this.roomba)
         {
             if(!roombaIsNear)
             {
