@@ -90,7 +90,11 @@ public class ModuleVentilationShaft : Module, IPunObservable
             {
                 //Do not modify the original materials that do not have the quarantine materials.
                 if (r.materials.Length == 1)
-                    continue;
+                {
+                    if (r.sharedMaterial == original)
+                        continue;
+                    r.materials = new Material[] { original, r.sharedMaterial };
+                }
                 
                 if (r.materials.Length > 1 && r.materials[1].GetFloat("_Immunity") == 0)
                 {
@@ -240,6 +244,9 @@ public class ModuleVentilationShaft : Module, IPunObservable
 
     void Drip()
     {
+        if (!photonView.IsMine)
+            return;
+
         Vector3 position = deliveryTransform.position;
         Vector2 random2dVector = UnityEngine.Random.insideUnitCircle * 0.5f;
         position.x += random2dVector.x;
