@@ -23,6 +23,7 @@ public class NetworkConnect : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
     public NetworkStatus CurrentNetworkStatus { get; set; }
     public byte MaxPlayersPerRoom = 4;
     private string oldRegion;
+    private bool goOfflineAfterDisconnect = false;
     /// <summary>
     /// In debug mode no local players are counted, so test scenes run without the start screen.
     /// </summary>
@@ -143,6 +144,12 @@ public class NetworkConnect : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             if (PhotonNetwork.IsConnected)
             {
                 PhotonNetwork.Disconnect();
+                // Online, Disconnect completes later: OnDisconnected goes offline then.
+                if (PhotonNetwork.IsConnected)
+                {
+                    goOfflineAfterDisconnect = true;
+                    return;
+                }
             }
 
             // OfflineMode is set after disconnecting so CreateRoom runs against the local offline
@@ -297,6 +304,12 @@ public class NetworkConnect : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
 
         // Caso tenha falado na conexão em uma região específica, tenta se conectar de forma normal de novo!
         PhotonNetwork.PhotonServerSettings.AppSettings.FixedRegion = oldRegion;
+
+        if (goOfflineAfterDisconnect)
+        {
+            goOfflineAfterDisconnect = false;
+            Connect(false);
+        }
     }
 
     void IConnectionCallbacks.OnConnectedToMaster()
