@@ -236,8 +236,8 @@ public class Pet : Character, IPunObservable, IPunInstantiateMagicCallback
                 foundEnemiesInRoom.Add(enemy.transform);
             }
 
-            // Unlike the check above, this has no null check on enemy.
-            if (rooms.Contains(enemy.lastRoom) && enemy.gameObject.activeInHierarchy && !enemy.Vulnerable.isStunned)
+            // Like the check above, this skips a null enemy.
+            if (enemy != null && rooms.Contains(enemy.lastRoom) && enemy.gameObject.activeInHierarchy && !enemy.Vulnerable.isStunned)
                 foundEnemies.Add(enemy.transform);
         }
 
