@@ -56,7 +56,7 @@ public class PlayerFeedback : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Particle emission stays off until BlinkFX sees the timer reach 1.
+	/// Particle emission stays off until BlinkFX sees the timer reach 1 or Reset is called.
 	/// </summary>
 	public void Hit(float blinkDuration = 0.7f, float colorizeDuration = 0.7f)
 	{
@@ -69,6 +69,7 @@ public class PlayerFeedback : MonoBehaviour
 			em.enabled = false;
 		}
 
+		StopAllCoroutines();
 		StartCoroutine(BlinkFX());
 	}
 
@@ -122,11 +123,11 @@ public class PlayerFeedback : MonoBehaviour
 				mat.EnableKeyword("_Hit");
 				mat.SetFloat("_Hit", color);
 			}
-			else if (obj.GetComponent<Renderer>().material.HasProperty("_EMISSION"))
+			else if (obj.GetComponent<Renderer>().material.HasProperty("_EmissionColor"))
 			{
 				Material mat = obj.GetComponent<Renderer>().material;
 				mat.EnableKeyword("_EMISSION");
-				mat.SetColor("_EMISSION", Color.white * color);
+				mat.SetColor("_EmissionColor", Color.white * color);
 			}
 		}
 		foreach (MeshRenderer obj in playerMeshRenderer)
@@ -137,11 +138,11 @@ public class PlayerFeedback : MonoBehaviour
 				mat.EnableKeyword("_Hit");
 				mat.SetFloat("_Hit", color);
 			}
-			else if (obj.GetComponent<Renderer>().material.HasProperty("_EMISSION"))
+			else if (obj.GetComponent<Renderer>().material.HasProperty("_EmissionColor"))
 			{
 				Material mat = obj.GetComponent<Renderer>().material;
 				mat.EnableKeyword("_EMISSION");
-				mat.SetColor("_EMISSION", Color.white * color);
+				mat.SetColor("_EmissionColor", Color.white * color);
 			}
 		}
 	}
@@ -209,6 +210,11 @@ public class PlayerFeedback : MonoBehaviour
 		StopAllCoroutines();
 		blinkTimer = 0;
 		colorizeTimer = 0;
+		foreach (ParticleSystem particle in playerParticleSystem)
+		{
+			var em = particle.emission;
+			em.enabled = true;
+		}
 		foreach (SkinnedMeshRenderer obj in playerSkinnedMeshRenderer)
 		{
 			if (obj.GetComponent<Renderer>().material.HasProperty("_Hit"))
@@ -217,11 +223,11 @@ public class PlayerFeedback : MonoBehaviour
 				mat.DisableKeyword("_Hit");
 				mat.SetFloat("_Hit", 0);
 			}
-			else if (obj.GetComponent<Renderer>().material.HasProperty("_EMISSION"))
+			else if (obj.GetComponent<Renderer>().material.HasProperty("_EmissionColor"))
 			{
 				Material mat = obj.GetComponent<Renderer>().material;
 				mat.DisableKeyword("_EMISSION");
-				mat.SetColor("_EMISSION", Color.black);
+				mat.SetColor("_EmissionColor", Color.black);
 			}
 		}
 		foreach (MeshRenderer obj in playerMeshRenderer)
@@ -232,11 +238,11 @@ public class PlayerFeedback : MonoBehaviour
 				mat.DisableKeyword("_Hit");
 				mat.SetFloat("_Hit", 0);
 			}
-			else if (obj.GetComponent<Renderer>().material.HasProperty("_EMISSION"))
+			else if (obj.GetComponent<Renderer>().material.HasProperty("_EmissionColor"))
 			{
 				Material mat = obj.GetComponent<Renderer>().material;
 				mat.DisableKeyword("_EMISSION");
-				mat.SetColor("_EMISSION", Color.black);
+				mat.SetColor("_EmissionColor", Color.black);
 			}
 		}
 	}
