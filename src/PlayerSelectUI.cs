@@ -264,6 +264,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
     private DialogWindow AFKWindow;
     private DialogWindow disconnectedWindow;
     private float AFKTimer;
+    private bool roomWasVisible = true;
 
     private void Awake()
     {
@@ -886,6 +887,8 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             
             playersInfo.gameObject.SetActive(false);
             startTimer = countdown;
+            if (!gameIsStarting)
+                roomWasVisible = PhotonNetwork.CurrentRoom.IsVisible;
             gameIsStarting = true;
             if (PhotonNetwork.OfflineMode)
             {
@@ -924,7 +927,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             startTimer = countdown;
             gameIsStarting = false;
             PhotonNetwork.CurrentRoom.IsOpen = true;
-            PhotonNetwork.CurrentRoom.IsVisible = true;
+            PhotonNetwork.CurrentRoom.IsVisible = roomWasVisible;
 
             SetInitialButtons();
 
@@ -1221,7 +1224,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             AFKTimer += Time.deltaTime;
             if(AFKTimer > 180f){
                 UnityEngine.Debug.Log("INACTIVE, DISCONNECTING...");
-                MakeOffline();
+                MakeOfflineAction();
                 if (AFKWindow) AFKWindow.Close();
                 AFKWindow = null;
                 AFKTimer = 0;
@@ -1501,7 +1504,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
             {
                 if (shipSize.Equals("ANY"))
                 {
-                    shipSize = shipSizeCarousel.values[UnityEngine.Random.Range(1, shipSizeCarousel.values.Count)];
+                    shipSize = shipSizeCarousel.values[UnityEngine.Random.Range(0, shipSizeCarousel.values.Count - 1)];
                 }
                 PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable
                 {
