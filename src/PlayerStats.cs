@@ -61,7 +61,7 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
     private int dirtyLoopSFXId;
 
     public bool IsSteppingOnGoo => isOverDirt;
-    public bool IsCleaningGoo => isOverDirt;
+    public bool IsCleaningGoo => isCleaningDirt;
 
     public UnityAction<int, int> OnHungerUpdate;
     public UnityAction<int, int> OnFatigueUpdate;
@@ -659,9 +659,10 @@ public class PlayerStats : MonoBehaviourPun, IPunObservable
             UpdateDirt(-(int)GameValues.Instance.DirtinessMax);
 
             // A player put to sleep by fatigue is woken up and loses 50 fatigue.
-            if (sleepCoroutine != null)
+            if (sleepCoroutine != null && player.isSleeping)
             {
                 player.StopCoroutine(sleepCoroutine);
+                sleepCoroutine = null;
                 player.StartCoroutine(player.WakeUp());
 
                 UpdateFatigue(-50);
