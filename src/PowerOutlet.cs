@@ -36,7 +36,10 @@ public class PowerOutlet : MonoBehaviour
         else
         {
             // Retries each frame until a core is found; isPowered keeps its old value until then.
-            connectedEnergyCore = GetComponentInParent<ShipRoom>().roomCore;
+            var room = GetComponentInParent<ShipRoom>();
+            if (room == null)
+                room = RoomManager.Instance.GetRoomThatContains(transform.position);
+            connectedEnergyCore = room.roomCore;
         }
 
         // Hides the outlet mesh while something is plugged in.
