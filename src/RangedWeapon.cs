@@ -227,7 +227,8 @@ public class RangedWeapon : GrabObject
     {
         // Loaded again by name from Resources, so the projectile prefab must sit in a Resources
         // folder under the same name.
-        var proj = Instantiate(Resources.Load(projectile.name) as GameObject, projectileSpawnPoint.position, aim);
+        var spawnRotation = whoIsGrabbing && whoIsGrabbing.photonView.IsMine && aimAssist > 0 ? aim : transform.rotation;
+        var proj = Instantiate(Resources.Load(projectile.name) as GameObject, projectileSpawnPoint.position, spawnRotation);
 
         if (!string.IsNullOrEmpty(shotSoundEvent))
         {
@@ -301,6 +302,7 @@ public class RangedWeapon : GrabObject
                     if (!Physics.Raycast(r, h.distance + 1, 4096))
                     {
                         closestTarget = vulnerable;
+                        break;
                     }
                 }
             }
