@@ -185,10 +185,14 @@ public class Roomba : GrabObject, IPunInstantiateMagicCallback
     }
     IEnumerator SpendEnergy()
     {
-        if (photonView.IsMine)
         {
             while (true)
             {
+                if (!photonView.IsMine)
+                {
+                    yield return new WaitForSeconds(0.1f);
+                    continue;
+                }
                 if (Singleton<LoopManager>.Instance.GamePaused)
                 {
                     yield return new WaitForSeconds(0.1f);
@@ -196,7 +200,7 @@ public class Roomba : GrabObject, IPunInstantiateMagicCallback
                 }
                 // Energy changes once per second, and not at all while grabbed or recharging.
                 yield return new WaitForSeconds(1.0f);
-                if (isBeingGrabbed) { continue; }
+                if (isBeingGrabbed || !photonView.IsMine) { continue; }
 
                 if(!isRecharging) { currentEnergy = Mathf.Max(currentEnergy - (int)GameValues.Instance.roombaEnergySpentPerSecond, 0); }
                 // An unpowered base counts as empty even when energy remains.
