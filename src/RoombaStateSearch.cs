@@ -26,6 +26,7 @@ public class RoombaStateSearch : StateMachineBehaviour
         }
         else
         {
+            bool found = false;
             while (remainingRooms.Count > 0)
             {
                 ShipRoom room = remainingRooms[0];
@@ -45,6 +46,7 @@ public class RoombaStateSearch : StateMachineBehaviour
                     }
                     roomba.cleaningPositions = dirtyTiles;
                     animator.SetTrigger("Success");
+                    found = true;
                     break;
                 }
                 else
@@ -66,8 +68,11 @@ public class RoombaStateSearch : StateMachineBehaviour
                     }
                 }
             }
-            // Fires after a Success too; which trigger wins depends on the animator transitions.
-            animator.SetTrigger("Failed");
+            // Fires only when no reachable room has dirt.
+            if (!found)
+            {
+                animator.SetTrigger("Failed");
+            }
         }
     }
 }
