@@ -10,7 +10,7 @@ public class ShakeOnTrigger : MonoBehaviour
 		shakeInstance = CameraShaker.Instance.StartShake(2, 15, 2f);
 		// The shake is faded out at once, so it stays silent until the player enters the area.
 		shakeInstance.StartFadeOut(0);
-		shakeInstance.DeleteOnInactive = true;
+		shakeInstance.DeleteOnInactive = false;
 	}
 
 	private void OnTriggerEnter(Collider c)
@@ -28,5 +28,12 @@ public class ShakeOnTrigger : MonoBehaviour
 		{
 			shakeInstance.StartFadeOut(3);
 		}
+	}
+
+	// The shaker keeps the instance while it is inactive, so it is let go here.
+	private void OnDestroy()
+	{
+		shakeInstance.StartFadeOut(0);
+		shakeInstance.DeleteOnInactive = true;
 	}
 }
