@@ -364,7 +364,7 @@ public class ShipRoom : MonoBehaviour
             }
         }
 
-        if (neighborCells.Count <= 1)
+        if (neighborCells.Count <= 1 && PhotonNetwork.IsMasterClient)
         {
             foreach (var cell in neighborCells)
             {
