@@ -17,6 +17,8 @@ public class SimpleOffset : MonoBehaviour
     void Start()
     {
         timer = 0f;
+        offsetX = startOffsetX;
+        offsetY = startOffsetY;
         rend = GetComponent<Renderer>();
         rend.material.SetTextureOffset("_MainTex", new Vector2(startOffsetX, startOffsetY));
     }
