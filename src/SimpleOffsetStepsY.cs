@@ -28,6 +28,8 @@ public class SimpleOffsetStepsY : MonoBehaviour
         rend = GetComponent<Renderer>();
         timeCounter = waitingTime;
         rend.material.SetTextureOffset("_MainTex", new Vector2(0, stepsY[0]));
+        offsetY = stepsY[0];
+        actualStep = 0;
 
         StartCoroutine(UpdateOffset());
     }
