@@ -106,10 +106,9 @@ public class Spaceship : MonoBehaviourPun
     /// </summary>
     IEnumerator GenerateRoutine()
     {
-        // Polls every half second and only proceeds when the ready count equals the player count
-        // exactly. A player who joins or leaves after sending PlayerFinished can make this loop
-        // wait forever.
-        while (PhotonNetwork.PlayerList.Length != playersReadyToInitialize)
+        // Polls every half second and only proceeds once the ready count reaches the player
+        // count.
+        while (PhotonNetwork.PlayerList.Length > playersReadyToInitialize)
         {
             yield return new WaitForSeconds(0.5f);
         }
@@ -1341,7 +1340,7 @@ public class Spaceship : MonoBehaviourPun
                         var cell = nonAlienCells[generator.RandomRange(0, nonAlienCells.Count)];
                         var pos = CellToWorldPos(cell.x, cell.y) + Vector3.up;
 
-                        var go = roomNode.roomStyle.preexistingObjects[i];
+                        var go = roomNode.roomStyle.isObjectDropRandom ? null : roomNode.roomStyle.preexistingObjects[i];
 
                         if (roomNode.roomStyle.isObjectDropRandom) {
                             go = roomNode.roomStyle.preexistingObjects[generator.RandomRange(0, roomNode.roomStyle.preexistingObjects.Count)];
