@@ -116,6 +116,7 @@ public class SpawnManager : Singleton<SpawnManager>
         // count.
         float currWaveSize = GameValues.Instance.WaveSizeStart + GameValues.Instance.WaveSizeIncreasePerRoom * Singleton<RoomManager>.Instance.RoomCount;
         float currWaveTime = GameValues.Instance.WaveTimeBetween;
+        float baseWaveTime = currWaveTime;
         int waveNumber = 0;
         while (true)
         {
@@ -158,9 +159,10 @@ public class SpawnManager : Singleton<SpawnManager>
                     yield return 1;
                 }
                 currWaveSize += GameValues.Instance.WaveSizeIncreaseAmount;
-                // Next gap adds the configured increase to the leftover (which is at most zero
-                // here), floored at WaveMinimumTime.
-                currWaveTime = Mathf.Max(currWaveTime + GameValues.Instance.WaveTimeBetweenIncrease, GameValues.Instance.WaveMinimumTime);
+                // Next gap adds the configured increase to the previous base gap, floored at
+                // WaveMinimumTime.
+                baseWaveTime = Mathf.Max(baseWaveTime + GameValues.Instance.WaveTimeBetweenIncrease, GameValues.Instance.WaveMinimumTime);
+                currWaveTime = baseWaveTime;
 
                 //Increase timer between waves per player that died.
                 int playersDead = MultiplayerManager.instance.playerCharacters.FindAll(obj => obj.dead || obj.isSleeping || obj.isPassedOut).Count;
@@ -290,8 +292,7 @@ public class SpawnManager : Singleton<SpawnManager>
     }
 
     /// <summary>
-    /// Runs on a worker thread from SpawnEgg, so it reads the eggs set and dirt grid while the main
-    /// thread may change them.
+    /// Called from SpawnEgg on the main thread, so the eggs set and dirt grid are read consistently.
     /// </summary>
     void GetBestCell(out Cell bestCell, Dictionary<Cell, bool> dict)
     {
@@ -382,11 +383,9 @@ public class SpawnManager : Singleton<SpawnManager>
         // Force skips the per-room capacity check.
         if (force || room.enemies.Count + room.eggs.Count < maxEggsAliensPerRoom)
         {
-            System.Threading.Thread thread = new System.Threading.Thread(() => GetBestCell(out bestCell, room.dirtGrid));
-            thread.Start();
-            // Gives the worker thread time before Join blocks the main thread.
+            // Short delay before the search, which runs on the main thread.
             yield return new WaitForSeconds(0.2f);
-            thread.Join();
+            GetBestCell(out bestCell, room.dirtGrid);
             position = PaintDirtManager.Instance.CellToWorldPosition(bestCell);
 
             if (bestCell != Vector2.zero)
