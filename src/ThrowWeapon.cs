@@ -102,8 +102,9 @@ public class ThrowWeapon : GrabObject
         activateFXparent.gameObject.SetActive(true);
         FMODUnity.RuntimeManager.PlayOneShot("event:/06_Items/08_Bomb/Scan", transform.position);
 
-        // Only the thrower's client schedules the explosion, so damage and force are applied once.
-        if (t.photonView.IsMine)
+        // Only the thrower's client (or, with no holder, the bomb's owner) schedules the explosion,
+        // so damage and force are applied once.
+        if (t != null ? t.photonView.IsMine : photonView.IsMine)
         {
             Invoke("Explode", explodeIn);
         }
