@@ -585,6 +585,7 @@ public class TutorialLevel : MonoBehaviour
         if (textCoroutine != null)
         {
             StopCoroutine(textCoroutine);
+            AudioManager.StopLoop(talkLoop);
         }
         textCoroutine = StartCoroutine(AnimateNextText(textNumber));
     }
