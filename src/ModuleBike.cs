@@ -109,6 +109,10 @@ public class ModuleBike : Module
 
     public override void OnCancelProcessing(GrabObject input)
     {
+        if (efficiencyFX != null)
+        {
+            Destroy(efficiencyFX);
+        }
         Debug.Log("Cancelou a Bike");
 
         if (whoIsUsing != null)

@@ -112,6 +112,10 @@ public class ModuleCouch : Module
     /// </summary>
     public override void OnCancelProcessing(GrabObject input)
     {
+        if (efficiencyFX != null)
+        {
+            Destroy(efficiencyFX);
+        }
         if (whoIsUsing != null)
         {
             Debug.Log("Cancelou o sofa");
