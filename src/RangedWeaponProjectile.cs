@@ -180,7 +180,7 @@ public class RangedWeaponProjectile : MonoBehaviour
                         
                         // Every client plays the sounds, but only the owner sends TakeDamage, so
                         // each hit is dealt once.
-                        if (owner.whoIsGrabbing.photonView.IsMine)
+                        if (owner.whoIsGrabbing != null ? owner.whoIsGrabbing.photonView.IsMine : owner.photonView.IsMine)
                         {
                             vulnerable.photonView.RPC(nameof(vulnerable.TakeDamage), RpcTarget.All, damage);
                         }
@@ -205,7 +205,7 @@ public class RangedWeaponProjectile : MonoBehaviour
                     FMODUnity.RuntimeManager.PlayOneShot(gooHitSoundEvent, transform.position);
                 }
                 
-                if (owner.whoIsGrabbing.photonView.IsMine)
+                if (owner.whoIsGrabbing != null ? owner.whoIsGrabbing.photonView.IsMine : owner.photonView.IsMine)
                 {
                     vulnerable.photonView.RPC(nameof(vulnerable.TakeDamage), RpcTarget.All, damage);
                 }
