@@ -70,6 +70,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WaveGapsShortenByTheirIncrease()
+        {
+            StartMatch();
+            var waves = new List<float>();
+            Application.LogCallback log = (text, trace, type) => { if (text.StartsWith("Wave ")) waves.Add(Time.time); };
+            Application.logMessageReceived += log;
+            var eggs = new HashSet<EggCockroachSpawn>();
+            float lastEgg = 0;
+            var gaps = new List<float>();
+            try
+            {
+                // A gap runs from a wave's last door egg to the next wave. The player is kept fed, rested and clean, since
+                // a player down lengthens it, and the hatched aliens are killed, since a room full of them takes no eggs.
+                while (waves.Count < 3)
+                {
+                    int seen = waves.Count;
+                    Seconds(0.5f);
+                    Player.playerStamina.UpdateHunger(-100);
+                    Player.playerStamina.UpdateFatigue(-100);
+                    Player.playerStamina.UpdateDirt(-100);
+                    foreach (var alien in SpawnManager.Instance.Enemies.Where(e => e != null).ToList())
+                        alien.Die();
+                    if (waves.Count > seen && seen > 0)
+                        gaps.Add(waves.Last() - lastEgg);
+                    else if (Object.FindObjectsOfType<EggCockroachSpawn>().Count(e => e.door != null && eggs.Add(e)) > 0)
+                        lastEgg = Time.time;
+                    Assert.True(Time.time < 900, "no third wave");
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            // After its last egg a wave waits 0.5 to 1.2 s, then the gap: WaveTimeBetween, then that plus the increase.
+            float gap = GameValues.Instance.WaveTimeBetween;
+            Assert.InRange(gaps[0], gap - 0.5f, gap + 1.5f);
+            gap += GameValues.Instance.WaveTimeBetweenIncrease;
+            Assert.InRange(gaps[1], gap - 0.5f, gap + 1.5f);
+        }
+
+        [Fact]
         public void AlienBehaviour()
         {
             StartMatch();
@@ -352,9 +393,12 @@ namespace Game.Tests
             Grab(Object.FindObjectOfType<Broom>());
             var broom = (Broom)Player.grabbing;
             int swingsAtMax = 0;
+            Vector3? firstHit = null;
             Player.rewiredPlayer.SetButton("UseItem", true);
             Until(() =>
             {
+                if (v.stunStage > 0)
+                    firstHit ??= alien.transform.position;
                 var gap = alien.transform.position - broom.hitPosTransform.position;
                 Player.transform.position += new Vector3(gap.x, 0, gap.z);
                 return v.stunStage == 3 && ++swingsAtMax > 2 / Time.deltaTime;

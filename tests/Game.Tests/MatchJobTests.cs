@@ -410,10 +410,16 @@ namespace Game.Tests
             Assert.True(Player(0).isSleeping);
             Until(() => !Player(0).isSleeping, 15);
             Assert.Equal(0, stats.currentFatigue);
+            // A wash once awake leaves fatigue alone.
+            stats.UpdateFatigue(60);
+            stats.Clean(true);
+            Assert.Equal(60, stats.currentFatigue);
 
+            // Passed out, the player rests as in a fatigue sleep.
             stats.UpdateHunger(100);
             Seconds(1);
             Assert.True(Player(0).isPassedOut);
+            Assert.True(stats.currentFatigue < 60);
         }
 
         [Fact]

@@ -390,6 +390,20 @@ namespace Game.Tests
             // The hunger added is taken back, so the player does not pass out before the end.
             Player.playerStamina.UpdateHunger(-50);
 
+            // The bonus that doubles the next food doubles one bite of a chicken, not the bites after it.
+            Grab(Spawn("GrabObject_Chicken", Player.transform.position));
+            Player.doubleNextFood = true;
+            foreach (int times in new[] { 2, 1, 1 })
+            {
+                Player.playerStamina.UpdateHunger(90, true);
+                Press(0, "UseItem");
+                Seconds(GameValues.Instance.FruitEatTime + 0.5f);
+                int left = 90 - 3 - times * (int)GameValues.Instance.ChickenHungerRecovery;
+                Assert.InRange(Player.playerStamina.currentHunger, left, left + 2 * (int)GameValues.Instance.HungerIncreasePerCheck);
+            }
+            Assert.Null(Player.grabbing);
+            Player.playerStamina.UpdateHunger(0, true);
+
             // The mixer blends three fruits into a battery.
             var mixer = Build<ModuleMixer>("Workstation_Mixer");
             for (int i = 0; i < GameValues.Instance.MixerFruitsNeeded; i++)
@@ -434,6 +448,12 @@ namespace Game.Tests
             Until(() => floorFruit == null, floorFruit.shelfLife);
             Assert.Contains(Object.FindObjectsOfType<GrabObject>(), g => g.name.StartsWith("GrabObject_Trash"));
             Assert.True(fresh != null);
+
+            // It holds RefrigeratorCapacity foods and refuses one more.
+            for (int i = fridge.storedItems.Count; i <= GameValues.Instance.RefrigeratorCapacity; i++)
+                Store(PhotonNetwork.InstantiateSceneObject("GrabObject_Fruit", Player.transform.position, Quaternion.identity).GetComponent<Fruit>(), fridge);
+            Assert.Equal((int)GameValues.Instance.RefrigeratorCapacity, fridge.storedItems.Count);
+            Assert.Null(((Fruit)Player.grabbing).whatIsStoring);
         }
 
         [Fact]
