@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
 using UnityEngine;
@@ -412,7 +413,7 @@ namespace Game.Tests
             // The knockbacks leave it on the floor of its room, a few metres from where it was first hit.
             Assert.Same(StartRoom, RoomManager.Instance.GetRoomThatContains(alien.transform.position));
             Assert.True(Mathf.Abs(alien.transform.position.y) < 0.1f);
-            Assert.True(Vector3.Distance(alien.transform.position, StartRoom.centeredPosition) < 5);
+            Assert.True(Vector3.Distance(alien.transform.position, firstHit.Value) < 5);
 
             // A stunned alien can be picked up, an awake one can't. The player drops the broom, steps up to the alien,
             // and carries it away from the broom.
