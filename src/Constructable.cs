@@ -635,13 +635,13 @@ public class Constructable : MonoBehaviourPun, IPunInstantiateMagicCallback, IPu
 			if (status)
 			{
 				whoisDeconstructing = null;
-				var recycler = PhotonView.Find(playerViewId).gameObject.GetComponent<Character>();
+				var deconstructor = PhotonView.Find(playerViewId).gameObject.GetComponent<Character>();
 
-				if (recycler != null)
+				if (deconstructor != null)
 				{
 					// Only set whoIsDeconstructing if the player is not using this constructable
 					if (whoIsUsing == null)
-						whoisDeconstructing = recycler;
+						whoisDeconstructing = deconstructor;
 				}
 
 				DeconstructRoutine();

@@ -44,16 +44,16 @@ public class RoomManager : Singleton<RoomManager>
 
     void CheckEnabledRooms()
     {
-        int temp = 0;
+        int poweredRoomCount = 0;
         foreach (var room in rooms)
         {
             if (room != null && room.roomCore != null && room.roomCore.isOn)
             {
-                temp++;
+                poweredRoomCount++;
             }
         }
 
-        if (temp > (rooms.Count * 0.65f) && AudioManager.GetMusicParameter("Progression") < 3)
+        if (poweredRoomCount > (rooms.Count * 0.65f) && AudioManager.GetMusicParameter("Progression") < 3)
         {
             AudioManager.SetMusicParameter("Progression", 3);
         }

@@ -433,9 +433,9 @@ public class ShopManager : MonoBehaviourPun, IPunObservable
 
     public void NewPurchase(ShopPurchase shopPurchase = null)
     {
-        // The name is inverted: it is true when there is no incoming purchase, i.e. a fresh buy
-        // from the current button. Only then is the purchase limit checked.
-        bool fromPreviousPurchase = shopPurchase == null;
+        // True when there is no incoming purchase, i.e. a fresh buy from the current button. Only
+        // then is the purchase limit checked.
+        bool isNewPurchase = shopPurchase == null;
         ConstructableShopData data;
         if (shopPurchase == null) 
         {
@@ -482,7 +482,7 @@ public class ShopManager : MonoBehaviourPun, IPunObservable
 
         // The == check removes the button exactly when the limit is reached. A Limit of 0 or less
         // means unlimited.
-        if (fromPreviousPurchase && data.Limit > 0 && purchasesHistory[data] == data.Limit)
+        if (isNewPurchase && data.Limit > 0 && purchasesHistory[data] == data.Limit)
         {
             currentItemButton = shopUI.RemoveCurrentItem();
         }

@@ -1285,8 +1285,8 @@ public class Spaceship : MonoBehaviourPun
                         if (node.outletsPos.Count > 0)
                         {
                             var outletPos = node.outletsPos[0];
-                            var cleanerPos = CellToWorldPos(outletPos.x, outletPos.y);
-                            var newCouch = PhotonNetwork.Instantiate("Workstation_ArmChair", cleanerPos, Quaternion.Euler(0, 0, 0)).GetComponent<ModuleCouch>();
+                            var armChairPos = CellToWorldPos(outletPos.x, outletPos.y);
+                            var newCouch = PhotonNetwork.Instantiate("Workstation_ArmChair", armChairPos, Quaternion.Euler(0, 0, 0)).GetComponent<ModuleCouch>();
 
                             newCouch.cellsToConstruct = new List<Cell> { outletPos };
                             newCouch.Construct(newCouch.transform.position, newCouch.transform.rotation);

@@ -182,30 +182,30 @@ public class TutorialLevel : MonoBehaviour
         if (controller.type != ControllerType.Joystick && alreadyDrawn) return;
         if (controller.type == ControllerType.Joystick)
         {
-            string gLyph = String.Empty;
+            string glyphName = String.Empty;
             // Finds the glyph row for this gamepad hardware; the part of its Glyph value before
             // the first underscore names the sprite asset to use.
-            var lol = inputSettings.glyphsData.Find(d => d["GUID"] == (inputSettings.lastController as Joystick).hardwareTypeGuid.ToString());
-            if (lol != null)
+            var glyphRow = inputSettings.glyphsData.Find(d => d["GUID"] == (inputSettings.lastController as Joystick).hardwareTypeGuid.ToString());
+            if (glyphRow != null)
             {
-                var look = lol["Glyph"].Split('_');
-                gLyph = look[0];
+                var glyphParts = glyphRow["Glyph"].Split('_');
+                glyphName = glyphParts[0];
             }
 
             // Stays null when no asset name matches, which clears sprite assets on every child
             // text.
-            TMP_SpriteAsset textMesh = null;
+            TMP_SpriteAsset spriteAsset = null;
             foreach (var item in spriteAssets)
             {
-                if (item.name == gLyph)
+                if (item.name == glyphName)
                 {
-                    textMesh = item;
+                    spriteAsset = item;
                     break;
                 }
             }
             foreach (var text in GetComponentsInChildren<TextMeshProUGUI>())
             {
-                text.spriteAsset = textMesh;
+                text.spriteAsset = spriteAsset;
             }
         }
         SetMappedSprites();

@@ -107,9 +107,9 @@ namespace SelvoVik.OutOfSpace.UI
 
         public void CreateItemTabButton(ShopCategoryType shopCategory)
         {
-            var desk = Instantiate(Resources.Load<ItemTabButton>("UI/ItemTabButton"), Vector3.zero, Quaternion.identity, itemTabsParent);
-            desk.Initialize(shopCategory);
-            itemTabs.Add(desk);
+            var tabButton = Instantiate(Resources.Load<ItemTabButton>("UI/ItemTabButton"), Vector3.zero, Quaternion.identity, itemTabsParent);
+            tabButton.Initialize(shopCategory);
+            itemTabs.Add(tabButton);
         }
 
         void SelectCurrentTab(bool isSelected)
