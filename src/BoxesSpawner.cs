@@ -23,7 +23,7 @@ public class BoxesSpawner : MonoBehaviour
 
         // PhotonNetwork.Instantiate looks prefabs up by name, so each one must be in a Resources
         // folder; an empty list throws here.
-        GameObject go = PhotonNetwork.Instantiate(workstationPrefabs[index].name, transform.position + Random.insideUnitSphere, transform.rotation);
+        PhotonNetwork.Instantiate(workstationPrefabs[index].name, transform.position + Random.insideUnitSphere, transform.rotation);
         // Each call spawns one prefab and chains itself until the list is used up; the random
         // offset reduces overlap between crates.
         index++;

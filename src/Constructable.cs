@@ -740,7 +740,7 @@ public class Constructable : MonoBehaviourPun, IPunInstantiateMagicCallback, IPu
         if (photonView.IsMine)
         {
             object[] param = { photonView.ViewID };
-            GameObject instantedBox = PhotonNetwork.InstantiateSceneObject(
+            PhotonNetwork.InstantiateSceneObject(
                 "GrabObject_ConstructionBox_" + boxType.ToString(),
                 thisTransform.position + Vector3.up,
                 thisTransform.rotation,

@@ -31,7 +31,6 @@ public class FriendInviteListener : Singleton<FriendInviteListener>
 		{
 			Singleton<StartScreenManager>.Instance.playerSelectUI.gameObject.SetActive(value: false);
 		}
-		CSteamID steamIDFriend = pCallback.m_steamIDFriend;
 		connectionParam = pCallback.m_rgchConnect;
 		// Without the menu scene, fade out and load it. Otherwise, toggling MainMenu off and on
 		// reruns its enable logic with the new connectionParam.

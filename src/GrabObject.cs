@@ -624,7 +624,7 @@ public class GrabObject : MonoBehaviourPun, IPunObservable
         Vector3 localScale = transform.localScale;
         LeanTween.scale(gameObject, Vector3.zero, 0.2f).setEaseOutExpo();
 
-        GameObject vfx = Instantiate(Resources.Load<GameObject>("StarBlink"), transform.position, Quaternion.identity);
+        Instantiate(Resources.Load<GameObject>("StarBlink"), transform.position, Quaternion.identity);
 
         yield return new WaitForSeconds(0.3f);
 
@@ -645,7 +645,7 @@ public class GrabObject : MonoBehaviourPun, IPunObservable
         // Returned items appear at a random point within one unit of the delivery point.
         Vector3 instantiatePos = ShopManager.Instance.deliveryTransform.position + UnityEngine.Random.insideUnitSphere;
 
-        vfx = Instantiate(Resources.Load<GameObject>("FX_ItemDeliveryPortal"), instantiatePos, ShopManager.Instance.deliveryTransform.rotation);
+        GameObject vfx = Instantiate(Resources.Load<GameObject>("FX_ItemDeliveryPortal"), instantiatePos, ShopManager.Instance.deliveryTransform.rotation);
         AudioManager.PlayOneShot("event:/02_UI/01_General_UI/item_spawn", vfx.transform.position - Vector3.up);
 
         // Waits for the length of the portal effect before the item reappears.

@@ -317,16 +317,13 @@ public class ModuleDoor : Module , IPunObservable
     /// </summary>
     public bool CanSpawnOnSide(bool positive)
     {
-        Transform[] targetsTransform;
         Transform[] oppositeTransform;
         if (positive)
         {
-            targetsTransform = eggPositionPos;
             oppositeTransform = eggPositionNeg;
         }
         else
         {
-            targetsTransform = eggPositionNeg;
             oppositeTransform = eggPositionPos;
         }
 

@@ -56,7 +56,7 @@ public class MultiplayerManager : MonoBehaviour
         if (!PhotonNetwork.IsConnected)
         {
             var g = new GameObject("[DEBUG] NetworkConnect");
-            NetworkConnect n = g.AddComponent<NetworkConnect>();
+            g.AddComponent<NetworkConnect>();
         }
     }
 

@@ -594,7 +594,7 @@ public class Spaceship : MonoBehaviourPun
             dirtFloorInstance.layer = 8; // floorcanvas Layer
 
             var ps = new PaintSet(paintData.mainTextureName, paintData.normalTextureName, paintData.heightTextureName, paintData.useMainPaint, paintData.useNormalPaint, paintData.useHeightPaint);
-            var inkCanvas = dirtFloorInstance.AddInkCanvas(ps);
+            dirtFloorInstance.AddInkCanvas(ps);
         }
 
         loadingStage++;
@@ -814,7 +814,7 @@ public class Spaceship : MonoBehaviourPun
             // Rotating 90 degrees on X lays the XY mesh flat over the floor, two units up.
             fow.transform.eulerAngles = new Vector3(90, 0, 0);
 
-            var f = fow.AddComponent<FogofWar>();
+            fow.AddComponent<FogofWar>();
             var meshRenderer = fow.AddComponent<MeshRenderer>();
             meshRenderer.material = fogOfWarMaterial;
             var meshFilter = fow.AddComponent<MeshFilter>();
@@ -832,19 +832,6 @@ public class Spaceship : MonoBehaviourPun
     public Vector2[] CreateUV(Mesh mesh)
     {
         int i = 0;
-        Vector3 nt = Vector3.up;
-        Vector3 xt = Vector3.Cross(nt, Vector3.forward);
-        if (Vector3.Dot(xt, xt) < 0.001f)
-        {
-            xt = Vector3.right;
-        }
-        else
-        {
-            xt = Vector3.Normalize(xt);
-        }
-
-        Vector3 zt = Vector3.Normalize(Vector3.Cross(nt, xt));
-
         Vector3[] verts = mesh.vertices;
         int[] tris = mesh.triangles;
 

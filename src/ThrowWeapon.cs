@@ -140,7 +140,7 @@ public class ThrowWeapon : GrabObject
 
         // The prefab is reloaded by name from Resources, so it must sit in a Resources folder
         // under that same name.
-        GameObject explosion = Instantiate(Resources.Load<GameObject>(explosionPrefab.name), position, Quaternion.identity);
+        Instantiate(Resources.Load<GameObject>(explosionPrefab.name), position, Quaternion.identity);
 
         EZCameraShake.CameraShaker.Instance.ShakeOnce(0.50f, 15f, 0.5f, 0.5f, Vector3.one, new Vector3(0f, 0f, 4f));
 
