@@ -223,61 +223,61 @@ public class SpaceshipGenerator : MonoBehaviour
 
 	private void RandomizeRooms()
 	{
-		int num = 0;
+		int corridorCount = 0;
 		// The corridor budget is one per six rooms, rounded up; for example 13 rooms allow 3
 		// corridors. The tutorial gets none.
-		int num2 = Mathf.CeilToInt((float)this.numberOfRooms / 6f);
+		int corridorBudget = Mathf.CeilToInt((float)this.numberOfRooms / 6f);
 		if (this.GetShipSize() == this.numberOfRoomsMini)
 		{
-			num2 = 0;
+			corridorBudget = 0;
 		}
-		int num3 = 0;
+		int roomsUntilNextCorridor = 0;
 		// Accepted corridors raise the target, so numberOfRooms counts only non-corridor rooms.
-		while (this.roomNodes.Count < this.numberOfRooms + num)
+		while (this.roomNodes.Count < this.numberOfRooms + corridorCount)
 		{
 			this.iterationsCounter++;
 			if (this.iterationsCounter > 10000)
 			{
 				break;
 			}
-			int num4 = 0;
-			int num5 = 0;
+			int roomX = 0;
+			int roomY = 0;
 			// RandomRange with ints excludes the upper bound, so sizes run from minRoomSize to
 			// maxRoomsize - 1.
-			int num6 = this.RandomRange(this.minRoomSize, this.maxRoomsize);
-			int num7 = this.RandomRange(this.minRoomSize, this.maxRoomsize);
+			int roomWidth = this.RandomRange(this.minRoomSize, this.maxRoomsize);
+			int roomHeight = this.RandomRange(this.minRoomSize, this.maxRoomsize);
 			if (this.roomNodes.Count == 0)
 			{
 				// The first room is centred on the grid and always accepted, even if it is not
 				// valid, so later rooms have something to overlap.
-				num4 = this.Width / 2 - num6 / 2;
-				num5 = this.Height / 2 - num7 / 2;
+				roomX = this.Width / 2 - roomWidth / 2;
+				roomY = this.Height / 2 - roomHeight / 2;
 				// With an exclusive upper bound this always gives minRoomSize. The call still uses
 				// up a random draw, which keeps the sequence in step.
-				num6 = this.RandomRange(this.minRoomSize, this.minRoomSize + 1);
-				num7 = this.RandomRange(this.minRoomSize, this.minRoomSize + 1);
+				roomWidth = this.RandomRange(this.minRoomSize, this.minRoomSize + 1);
+				roomHeight = this.RandomRange(this.minRoomSize, this.minRoomSize + 1);
 			}
 			else
 			{
-				num4 = this.Width / 2 - num6 / 2 + this.RandomRange(-this.radius, this.radius);
-				num5 = this.Height / 2 - num7 / 2 + this.RandomRange(-this.radius, this.radius);
+				roomX = this.Width / 2 - roomWidth / 2 + this.RandomRange(-this.radius, this.radius);
+				roomY = this.Height / 2 - roomHeight / 2 + this.RandomRange(-this.radius, this.radius);
 			}
-			if (this.isRoomValid(num4, num5, num6, num7) || this.roomNodes.Count == 0)
+			if (this.isRoomValid(roomX, roomY, roomWidth, roomHeight) || this.roomNodes.Count == 0)
 			{
-				Rect rect = new Rect((float)num4, (float)num5, (float)num6, (float)num7);
+				Rect rect = new Rect((float)roomX, (float)roomY, (float)roomWidth, (float)roomHeight);
 				SpaceshipNode spaceshipNode = new SpaceshipNode(rect);
 				this.roomNodes.Add(spaceshipNode);
-				this.DrawRectangle(spaceshipNode, num4, num5, num6, num7);
+				this.DrawRectangle(spaceshipNode, roomX, roomY, roomWidth, roomHeight);
 				if (this.roomNodes.Count > 1 && this.isCorridor(spaceshipNode))
 				{
-					// A corridor is kept only while the budget lasts and after num2 ordinary rooms
-					// have followed the previous corridor; num3 counts down that spacing. A
-					// rejected corridor is erased from the grid.
-					if (num < num2 && num3 <= 0)
+					// A corridor is kept only while the budget lasts and after corridorBudget ordinary
+					// rooms have followed the previous corridor; roomsUntilNextCorridor counts down
+					// that spacing. A rejected corridor is erased from the grid.
+					if (corridorCount < corridorBudget && roomsUntilNextCorridor <= 0)
 					{
 						spaceshipNode.isCorridor = true;
-						num++;
-						num3 = num2;
+						corridorCount++;
+						roomsUntilNextCorridor = corridorBudget;
 					}
 					else
 					{
@@ -286,7 +286,7 @@ public class SpaceshipGenerator : MonoBehaviour
 				}
 				else
 				{
-					num3--;
+					roomsUntilNextCorridor--;
 				}
 			}
 		}
@@ -320,14 +320,14 @@ public class SpaceshipGenerator : MonoBehaviour
 		{
 			return false;
 		}
-		int num = 0;
+		int overlapCount = 0;
 		for (int i = posX; i < posX + roomWidth; i++)
 		{
 			for (int j = posY; j < posY + roomHeight; j++)
 			{
 				if (this.matrix[i, j] != Tile.Empty)
 				{
-					num++;
+					overlapCount++;
 				}
 			}
 		}
@@ -387,20 +387,20 @@ public class SpaceshipGenerator : MonoBehaviour
 		// At most maxRoomCells new cells may be added, and the overlap must be strictly between
 		// minOverlap and maxOverlap of the area. For example, a 6x5 room (30 cells) with 0.1 and
 		// 0.5 needs 4 to 14 occupied cells.
-		int num2 = roomWidth * roomHeight;
-		if (num2 - num > this.maxRoomCells)
+		int area = roomWidth * roomHeight;
+		if (area - overlapCount > this.maxRoomCells)
 		{
 			return false;
 		}
-		return (float)num > (float)num2 * this.minOverlap && (float)num < (float)num2 * this.maxOverlap;
+		return (float)overlapCount > (float)area * this.minOverlap && (float)overlapCount < (float)area * this.maxOverlap;
 	}
 
 	private void DrawRectangle(SpaceshipNode room, int posX, int posY, int roomWidth, int roomHeight)
 	{
-		int num = posX;
-		int num2 = posY;
-		int num3 = posX + roomWidth - 1;
-		int num4 = posY + roomHeight - 1;
+		int minX = posX;
+		int minY = posY;
+		int maxX = posX + roomWidth - 1;
+		int maxY = posY + roomHeight - 1;
 		for (int i = posX; i < posX + roomWidth; i++)
 		{
 			for (int j = posY; j < posY + roomHeight; j++)
@@ -409,7 +409,7 @@ public class SpaceshipGenerator : MonoBehaviour
 				// the older room. The border ring becomes wall and the inside becomes floor.
 				if (this.matrix[i, j] == Tile.Empty)
 				{
-					if (i == num || i == num3 || j == num2 || j == num4)
+					if (i == minX || i == maxX || j == minY || j == maxY)
 					{
 						this.matrix[i, j] = Tile.Wall;
 						room.wallCells.Add(new Cell(i, j));
