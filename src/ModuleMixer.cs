@@ -143,7 +143,7 @@ public class ModuleMixer : Module
             // Only the owner spawns the drink, then tells every client to store it.
             if (photonView.IsMine)
             {
-                GameObject output = (GameObject)PhotonNetwork.InstantiateSceneObject(this.output.name, deliveryTransform ? deliveryTransform.position : storeTransform.position, storeTransform.rotation, 0, null);
+                GameObject output = PhotonNetwork.InstantiateSceneObject(this.output.name, deliveryTransform ? deliveryTransform.position : storeTransform.position, storeTransform.rotation, 0, null);
 
                 GrabObject newItem = output.GetComponent<GrabObject>();
 

@@ -207,10 +207,10 @@ public class PaintDirtManager : SerializedMonoBehaviour
             Cell maxRadius = WorldToDirtGridPos(paint.position + new Vector3(radius, 0, radius));
 
             //only visit cells that can belong to the room's dirt grid
-            int minX = Mathf.Max((int)minRadius.x, 0);
-            int minY = Mathf.Max((int)minRadius.y, 0);
-            int maxX = Mathf.Min((int)maxRadius.x, room.dirtGridMatrix.GetLength(0) - 1);
-            int maxY = Mathf.Min((int)maxRadius.y, room.dirtGridMatrix.GetLength(1) - 1);
+            int minX = Mathf.Max(minRadius.x, 0);
+            int minY = Mathf.Max(minRadius.y, 0);
+            int maxX = Mathf.Min(maxRadius.x, room.dirtGridMatrix.GetLength(0) - 1);
+            int maxY = Mathf.Min(maxRadius.y, room.dirtGridMatrix.GetLength(1) - 1);
 
             for (short x = (short)minX; x <= maxX; x++)
             {

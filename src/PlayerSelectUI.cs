@@ -1432,7 +1432,7 @@ public class PlayerSelectUI : MonoBehaviourPun, IConnectionCallbacks, ILobbyCall
         {
             if (!PhotonNetwork.OfflineMode)
             {
-                PhotonPeer.RegisterType(typeof(PlayerData), (byte) 0, PlayerData.Serialize, PlayerData.Deserialize);
+                PhotonPeer.RegisterType(typeof(PlayerData), 0, PlayerData.Serialize, PlayerData.Deserialize);
                 if (!isPrivate)
                 {
                     NetworkConnect.instance.ConnectRandomRoom(players);

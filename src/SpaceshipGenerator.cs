@@ -226,7 +226,7 @@ public class SpaceshipGenerator : MonoBehaviour
 		int corridorCount = 0;
 		// The corridor budget is one per six rooms, rounded up; for example 13 rooms allow 3
 		// corridors. The tutorial gets none.
-		int corridorBudget = Mathf.CeilToInt((float)this.numberOfRooms / 6f);
+		int corridorBudget = Mathf.CeilToInt(this.numberOfRooms / 6f);
 		if (this.GetShipSize() == this.numberOfRoomsMini)
 		{
 			corridorBudget = 0;
@@ -264,7 +264,7 @@ public class SpaceshipGenerator : MonoBehaviour
 			}
 			if (this.isRoomValid(roomX, roomY, roomWidth, roomHeight) || this.roomNodes.Count == 0)
 			{
-				Rect rect = new Rect((float)roomX, (float)roomY, (float)roomWidth, (float)roomHeight);
+				Rect rect = new Rect(roomX, roomY, roomWidth, roomHeight);
 				SpaceshipNode spaceshipNode = new SpaceshipNode(rect);
 				this.roomNodes.Add(spaceshipNode);
 				this.DrawRectangle(spaceshipNode, roomX, roomY, roomWidth, roomHeight);
@@ -392,7 +392,7 @@ public class SpaceshipGenerator : MonoBehaviour
 		{
 			return false;
 		}
-		return (float)overlapCount > (float)area * this.minOverlap && (float)overlapCount < (float)area * this.maxOverlap;
+		return overlapCount > area * this.minOverlap && overlapCount < area * this.maxOverlap;
 	}
 
 	private void DrawRectangle(SpaceshipNode room, int posX, int posY, int roomWidth, int roomHeight)
@@ -429,11 +429,11 @@ public class SpaceshipGenerator : MonoBehaviour
 		this.roomNodes.Remove(room);
 		foreach (Cell cell in room.floorCells)
 		{
-			this.matrix[(int)cell.x, (int)cell.y] = Tile.Empty;
+			this.matrix[cell.x, cell.y] = Tile.Empty;
 		}
 		foreach (Cell cell2 in room.wallCells)
 		{
-			this.matrix[(int)cell2.x, (int)cell2.y] = Tile.Empty;
+			this.matrix[cell2.x, cell2.y] = Tile.Empty;
 		}
 	}
 
@@ -485,15 +485,15 @@ public class SpaceshipGenerator : MonoBehaviour
 					SpaceshipNode roomThatContains2 = this.GetRoomThatContains(j, i);
 					if (roomThatContains != roomThatContains2)
 					{
-						roomThatContains.paths.Add(new SpaceshipPath(new Vector2((float)(j - 1), (float)i), roomThatContains, roomThatContains2)
+						roomThatContains.paths.Add(new SpaceshipPath(new Vector2(j - 1, i), roomThatContains, roomThatContains2)
 						{
 							tubeDoor = true,
-							tubeDoorPos = new Vector2((float)(j - 2), (float)i)
+							tubeDoorPos = new Vector2(j - 2, i)
 						});
-						roomThatContains2.paths.Add(new SpaceshipPath(new Vector2((float)(j - 2), (float)i), roomThatContains2, roomThatContains)
+						roomThatContains2.paths.Add(new SpaceshipPath(new Vector2(j - 2, i), roomThatContains2, roomThatContains)
 						{
 							tubeDoor = true,
-							tubeDoorPos = new Vector2((float)(j - 1), (float)i)
+							tubeDoorPos = new Vector2(j - 1, i)
 						});
 					}
 				}
@@ -505,8 +505,8 @@ public class SpaceshipGenerator : MonoBehaviour
 				{
 					SpaceshipNode roomThatContains3 = this.GetRoomThatContains(j - 2, i);
 					SpaceshipNode roomThatContains4 = this.GetRoomThatContains(j, i);
-					roomThatContains3.paths.Add(new SpaceshipPath(new Vector2((float)(j - 1), (float)i), roomThatContains3, roomThatContains4));
-					roomThatContains4.paths.Add(new SpaceshipPath(new Vector2((float)(j - 1), (float)i), roomThatContains4, roomThatContains3));
+					roomThatContains3.paths.Add(new SpaceshipPath(new Vector2(j - 1, i), roomThatContains3, roomThatContains4));
+					roomThatContains4.paths.Add(new SpaceshipPath(new Vector2(j - 1, i), roomThatContains4, roomThatContains3));
 				}
 			}
 			// The window is cleared per row so that a pattern cannot span two rows.
@@ -527,15 +527,15 @@ public class SpaceshipGenerator : MonoBehaviour
 					SpaceshipNode roomThatContains7 = this.GetRoomThatContains(k, l);
 					if (roomThatContains6 != roomThatContains7)
 					{
-						roomThatContains6.paths.Add(new SpaceshipPath(new Vector2((float)k, (float)(l - 1)), roomThatContains6, roomThatContains7)
+						roomThatContains6.paths.Add(new SpaceshipPath(new Vector2(k, l - 1), roomThatContains6, roomThatContains7)
 						{
 							tubeDoor = true,
-							tubeDoorPos = new Vector2((float)k, (float)(l - 2))
+							tubeDoorPos = new Vector2(k, l - 2)
 						});
-						roomThatContains7.paths.Add(new SpaceshipPath(new Vector2((float)k, (float)(l - 2)), roomThatContains7, roomThatContains6)
+						roomThatContains7.paths.Add(new SpaceshipPath(new Vector2(k, l - 2), roomThatContains7, roomThatContains6)
 						{
 							tubeDoor = true,
-							tubeDoorPos = new Vector2((float)k, (float)(l - 1))
+							tubeDoorPos = new Vector2(k, l - 1)
 						});
 					}
 				}
@@ -547,8 +547,8 @@ public class SpaceshipGenerator : MonoBehaviour
 				{
 					SpaceshipNode roomThatContains8 = this.GetRoomThatContains(k, l - 2);
 					SpaceshipNode roomThatContains9 = this.GetRoomThatContains(k, l);
-					roomThatContains8.paths.Add(new SpaceshipPath(new Vector2((float)k, (float)(l - 1)), roomThatContains8, roomThatContains9));
-					roomThatContains9.paths.Add(new SpaceshipPath(new Vector2((float)k, (float)(l - 1)), roomThatContains9, roomThatContains8));
+					roomThatContains8.paths.Add(new SpaceshipPath(new Vector2(k, l - 1), roomThatContains8, roomThatContains9));
+					roomThatContains9.paths.Add(new SpaceshipPath(new Vector2(k, l - 1), roomThatContains9, roomThatContains8));
 				}
 			}
 			text = string.Empty;
@@ -725,11 +725,11 @@ public class SpaceshipGenerator : MonoBehaviour
 				roomsToRemove.Add(spaceshipNode);
 				foreach (Cell cell in spaceshipNode.doors)
 				{
-					this.matrix[(int)cell.x, (int)cell.y] = Tile.Wall;
+					this.matrix[cell.x, cell.y] = Tile.Wall;
 				}
 				foreach (Cell cell2 in spaceshipNode.floorCells)
 				{
-					this.matrix[(int)cell2.x, (int)cell2.y] = Tile.Empty;
+					this.matrix[cell2.x, cell2.y] = Tile.Empty;
 				}
 			}
 		}
@@ -762,7 +762,7 @@ public class SpaceshipGenerator : MonoBehaviour
 			spaceshipEntrance.room = room;
 			spaceshipEntrance.wideSpaceInFront = wideSpace;
 		}
-		spaceshipEntrance.externalWall.Add(new Vector2((float)x, (float)y));
+		spaceshipEntrance.externalWall.Add(new Vector2(x, y));
 		// Sorting by x+y keeps each straight run in order along its axis, so the middle index is
 		// the middle of the wall.
 		spaceshipEntrance.externalWall.Sort((Vector2 obj1, Vector2 obj2) => (int)(obj1.x - obj2.x) + (int)(obj1.y - obj2.y));
@@ -899,8 +899,8 @@ public class SpaceshipGenerator : MonoBehaviour
 				foreach (Cell tile in list)
 				{
 					// The generator goes on the cell whose nearest door is farthest away.
-					room.doors.Sort((Cell x, Cell y) => Mathf.RoundToInt(Vector2.Distance(new Vector2((float)tile.x, (float)tile.y), new Vector2((float)x.x, (float)x.y)) - Vector2.Distance(new Vector2((float)tile.x, (float)tile.y), new Vector2((float)y.x, (float)y.y))));
-					float num3 = Vector2.Distance(new Vector2((float)tile.x, (float)tile.y), new Vector2(room.doors[0].x, (float)room.doors[0].y));
+					room.doors.Sort((Cell x, Cell y) => Mathf.RoundToInt(Vector2.Distance(new Vector2(tile.x, tile.y), new Vector2(x.x, x.y)) - Vector2.Distance(new Vector2(tile.x, tile.y), new Vector2(y.x, y.y))));
+					float num3 = Vector2.Distance(new Vector2(tile.x, tile.y), new Vector2(room.doors[0].x, room.doors[0].y));
 					if (num2 < num3)
 					{
 						num2 = num3;
@@ -922,7 +922,7 @@ public class SpaceshipGenerator : MonoBehaviour
 						list3.Clear();
 						this.GetOutletPositions(ref node, ref list3, ref list2, a, false);
 					}
-					this.matrix[(int)a.x, (int)a.y] = Tile.Generator;
+					this.matrix[a.x, a.y] = Tile.Generator;
 					room.generatorPos = a;
 					if (list2.Count > 0)
 					{
@@ -935,7 +935,7 @@ public class SpaceshipGenerator : MonoBehaviour
 						}
 						foreach (Cell cell in list2)
 						{
-							this.matrix[(int)cell.x, (int)cell.y] = Tile.Outlet;
+							this.matrix[cell.x, cell.y] = Tile.Outlet;
 						}
 						room.outletsPos = list2;
 						room.outletWirePos = list3;
@@ -951,7 +951,7 @@ public class SpaceshipGenerator : MonoBehaviour
 		// The integer division happens before the rounding, so the ceiling has no effect; for
 		// example, 23 floor cells give a budget of 4. The generator's direct neighbours are all
 		// added before the budget is checked, so the count can exceed the budget.
-		int num = Mathf.CeilToInt((float)(room.floorCells.Count / 5));
+		int num = Mathf.CeilToInt(room.floorCells.Count / 5);
 		List<Cell> list = this.GetNeighboursFloorTiles(generatorTile.x, generatorTile.y, firstPass, ref room.doors);
 		List<Cell> visited = new List<Cell>
 		{
@@ -961,7 +961,7 @@ public class SpaceshipGenerator : MonoBehaviour
 		{
 			visited.Add(cell);
 			outlets.Add(cell);
-			wires.Add(new WirePosition(new Vector2((float)generatorTile.x, (float)generatorTile.y), new Vector2((float)cell.x, (float)cell.y)));
+			wires.Add(new WirePosition(new Vector2(generatorTile.x, generatorTile.y), new Vector2(cell.x, cell.y)));
 		}
 		num -= list.Count;
 		// This grows a random tree out from the generator. Each outlet records the wire from its
@@ -981,7 +981,7 @@ public class SpaceshipGenerator : MonoBehaviour
 				list.Add(cell3);
 				visited.Add(cell3);
 				outlets.Add(cell3);
-				wires.Add(new WirePosition(new Vector2((float)cell2.x, (float)cell2.y), new Vector2((float)cell3.x, (float)cell3.y)));
+				wires.Add(new WirePosition(new Vector2(cell2.x, cell2.y), new Vector2(cell3.x, cell3.y)));
 				num--;
 			}
 			list.Remove(cell2);
@@ -999,28 +999,28 @@ public class SpaceshipGenerator : MonoBehaviour
 		{
 			if (!nextToWall || (this.IsNextToWallNotOnOpositeSide(x, y - 1, x, y) && !this.IsInFrontOfDoor(x, y - 1, ref doors)))
 			{
-				list.Add(new Vector2((float)x, (float)(y - 1)));
+				list.Add(new Vector2(x, y - 1));
 			}
 		}
 		if (this.matrix[x + 1, y] == Tile.Floor)
 		{
 			if (!nextToWall || (this.IsNextToWallNotOnOpositeSide(x + 1, y, x, y) && !this.IsInFrontOfDoor(x + 1, y, ref doors)))
 			{
-				list.Add(new Vector2((float)(x + 1), (float)y));
+				list.Add(new Vector2(x + 1, y));
 			}
 		}
 		if (this.matrix[x, y + 1] == Tile.Floor)
 		{
 			if (!nextToWall || (this.IsNextToWallNotOnOpositeSide(x, y + 1, x, y) && !this.IsInFrontOfDoor(x, y + 1, ref doors)))
 			{
-				list.Add(new Vector2((float)x, (float)(y + 1)));
+				list.Add(new Vector2(x, y + 1));
 			}
 		}
 		if (this.matrix[x - 1, y] == Tile.Floor)
 		{
 			if (!nextToWall || (this.IsNextToWallNotOnOpositeSide(x - 1, y, x, y) && !this.IsInFrontOfDoor(x - 1, y, ref doors)))
 			{
-				list.Add(new Vector2((float)(x - 1), (float)y));
+				list.Add(new Vector2(x - 1, y));
 			}
 		}
 		return list;
@@ -1039,11 +1039,11 @@ public class SpaceshipGenerator : MonoBehaviour
 			{
 				if (this.matrix[origX + i, origY + j] == Tile.Wall)
 				{
-					list.Add(new Vector2((float)(origX + i), (float)(origY + j)));
+					list.Add(new Vector2(origX + i, origY + j));
 				}
 			}
 		}
-		return list.Contains(new Vector2((float)(x - 1), (float)y)) || list.Contains(new Vector2((float)(x + 1), (float)y)) || list.Contains(new Vector2((float)x, (float)(y - 1))) || list.Contains(new Vector2((float)x, (float)(y + 1)));
+		return list.Contains(new Vector2(x - 1, y)) || list.Contains(new Vector2(x + 1, y)) || list.Contains(new Vector2(x, y - 1)) || list.Contains(new Vector2(x, y + 1));
 	}
 
 	private bool IsNextToWall(int x, int y)
@@ -1053,7 +1053,7 @@ public class SpaceshipGenerator : MonoBehaviour
 
 	private bool IsInFrontOfDoor(int x, int y, ref List<Cell> doors)
 	{
-		return doors.Contains(new Vector2((float)x, (float)(y - 1))) || doors.Contains(new Vector2((float)(x + 1), (float)y)) || doors.Contains(new Vector2((float)x, (float)(y + 1))) || doors.Contains(new Vector2((float)(x - 1), (float)y));
+		return doors.Contains(new Vector2(x, y - 1)) || doors.Contains(new Vector2(x + 1, y)) || doors.Contains(new Vector2(x, y + 1)) || doors.Contains(new Vector2(x - 1, y));
 	}
 
 	private void PrintMatrix()
@@ -1081,7 +1081,7 @@ public class SpaceshipGenerator : MonoBehaviour
 	{
 		// Floor of x plus a fraction of the span: the lower bound is inclusive and the upper bound
 		// exclusive when y > x. For example, (0, 4) yields 0 to 3.
-		int result = Mathf.FloorToInt((float)((double)x + this.random.NextDouble() * (double)(y - x)));
+		int result = Mathf.FloorToInt((float)(x + this.random.NextDouble() * (y - x)));
 		return result;
 	}
 
