@@ -196,9 +196,9 @@ public static class AudioManager
         float nextVariation = MusicParameters[MusicParameterVariation] + 1;
         if (nextVariation > MaxVariation)
         {
-            return 1;
+            return MinVariation;
         }
-        return MusicParameters[MusicParameterVariation] + 1;
+        return nextVariation;
     }
 
     /// <summary>
