@@ -62,11 +62,7 @@ public class ModuleBike : Module
 
         // Stops any pending end routine so a quick restart cannot run start and end steps out of
         // order.
-        if (animationRoutine != null)
-        {
-            StopCoroutine(animationRoutine);
-        }
-        animationRoutine = StartCoroutine(WaitForStartAnimation());
+        PlayAnimation(WaitForStartAnimation());
     }
 
     public override void OnProcessing(float timer)
@@ -100,11 +96,7 @@ public class ModuleBike : Module
         {
             Destroy(efficiencyFX);
         }
-        if (animationRoutine != null)
-        {
-            StopCoroutine(animationRoutine);
-        }
-        animationRoutine = StartCoroutine(WaitForEndAnimation());
+        PlayAnimation(WaitForEndAnimation());
     }
 
     public override void OnCancelProcessing(GrabObject input)
@@ -117,12 +109,20 @@ public class ModuleBike : Module
 
         if (whoIsUsing != null)
         {
-            if (animationRoutine != null)
-            {
-                StopCoroutine(animationRoutine);
-            }
-            animationRoutine = StartCoroutine(WaitForEndAnimation());
+            PlayAnimation(WaitForEndAnimation());
         }
+    }
+
+    /// <summary>
+    /// Stops only the pending start or end routine, not the reward that a payout number still owes.
+    /// </summary>
+    private void PlayAnimation(IEnumerator routine)
+    {
+        if (animationRoutine != null)
+        {
+            StopCoroutine(animationRoutine);
+        }
+        animationRoutine = StartCoroutine(routine);
     }
 
     private IEnumerator WaitForStartAnimation()
