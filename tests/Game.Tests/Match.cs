@@ -167,8 +167,12 @@ namespace Game.Tests
         protected static T Build<T>(string workstation, ShipRoom room = null) where T : Constructable
         {
             var entrance = RoomManager.Instance.entranceRoom;
-            var roombaRooms = Object.FindObjectsOfType<Roomba>().Select(r => RoomManager.Instance.GetRoomThatContains(r.transform.position)).ToList();
-            var elsewhere = room == null ? RoomManager.Instance.Rooms.Where(r => r != entrance && !roombaRooms.Contains(r)).OrderBy(r => r.floorCells.Count).Last() : null;
+            ShipRoom elsewhere = null;
+            if (room == null)
+            {
+                var roombaRooms = Object.FindObjectsOfType<Roomba>().Select(r => RoomManager.Instance.GetRoomThatContains(r.transform.position)).ToList();
+                elsewhere = RoomManager.Instance.Rooms.Where(r => r != entrance && !roombaRooms.Contains(r)).OrderBy(r => r.floorCells.Count).Last();
+            }
             var module = PlaceBox<T>(workstation, BuildCell(room ?? entrance, Resources.Load<GameObject>(workstation).GetComponent<Constructable>(), elsewhere));
             Assert.True(module.isConstructing);
             Until(() => !module.isConstructing, 30);
