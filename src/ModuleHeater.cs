@@ -59,6 +59,7 @@ public class ModuleHeater : Module
         tooltipBalloon.ShowBalloon("Done", 0);
 
         AudioManager.PlayOneShot(this.doneSFX, thisTransform.position);
+        AudioManager.StopLoop(this.cookLoopSFXId);
         animator.SetBool("HasItem", false);
 
         LoopManager.Instance.timesCookedToOfferStorage += 1;
