@@ -944,14 +944,13 @@ public class Module : Constructable, IPunObservable
     }
 
     /// <summary>
-    /// This rebuilds currAvailableRecipies as an empty list and never fills it. Calling it between
-    /// store and recipe navigation leaves navigation with nothing to browse.
+    /// True when a recipe takes this item, or takes any. It leaves the recipe list that navigation
+    /// browses as it is.
     /// </summary>
     public bool AcceptsItem(GrabObject input)
     {
         if (recipeBook != null)
         {
-            currAvailableRecipies = new List<Recipe>();
             foreach (Recipe recipe in recipeBook.Recipes)
             {
                 if (recipe != null)
